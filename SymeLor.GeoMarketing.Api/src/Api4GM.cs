@@ -25,7 +25,7 @@ namespace SymeLor.GeoMarketing.Api
         Linear = 0,
 		LinearOut = 1,
 		CircleOut = 2,
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		CenterToCorner = RectangleOut,
 		RectangleOut = 3,  
 		BevelLinearFromUpperLeft = 4,
@@ -38,7 +38,7 @@ namespace SymeLor.GeoMarketing.Api
     [Serializable]
     public enum RegioFontEffect {
         None = 0, 
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         regioFontEffectNoEffect = None,
 		Halo = 1,
 		Contour = Halo,
@@ -375,7 +375,7 @@ namespace SymeLor.GeoMarketing.Api
     /// </summary>
     public enum LayerColumnType {
         String = 0,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Symbol = String,
         STRING = String,
         General = String,
@@ -461,7 +461,7 @@ namespace SymeLor.GeoMarketing.Api
         ChooseNext,
         ChoosePrev,
         ChooseNearest,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         MatchNearest = ChooseNearest,
         Nearest = ChooseNearest,
         FirstWordOnly
@@ -475,7 +475,7 @@ namespace SymeLor.GeoMarketing.Api
         FormatError,
         // indicates that the import result is not valid must be updated
         UpdateOnGecode,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Updated = UpdateOnGecode
     }
 
@@ -485,7 +485,7 @@ namespace SymeLor.GeoMarketing.Api
     /// </summary>
     public enum LayerPresentationType {
         Undefined = -1,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Continuous = Individual,
         Labels = Individual,
         Pen = Individual,
@@ -589,7 +589,7 @@ namespace SymeLor.GeoMarketing.Api
     /// Unknown is -1 so that Polygon can keep the value 0.
     /// </summary>
     public enum LayerType {
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Router = Unknown,
         None = Unknown,
         Raster = Unknown,
@@ -926,7 +926,7 @@ namespace SymeLor.GeoMarketing.Api
         Bottom = 5,
         BottomLeft = 6,
         Left = 7,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Top = Upper
 	}
 
@@ -1068,7 +1068,7 @@ namespace SymeLor.GeoMarketing.Api
 
 	public enum NewProjectAction{
 		EmptyProject, 
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		CreateNewProject = EmptyProject,
 		EmptyWorksheet, 
 		CreateNewWorksheetProject = EmptyWorksheet,
@@ -1132,7 +1132,7 @@ namespace SymeLor.GeoMarketing.Api
 	public delegate void ProjectMembersRecoveredHandler(string[] ResourceKeys);
 	public enum ProjectResourceType{
 		Unknown = -1, 
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		OwnResource = Layout,
 		Layout = 0, 
 		Layouts = Layout,
@@ -1182,7 +1182,7 @@ namespace SymeLor.GeoMarketing.Api
 
     public enum QuickInfoMode
     {
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         AllLayers = ShowForAllLayers,
         /// <summary>
         /// Show quickinfo for all layers
@@ -1208,7 +1208,7 @@ namespace SymeLor.GeoMarketing.Api
     /// </summary>
     [Flags]
     public enum RangeBoundsMode {
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         MinEqShortMaxLt = IncludeLower,
         IncludeLower = 0x1, 
         IncludeUpper = 0x2, 
@@ -1388,7 +1388,7 @@ namespace SymeLor.GeoMarketing.Api
 
 	public enum RelationType{
 		AggregationHierarchy = 0, 
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		Hierarchy = AggregationHierarchy,
 		GeoPosition = 1, 
 		ColumnMatch = ColumnValues,
@@ -1411,7 +1411,7 @@ namespace SymeLor.GeoMarketing.Api
 	public delegate void ResourceMetaDataChangedHandler(ProjectResource resource);
 	public enum RgLayoutElementType
 	{
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		Box = Rectangle,
 		Rectangle = 0, 
 		RoundRectangle = 1, 
@@ -1475,7 +1475,7 @@ namespace SymeLor.GeoMarketing.Api
     /// Standard and Unknown are negative so they stay outside that range.
     /// </summary>
     public enum TextElementCategory {
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         NoFormat = Unknown,
         Unknown = -2,
         NotSet = Unknown,
@@ -1500,7 +1500,7 @@ namespace SymeLor.GeoMarketing.Api
         NoObjectsTested,
         ValidForAll,
         Invalid,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         svInvalid = Invalid,
         svValid = ValidForAll,
         svDefault = NoObjectsTested

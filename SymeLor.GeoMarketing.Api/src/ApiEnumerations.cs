@@ -467,7 +467,7 @@ namespace SymeLor.GeoMarketing.Api
         Name,
         Visible,
         Locked,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         AdditionChanged = Addition,
         IdColumn = Locked,
         MultiLine,
@@ -510,7 +510,7 @@ namespace SymeLor.GeoMarketing.Api
         Longtitude,
         Latitude,
         Id,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Longitude = Longtitude
     };
 
@@ -584,7 +584,7 @@ namespace SymeLor.GeoMarketing.Api
         /// No calculation
         /// </summary>
         None,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Formula_Unstored = Formula,
         NotSet = None,
         SHAREOFVALUE = LinkSum,
@@ -695,7 +695,7 @@ namespace SymeLor.GeoMarketing.Api
         /// Always cache; min RAM, slowest redraw)
         /// </summary>
         UseAlways,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Always = UseAlways,
         Never = DirectDraw
     };
@@ -829,7 +829,7 @@ namespace SymeLor.GeoMarketing.Api
     /// </summary>
     public enum ApplicationStartAction
     {
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         ShowOpenFileDialog = ShowStartDialog,
         /// <summary>
         /// OpenLastUsedProject is pinned to 0, so the later members take 1 to 4 in declaration
@@ -959,7 +959,7 @@ namespace SymeLor.GeoMarketing.Api
         TemplateExplorer,
         Layout,
         LayerTable,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         LAYOUT = Layout,
         LAYERTABLE = LayerTable,
         WfTreeControlContext = TemplateExplorer,

@@ -19,7 +19,7 @@ namespace SymeLor.GeoMarketing.Api
 	/// </summary>
 	public enum AttributeSizingMode
 	{
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Mixed = LayerDefined,
         AbstractLow = LayerDefined,
         AbstractHi = RangeDefined,

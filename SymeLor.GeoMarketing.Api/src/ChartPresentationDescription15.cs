@@ -66,7 +66,7 @@ namespace SymeLor.GeoMarketing.Api
         TimeOverlayChart,
         ValueComparison2,
         ValueComparison3,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Both = UseLocalChartTypes
     }
 

@@ -48,7 +48,7 @@ namespace SymeLor.GeoMarketing.Api
         FormatControl,	// Formatsteuerung
         InfoBrowser,
         Presentation,	// Theming
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Presentations = Presentation,
         Palette = Presentation,
         TAM_Presentations = Presentation,

@@ -1401,7 +1401,7 @@ namespace SymeLor.GeoMarketing.Backend
 			RelationChanged_FromSide,
 			RelationChanged_ToSide,
 			RelationInvalidateCache,
-			// Other versions' names of these values, which the first commit's lines use:
+			// Other versions' names of these values, which callers in this code use:
 			ObjectAggregated = MemberObjectsChanged
 		}
 	}

@@ -112,7 +112,7 @@ namespace SymeLor.GeoMarketing.Compatibility
         rltLTEQ = 3,
         rltGT_LTEQ = 4,
         rltGTEQ_LT = 5,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         rltInvalid = rltLTEQ
     }
     /// <summary>

@@ -69,7 +69,7 @@ namespace SymeLor.GeoMarketing.EditorApi
         /// Between two snapped points.
         /// </summary>
         FromSnappedToSnapped,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         None = NoChange
     }
 

@@ -14,7 +14,7 @@ namespace SymeLor.GeoMarketing.Gui
 		RandomRgb3,
 		CalcTwoColors,
 		CalcThreeColors,
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		ThreeAreas = CalcThreeColors,
 		ExtremesToMiddle = CalcThreeColors,
 		Diverging = CalcThreeColors,

@@ -9,7 +9,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         Match,
         Coordinates,
         Address,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Addresses = Address
     }
 
@@ -31,7 +31,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
     {
         Undefined,
         Text,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         OleDb,
         EXCEL = OleDb,
         DB = OleDb,

@@ -5,7 +5,7 @@ namespace SymeLor.GeoMarketing.Interfaces
     /// </summary>
     public enum AccessCheckStrategy
     {
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Never = DontCheck,
         DontCheck = 0,
         ConfigFile = Fast,

@@ -6,7 +6,7 @@ namespace SymeLor.GeoMarketing.Interfaces
     [Flags]
     public enum BoundInclusionMode
     {
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         LowerExlusive = IncludeLower,
         InclusiveInclusive = IncludeLower,
         /// <summary>

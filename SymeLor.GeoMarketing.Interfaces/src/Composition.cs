@@ -22,7 +22,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// nothing has changed
 		/// </summary>
 		Unchanged			= 0,
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		Section = SizeChanged,
 		Size = SizeChanged,
 

@@ -8,7 +8,7 @@ namespace SymeLor.GeoMarketing.Interfaces
         DirectDraw = 0,
         OnlyWithBackground = 1,
         UseAlways = 2,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Default = OnlyWithBackground,
         NeverDraw = UseAlways,
         AlwaysDraw = DirectDraw,

@@ -13,7 +13,7 @@ namespace SymeLor.GeoMarketing.Interfaces
         AddUpOverlapping = 2,
         CircleBuffer = 3,
         ThinPlateSpline = 4,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         TPS = ThinPlateSpline,
     }
 }

@@ -24,7 +24,7 @@ namespace SymeLor.GeoMarketing.Interfaces
         /// (Reserved) Chart orientation is calculated globally (within the layer).
         /// </summary>
         Global,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         ObjectPlus = Global,
         ObjectsToEverything = Global,
     }
@@ -133,7 +133,7 @@ namespace SymeLor.GeoMarketing.Interfaces
     [Serializable]
     public enum ChartType
     {
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         CylinderRegular = Line,
         Line_Blue = Line,
         e0 = Line,

@@ -19,7 +19,7 @@ namespace SymeLor.GeoMarketing.Interfaces
     public enum ColumnChangeTypes
     {
         Unchanged=0,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         AggregationMode = AggregationModeChanged,
         AggregationModeChanged=0x01,
         Name = NameChanged,
@@ -70,7 +70,7 @@ namespace SymeLor.GeoMarketing.Interfaces
         PrefixChanged=0x80000,
         Suffix = SuffixChanged,
         SuffixChanged=0x100000,
-        // The first commit's lines report a column's new name as Metadata, its metadata as Attributes.
+        // Callers in this code report a column's new name as Metadata, its metadata as Attributes.
         Metadata = NameChanged,
         Attributes = MetadataChanged,
         MetadataChanged=0x200000,

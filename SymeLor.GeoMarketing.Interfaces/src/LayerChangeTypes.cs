@@ -13,7 +13,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 	  /// caches or spatial indices, have changed.
 	  /// </summary>
 	  Unchanged = 0,
-	  // Other versions' names of these values, which the first commit's lines use:
+	  // Other versions' names of these values, which callers in this code use:
 	  FolderChanged = ParentChanged,
 
 	  ParentChanged = 1, 

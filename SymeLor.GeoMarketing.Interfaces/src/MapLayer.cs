@@ -17,7 +17,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// nothing has changed, i.e. true and visible flags are set for all flags
 		/// </summary>
 		Unchanged						= 0,
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		Visibility = VisibilityChanged,
 
 		/// <summary>

@@ -8,7 +8,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 	[Flags]
 	public enum ProjectChangeTypes
 	{
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		ProjectHeaderChanged = Unspecified,
 		/// <summary>
 		/// object will change in every way (unused)
@@ -49,7 +49,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// no changes at all
 		/// </summary>
 		Unchanged			= 0,
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		ChangedParent = ParentChanged,
 		
 		/// <summary>

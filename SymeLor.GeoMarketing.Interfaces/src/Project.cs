@@ -392,7 +392,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// statistical snap points - not available at the moment
 		/// </summary>
 		Statistical,
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		EqualCount = EqualNumber,
 		Jenks = NaturalBreaks
 	}
@@ -423,7 +423,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// Values are fixed explicitly because they are persisted; new kinds must take new numbers.
 		/// </summary>
 		AggregationHierarchy = 0,
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		Hierarchy = AggregationHierarchy,
 		GeoPosition = 1,
 		ColumnValue = ColumnValues,
@@ -453,7 +453,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// at least one value is invalid (even if the displayshape is unpicked but the column might be valid)
 		/// </summary>
 		Invalid,
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		Valid = ValidForAll
 	}
 
@@ -475,7 +475,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// the name has changed
 		/// </summary>
 		NameChanged		= 1 << 1,
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		Slides = SlidesChanged,
 		/// <summary>
 		/// the page collection has changed

@@ -52,7 +52,7 @@ namespace SymeLor.GeoMarketing.QuickStart
         Individual,
         Data,
         Charts,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         NoDisplay = None
     }
 

@@ -95,7 +95,7 @@ namespace SymeLor.GeoMarketing.Api.Import
     /// </summary>
     public enum MatchType
     {
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         ExactSaveErrors = Exact,
         /// <summary>
         /// Numbers match LayerImportMatching member for member, so existing stored values still

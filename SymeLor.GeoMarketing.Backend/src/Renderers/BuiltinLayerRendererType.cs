@@ -6,7 +6,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
     internal enum BuiltinLayerRendererType : ushort
     {
         NoRenderer = 0,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Centroid = IndividualRenderer,
         IndividualRenderer = 1,
         LabelRenderer = 2,

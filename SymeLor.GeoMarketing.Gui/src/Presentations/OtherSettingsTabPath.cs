@@ -45,7 +45,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         ChartLabel, 
         Legend, 
         LayoutTocSettings, 
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         First = Data
     } 
  

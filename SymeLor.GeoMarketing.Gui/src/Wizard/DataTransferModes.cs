@@ -9,7 +9,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         Import,
         Geocode,
         Recorded,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Matching = Import,
         TU_TO_PROJECT = Geocode
     }

@@ -149,7 +149,7 @@ namespace SymeLor.GeoMarketing.Interfaces.Editor
 		/// anchor position of the label on the map
 		/// </summary>
 		LabelAnchor,
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		BoxCenter = GeoCentroid,
 		PointsAnchor = ObjectAnchor,
 	}

@@ -32,7 +32,7 @@ namespace SymeLor.GeoMarketing.RegioControls
         /// Indicating that the Maplayer does not match the clickmode (only if a explicit maplayer specified)
         /// </summary>
         WrongMapLayerType,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         NoObjectCanBeGrouped = TableSkipped,
         PartialGroupCapability = OkButTableSkipped,
         CanNotGroupTables = TableSkipped,

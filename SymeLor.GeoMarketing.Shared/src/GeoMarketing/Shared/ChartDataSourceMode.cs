@@ -9,7 +9,7 @@ namespace SymeLor.GeoMarketing.Shared
 		Selection,
 		Formula,
 		Visibility,
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		VisibilityGroup = Visibility,
 		MapSelection = Visibility,
 		Objects

@@ -11,7 +11,7 @@ namespace SymeLor.GeoMarketing.Shared
 	/// </summary>
 	public enum ColumnAggregationMode
 	{
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		Regular = NoAggregation,
 		Temporary = NoAggregation,
 		Static = NoAggregation,

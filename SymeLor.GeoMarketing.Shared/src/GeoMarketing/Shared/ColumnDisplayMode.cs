@@ -2,7 +2,7 @@ namespace SymeLor.GeoMarketing.Shared
 {
 	public enum ColumnDisplayMode
 	{
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		Unchanged = NumAbsolute,
 		NotZero = NumAbsolute,
 		Minimum = NumAbsolute,

@@ -4,7 +4,7 @@ namespace SymeLor.GeoMarketing.Shared
 {
 	public enum ColumnType
 	{
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		Blob = String,
 		Text = String,
 		Varchar = String,

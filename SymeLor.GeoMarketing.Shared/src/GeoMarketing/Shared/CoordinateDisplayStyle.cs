@@ -4,7 +4,7 @@ namespace SymeLor.GeoMarketing.Shared
 {
 	public enum CoordinateDisplayStyle
 	{
-		// Other versions' names of these values, which the first commit's lines use:
+		// Other versions' names of these values, which callers in this code use:
 		Degree = Degrees,
 		/// <summary>
 		/// The numbers grow with precision, from 0 up to 2, and Decimal is 3.

@@ -10,7 +10,7 @@ namespace SymeLor.GeoMarketing.Shared
     {
         /// <summary> No Effect</summary>
         None = 0,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Haloing = Halo,
         /// <summary> Draws a halo around text</summary>
         Halo = 1, 

@@ -17,7 +17,7 @@ namespace SymeLor.GeoMarketing.Shared
         BevelLinearFromLowerLeft,
         BevelLinearFromLowerRight,
         BevelOut,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Pyramid = BevelOut,
         Balloon = BevelOut
     }

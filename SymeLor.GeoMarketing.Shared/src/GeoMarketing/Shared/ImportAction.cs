@@ -8,7 +8,7 @@ namespace SymeLor.GeoMarketing.Shared
     /// </summary>
     public enum ImportAction
     {
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Change = Overwrite,
         Disregard = Overwrite,
         /// <summary>The last value overwrites all previous values</summary>

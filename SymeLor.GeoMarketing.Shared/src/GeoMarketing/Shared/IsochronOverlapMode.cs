@@ -8,7 +8,7 @@ namespace SymeLor.GeoMarketing.Shared
         NearestCenter,
         AsOverlap,
         AsObjects,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Outread = AsObjects,
         Overlapping = AsObjects,
     }

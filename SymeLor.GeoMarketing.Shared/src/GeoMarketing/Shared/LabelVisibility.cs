@@ -6,7 +6,7 @@ namespace SymeLor.GeoMarketing.Shared
     [Serializable]
     public enum LabelVisibility : byte
     {
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         AlwaysHide = Invisible,
         Off = Invisible,
         Never = Invisible,

@@ -7,7 +7,7 @@ namespace SymeLor.GeoMarketing.Shared
     public enum LayerDomain
     {
         Uncategorized = -1,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Base = User,
         User = 0,
         Count = User,
@@ -98,7 +98,7 @@ namespace SymeLor.GeoMarketing.Shared
         AddressArea = 21,
         Road = 2,
         Other = 99,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         NetworkClass3 = MajorRoad,
     }
 
@@ -178,7 +178,7 @@ namespace SymeLor.GeoMarketing.Shared
         IsochronArea = 2,
         Distance=3,
         Other = 99,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         None = Distance,
         UP = Other
 

@@ -7,7 +7,7 @@ namespace SymeLor.GeoMarketing.Shared
     /// </summary>
     public enum LayerType
     {
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         General = Table,
         Thematic = Object,      // the Backend's layers of layout elements (images, texts), which hold no geo objects
         Points = Point,

@@ -7,7 +7,7 @@ namespace SymeLor.GeoMarketing.Shared
     public enum ProjectResourceType
     {
         Unknown = -1,
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Layouts = Layout,
         Layout = 0,
         Worksheet = Layout,

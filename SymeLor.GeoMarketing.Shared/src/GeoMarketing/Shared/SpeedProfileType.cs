@@ -5,7 +5,7 @@ namespace SymeLor.GeoMarketing.Shared
     /// </summary>
     public enum SpeedProfileType
     {
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         Car = Custom,
         TRAVEL_SPEED_PROFILE_RAIL = FastCar,
         /// <summary>

@@ -5,7 +5,7 @@ namespace SymeLor.GeoMarketing.Shared
     /// </summary>
     public enum TableDataSourceMode
     {
-        // Other versions' names of these values, which the first commit's lines use:
+        // Other versions' names of these values, which callers in this code use:
         ObjectsFromSourceLayer = All,
         Fields = All,
         Layer = All,
