@@ -72,8 +72,8 @@ internal class InfoBrowserControl : UserControl
 		((Control)_layerSelectionsContainerControl).Dock = DockStyle.Fill;
 		_navigationControl = new IB_NavigationControl();
 		((Control)_navigationControl).Dock = DockStyle.Fill;
-		((Control)splitContainer1.Panel1).Controls.Add((Control)(object)_navigationControl);
-		((Control)splitContainer1.Panel2).Controls.Add((Control)(object)_layerSelectionsContainerControl);
+		((Control)splitContainer1.Panel1).Controls.Add((Control)_navigationControl);
+		((Control)splitContainer1.Panel2).Controls.Add((Control)_layerSelectionsContainerControl);
 		((SplitContainer)splitContainer1).FixedPanel = FixedPanel.Panel1;
 		UpdateButtonStates();
 		InitStrings();
@@ -82,9 +82,9 @@ internal class InfoBrowserControl : UserControl
 		// also checks IsRouterPresent, so they cannot be reached another way.
 		if (!GuiManager.RegioApplication.IsRouterPresent)
 		{
-			PopupMenuTool obj = (PopupMenuTool)(object)((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["Infos"];
-			((ToolsCollectionBase)obj.Tools)["InfosInsideDriveDistance"].SharedProps.Visible = false;
-			((ToolsCollectionBase)obj.Tools)["InfosInsideDriveTime"].SharedProps.Visible = false;
+			PopupMenuTool infosMenu = (PopupMenuTool)((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["Infos"];
+			((ToolsCollectionBase)infosMenu.Tools)["InfosInsideDriveDistance"].SharedProps.Visible = false;
+			((ToolsCollectionBase)infosMenu.Tools)["InfosInsideDriveTime"].SharedProps.Visible = false;
 		}
 	}
 
@@ -297,7 +297,7 @@ internal class InfoBrowserControl : UserControl
 				// Tracks the smallest object index among the selected keys, so the view can move
 				// to the first of them. It starts at int.MaxValue and is used only when at least
 				// one object was selected.
-				int num = int.MaxValue;
+				int smallestObjectIndex = int.MaxValue;
 				// Selection changes are bracketed by Begin/EndSelection. The old selection is
 				// cleared first, so the result replaces it.
 				layer.BeginSelection();
@@ -305,7 +305,7 @@ internal class InfoBrowserControl : UserControl
 				for (int i = 0; i < val.SelectedObjects.Length; i++)
 				{
 					layer.SelectObjectByKey(val.SelectedObjects[i], true);
-					num = Math.Min(num, layer.GetObjectIndex(val.SelectedObjects[i]));
+					smallestObjectIndex = Math.Min(smallestObjectIndex, layer.GetObjectIndex(val.SelectedObjects[i]));
 				}
 				layer.EndSelection();
 				if (GuiComponentAccessor.Instance.ActivatedMap != null)
@@ -328,7 +328,7 @@ internal class InfoBrowserControl : UserControl
 				}
 				if (val.SelectedObjects.Length != 0)
 				{
-					GuiComponentAccessor.Instance.BringLayerObjectIntoView(layer, num);
+					GuiComponentAccessor.Instance.BringLayerObjectIntoView(layer, smallestObjectIndex);
 				}
 			}
 			if (selectionSettings.ShowInBrowserType != ShowSelectionInBrowserType.Nothing)
@@ -438,7 +438,7 @@ internal class InfoBrowserControl : UserControl
 		}
 	}
 
-	public PopupMenuTool TableContextMenu => (PopupMenuTool)(object)((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["TableContextMenu"];
+	public PopupMenuTool TableContextMenu => (PopupMenuTool)((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["TableContextMenu"];
 
 	private void InitStrings()
 	{
@@ -492,19 +492,19 @@ internal class InfoBrowserControl : UserControl
 	private void CreateCursors()
 	{
 		MemoryStream memoryStream = new MemoryStream(Properties.Resources.Cursor_GetInfo);
-		_CursorGetInfo = new Cursor((Stream)(object)memoryStream);
+		_CursorGetInfo = new Cursor((Stream)memoryStream);
 		memoryStream.Close();
 		memoryStream = new MemoryStream(Properties.Resources.Cursor_GetInfoByCircle);
-		_CursorGetInfoByCircle = new Cursor((Stream)(object)memoryStream);
+		_CursorGetInfoByCircle = new Cursor((Stream)memoryStream);
 		memoryStream.Close();
 		memoryStream = new MemoryStream(Properties.Resources.Cursor_GetInfoByPolygon);
-		_CursorGetInfoByPolygon = new Cursor((Stream)(object)memoryStream);
+		_CursorGetInfoByPolygon = new Cursor((Stream)memoryStream);
 		memoryStream.Close();
 		memoryStream = new MemoryStream(Properties.Resources.Cursor_GetInfoInDriveDistance);
-		_CursorGetInfoInDriveDistance = new Cursor((Stream)(object)memoryStream);
+		_CursorGetInfoInDriveDistance = new Cursor((Stream)memoryStream);
 		memoryStream.Close();
 		memoryStream = new MemoryStream(Properties.Resources.Cursor_GetInfoInDriveTime);
-		_CursorGetInfoInDriveTime = new Cursor((Stream)(object)memoryStream);
+		_CursorGetInfoInDriveTime = new Cursor((Stream)memoryStream);
 		memoryStream.Close();
 	}
 
@@ -564,8 +564,8 @@ internal class InfoBrowserControl : UserControl
 			}
 			// Shift is read before tracking starts, so the key state at mouse-down decides whether
 			// results are added to the current ones.
-			bool flag = SG.IsShiftKeyDown();
-			FeedbackTool val = new FeedbackTool(((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle, (ICoordinateMapper)(object)_CurrentLayoutControl.DisplayContext);
+			bool shiftKeyDown = SG.IsShiftKeyDown();
+			FeedbackTool val = new FeedbackTool(((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle, (ICoordinateMapper)_CurrentLayoutControl.DisplayContext);
 			val.SetRectangleChangeDelegates(TrackRectangleChanging, TrackRectangleChanged);
 			val.UseLimitRectangle = false;
 			// GetRectangle tracks the mouse drag from the click point. The two delegates show the
@@ -587,12 +587,12 @@ internal class InfoBrowserControl : UserControl
 			if (val2.IsValidLAndLargerThanZero())
 			{
 				int[][] objectKeysInRect = _CurrentLayoutControl.ActiveMap.GetObjectKeysInRect(val2, _CurrentLayoutControl.DisplayContext, false, array);
-				showInBrowser(objectKeysInRect, flag);
+				showInBrowser(objectKeysInRect, shiftKeyDown);
 			}
 			else
 			{
 				int[][] objectKeysAtLayoutPoint = _CurrentLayoutControl.ActiveMap.GetObjectKeysAtLayoutPoint(ClickPointL, _CurrentLayoutControl.DisplayContext, false, array);
-				showInBrowser(objectKeysAtLayoutPoint, flag);
+				showInBrowser(objectKeysAtLayoutPoint, shiftKeyDown);
 			}
 			_CurrentLayoutControl.DisplayControl.Focus();
 			return true;
@@ -616,8 +616,8 @@ internal class InfoBrowserControl : UserControl
 			{
 				return false;
 			}
-			bool flag = SG.IsShiftKeyDown();
-			FeedbackTool val = new FeedbackTool(((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle, (ICoordinateMapper)(object)_CurrentLayoutControl.DisplayContext);
+			bool shiftKeyDown = SG.IsShiftKeyDown();
+			FeedbackTool val = new FeedbackTool(((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle, (ICoordinateMapper)_CurrentLayoutControl.DisplayContext);
 			// The circle delegate shows the radius in the status bar instead of the extent.
 			val.SetRectangleChangeDelegates(TrackCircleChanging, TrackRectangleChanged);
 			val.UseLimitRectangle = false;
@@ -632,7 +632,7 @@ internal class InfoBrowserControl : UserControl
 				return false;
 			}
 			int[][] objectKeysInEllipse = _CurrentLayoutControl.ActiveMap.GetObjectKeysInEllipse(val2, _CurrentLayoutControl.DisplayContext, false, array);
-			showInBrowser(objectKeysInEllipse, flag);
+			showInBrowser(objectKeysInEllipse, shiftKeyDown);
 			_CurrentLayoutControl.DisplayControl.Focus();
 			return true;
 		}
@@ -655,8 +655,8 @@ internal class InfoBrowserControl : UserControl
 			{
 				return false;
 			}
-			bool flag = SG.IsShiftKeyDown();
-			FeedbackTool val = new FeedbackTool(_CurrentLayoutControl.DisplayContext.LayoutRectangle, ((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle, (ICoordinateMapper)(object)_CurrentLayoutControl.DisplayContext);
+			bool shiftKeyDown = SG.IsShiftKeyDown();
+			FeedbackTool val = new FeedbackTool(_CurrentLayoutControl.DisplayContext.LayoutRectangle, ((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle, (ICoordinateMapper)_CurrentLayoutControl.DisplayContext);
 			val.SetRectangleChangeDelegates(TrackRectangleChanging, TrackRectangleChanged);
 			Point[] polygon = val.GetPolygon(ClickPointL, _CurrentLayoutControl.DisplayControl);
 			if (polygon == null)
@@ -669,7 +669,7 @@ internal class InfoBrowserControl : UserControl
 				return false;
 			}
 			int[][] objectKeysInPolygon = _CurrentLayoutControl.ActiveMap.GetObjectKeysInPolygon(polygon, _CurrentLayoutControl.DisplayContext, false, array);
-			showInBrowser(objectKeysInPolygon, flag);
+			showInBrowser(objectKeysInPolygon, shiftKeyDown);
 			_CurrentLayoutControl.DisplayControl.Focus();
 			return true;
 		}
@@ -724,7 +724,7 @@ internal class InfoBrowserControl : UserControl
 				return;
 			}
 			bool valid = false;
-			bool flag = SG.IsShiftKeyDown();
+			bool shiftKeyDown = SG.IsShiftKeyDown();
 			Point val = _CurrentLayoutControl.ActiveMap.LayoutToGeo(ClickPointL, out valid);
 			// LayoutToGeo reports whether the point could be converted. If it could not, nothing
 			// is queried.
@@ -734,7 +734,7 @@ internal class InfoBrowserControl : UserControl
 				if (array != null)
 				{
 					int[][] objectKeysInRadius = _CurrentLayoutControl.ActiveMap.GetObjectKeysInRadius(val, (float)ApiTools.ConvertDistanceUnits((double)GuiManager.RegioApplication.Settings.InfoToolRadius, GeoLengthUnit.Meter, GeoLengthUnit.Kilometer), false, array);
-					showInBrowser(objectKeysInRadius, flag);
+					showInBrowser(objectKeysInRadius, shiftKeyDown);
 					_CurrentLayoutControl.DisplayControl.Focus();
 				}
 			}
@@ -896,7 +896,7 @@ internal class InfoBrowserControl : UserControl
 		IB_LayerSelection activatedSelection = GetActivatedSelection(this);
 		if (activatedSelection != null)
 		{
-			if (((StateButtonTool)(object)((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["ReportView"]).Checked)
+			if (((StateButtonTool)((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["ReportView"]).Checked)
 			{
 				_layerSelectionsContainerControl.SetViewStyle(activatedSelection, LayerSelectionViewStyle.Report);
 			}
@@ -986,13 +986,13 @@ internal class InfoBrowserControl : UserControl
 		IB_LayerSelection activatedSelection = GetActivatedSelection(this);
 		if (activatedSelection != null)
 		{
-			bool flag = _layerSelectionsContainerControl.IsAnySelected(activatedSelection);
+			bool anyRowSelected = _layerSelectionsContainerControl.IsAnySelected(activatedSelection);
 			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["Copy"].SharedProps.Enabled = true;
 			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["Paste"].SharedProps.Enabled = true;
-			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["Remove"].SharedProps.Enabled = flag;
-			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["FitInMap"].SharedProps.Enabled = flag;
-			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["SelectInMap"].SharedProps.Enabled = flag;
-			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["ShowInMap"].SharedProps.Enabled = flag;
+			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["Remove"].SharedProps.Enabled = anyRowSelected;
+			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["FitInMap"].SharedProps.Enabled = anyRowSelected;
+			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["SelectInMap"].SharedProps.Enabled = anyRowSelected;
+			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["ShowInMap"].SharedProps.Enabled = anyRowSelected;
 			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["Print"].SharedProps.Enabled = true;
 			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["ReportView"].SharedProps.Enabled = true;
 			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["ToggleStatistics"].SharedProps.Enabled = true;
@@ -1002,7 +1002,7 @@ internal class InfoBrowserControl : UserControl
 			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["ArrangeHorizontal"].SharedProps.Enabled = _layerSelectionsContainerControl.VisibleSelectionCount > 0;
 			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["ArrangeVertical"].SharedProps.Enabled = _layerSelectionsContainerControl.VisibleSelectionCount > 0;
 			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["ArrangeTabs"].SharedProps.Enabled = _layerSelectionsContainerControl.VisibleSelectionCount > 0;
-			((StateButtonTool)(object)((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["ReportView"]).Checked = _layerSelectionsContainerControl.GetViewStyle(activatedSelection) == LayerSelectionViewStyle.Report;
+			((StateButtonTool)((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["ReportView"]).Checked = _layerSelectionsContainerControl.GetViewStyle(activatedSelection) == LayerSelectionViewStyle.Report;
 			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["Infos"].SharedProps.Enabled = true;
 			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["InfosByClick"].SharedProps.Enabled = true;
 			((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["InfosByCircle"].SharedProps.Enabled = true;
@@ -1036,7 +1036,7 @@ internal class InfoBrowserControl : UserControl
 			ToolBase val = ((ToolsCollectionBase)((UltraToolbarBase)((ToolbarsManagerBase)ultraToolbarsManager1).Toolbars[0]).Tools)["Infos"];
 			((ToolPropsBase)val.InstanceProps).AppearancesSmall.Appearance.Image = ((ToolPropsBase)((ToolBase)tb).SharedProps).AppearancesSmall.Appearance.Image;
 			((ToolPropsBase)val.InstanceProps).Caption = ((ToolPropsBase)((ToolBase)tb).SharedProps).Caption;
-			((SubObjectBase)val).Tag = (object)((KeyedSubObjectBase)tb).Key;
+			((SubObjectBase)val).Tag = ((KeyedSubObjectBase)tb).Key;
 			return ((KeyedSubObjectBase)tb).Key;
 		}
 		if (((KeyedSubObjectBase)tb).Key == "Infos")
@@ -1181,7 +1181,7 @@ internal class InfoBrowserControl : UserControl
 		{
 			if (r is Layout && _navigationControl.Map != null)
 			{
-				Layout val = (Layout)(object)r;
+				Layout val = (Layout)r;
 				foreach (Map allMap in val.AllMaps)
 				{
 					if (((LayoutElement)allMap).Key == ((LayoutElement)_navigationControl.Map).Key)
@@ -1256,7 +1256,7 @@ internal class InfoBrowserControl : UserControl
 		{
 			if (resource is Layer)
 			{
-				_navigationControl.Layer = (Layer)(object)resource;
+				_navigationControl.Layer = (Layer)resource;
 				_layerSelectionsContainerControl.UpdateAll();
 			}
 		}
@@ -1309,14 +1309,14 @@ internal class InfoBrowserControl : UserControl
 			// The cursor shows the info cursor only inside the active map's rectangle and the
 			// default cursor elsewhere.
 			Point val = _CurrentLayoutControl.DisplayContext.ToLayout(((System.Windows.Forms.MouseEventArgs)e).Location);
-			bool flag = ((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle.IsPointInsideL(val);
+			bool insideActiveMap = ((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle.IsPointInsideL(val);
 			switch (_ClickType)
 			{
 			case InfoBrowserClickType.InfosByClick:
 			case InfoBrowserClickType.InfosInsideRegion:
 			case InfoBrowserClickType.InfosInsideRadius:
 			case InfoBrowserClickType.InfosInsideBuffer:
-				((Control)_CurrentLayoutControl.DisplayControl).Cursor = (flag ? _CursorGetInfo : Cursors.Default);
+				((Control)_CurrentLayoutControl.DisplayControl).Cursor = (insideActiveMap ? _CursorGetInfo : Cursors.Default);
 				// The layout's own click type is forced to None on each move while in info mode,
 				// so the layout's built-in tool does not act. Cancel stops further default
 				// handling of the move.
@@ -1324,22 +1324,22 @@ internal class InfoBrowserControl : UserControl
 				Cancel = true;
 				break;
 			case InfoBrowserClickType.InfosByCircle:
-				((Control)_CurrentLayoutControl.DisplayControl).Cursor = (flag ? _CursorGetInfoByCircle : Cursors.Default);
+				((Control)_CurrentLayoutControl.DisplayControl).Cursor = (insideActiveMap ? _CursorGetInfoByCircle : Cursors.Default);
 				SetLayoutClickTypeToNone();
 				Cancel = true;
 				break;
 			case InfoBrowserClickType.InfosByPolygon:
-				((Control)_CurrentLayoutControl.DisplayControl).Cursor = (flag ? _CursorGetInfoByPolygon : Cursors.Default);
+				((Control)_CurrentLayoutControl.DisplayControl).Cursor = (insideActiveMap ? _CursorGetInfoByPolygon : Cursors.Default);
 				SetLayoutClickTypeToNone();
 				Cancel = true;
 				break;
 			case InfoBrowserClickType.InfosWithinDriveDistance:
-				((Control)_CurrentLayoutControl.DisplayControl).Cursor = (flag ? _CursorGetInfoInDriveDistance : Cursors.Default);
+				((Control)_CurrentLayoutControl.DisplayControl).Cursor = (insideActiveMap ? _CursorGetInfoInDriveDistance : Cursors.Default);
 				SetLayoutClickTypeToNone();
 				Cancel = true;
 				break;
 			case InfoBrowserClickType.InfosWithinDriveTime:
-				((Control)_CurrentLayoutControl.DisplayControl).Cursor = (flag ? _CursorGetInfoInDriveTime : Cursors.Default);
+				((Control)_CurrentLayoutControl.DisplayControl).Cursor = (insideActiveMap ? _CursorGetInfoInDriveTime : Cursors.Default);
 				SetLayoutClickTypeToNone();
 				Cancel = true;
 				break;
