@@ -741,10 +741,10 @@ namespace SymeLor.GeoMarketing.Gui
       // A table is offered for saving only when every open instance of it is among the layers
       // being removed. With a table open in 3 map layers and 2 of them removed, the counts differ
       // (3 vs 2) and nothing is asked.
-      foreach (object obj in htLayerTypes.Keys)
+      foreach (object layerKey in htLayerTypes.Keys)
       {
-        Layer tbl = RegioApplication.Project.Layers[(string)obj];
-        if (tbl.GlobalOpenInstances == (int)htLayerTypes[(string)obj])
+        Layer tbl = RegioApplication.Project.Layers[(string)layerKey];
+        if (tbl.GlobalOpenInstances == (int)htLayerTypes[(string)layerKey])
         {
           tables.Add(tbl);
         }

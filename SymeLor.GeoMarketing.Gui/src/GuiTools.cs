@@ -31,12 +31,12 @@ namespace SymeLor.GeoMarketing.Gui
         {
             int maxWidth = 0;
             int temp = 0;
-            foreach (object obj in cb.Items)
+            foreach (object item in cb.Items)
             {
                 // Widths are measured with the combobox font through TextRenderer, the same
                 // renderer the control uses to draw its text. Each item's ToString() text is what
                 // gets measured.
-                temp = TextRenderer.MeasureText(obj.ToString(), cb.Font).Width;
+                temp = TextRenderer.MeasureText(item.ToString(), cb.Font).Width;
                 if (temp > maxWidth)
                 {
                     maxWidth = temp;

@@ -59,9 +59,9 @@ namespace SymeLor.GeoMarketing.Gui
 
         protected bool IsVirtualRowVisible(int virtRow)
         {
-            int num = this.VirtualRowFromGridRow(this._grid1.GetViewportTopRow(0));
+            int topVirtualRow = this.VirtualRowFromGridRow(this._grid1.GetViewportTopRow(0));
             // Upper bound is exclusive: top 100 with 20 visible covers virtual rows 100 to 119.
-            return ((virtRow >= num) && (virtRow < (num + this.VisibleRows())));
+            return ((virtRow >= topVirtualRow) && (virtRow < (topVirtualRow + this.VisibleRows())));
         }
 
         protected void RaiseActiveCellChanged(int activeRow, int activeColumn)

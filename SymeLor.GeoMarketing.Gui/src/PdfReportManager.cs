@@ -135,11 +135,11 @@ namespace SymeLor.GeoMarketing.Gui
                                     Column col = layer.Columns[columnIndices[i - 1]];
                                     // Statistics are recalculated for every column in each of the
                                     // four rows, so each column is computed four times.
-                                    int num = col.Layer.CalcStatistics( col.Index, objectKeys, out sum, out min, out max );
+                                    int valueCount = col.Layer.CalcStatistics( col.Index, objectKeys, out sum, out min, out max );
                                     // A count of zero leaves a single space. Columns that are
                                     // neither Double nor Integer keep the value from the previous
                                     // row's pass, and in the first row they stay null.
-                                    if( num == 0 )
+                                    if( valueCount == 0 )
                                         data[i] = " ";
                                     else if( col.Type == LayerColumnType.Double )
                                         data[i] = max.ToString( "N" + col.DecimalPlaces );
@@ -155,8 +155,8 @@ namespace SymeLor.GeoMarketing.Gui
                             for( int i = 1; i < data.Length; i++ ) {
                                 if( alignCenter[i] ) {
                                     Column col = layer.Columns[columnIndices[i - 1]];
-                                    int num = col.Layer.CalcStatistics( col.Index, objectKeys, out sum, out min, out max );
-                                    if( num == 0 )
+                                    int valueCount = col.Layer.CalcStatistics( col.Index, objectKeys, out sum, out min, out max );
+                                    if( valueCount == 0 )
                                         data[i] = " ";
                                     else if( col.Type == LayerColumnType.Double )
                                         data[i] = min.ToString( "N" + col.DecimalPlaces );
@@ -172,13 +172,13 @@ namespace SymeLor.GeoMarketing.Gui
                             for( int i = 1; i < data.Length; i++ ) {
                                 if( alignCenter[i] ) {
                                     Column col = layer.Columns[columnIndices[i - 1]];
-                                    int num = col.Layer.CalcStatistics( col.Index, objectKeys, out sum, out min, out max );
-                                    if( num == 0 )
+                                    int valueCount = col.Layer.CalcStatistics( col.Index, objectKeys, out sum, out min, out max );
+                                    if( valueCount == 0 )
                                         data[i] = " ";
                                     else if( col.Type == LayerColumnType.Double )
-                                        data[i] = ( sum / num ).ToString( "N" + col.DecimalPlaces );
+                                        data[i] = ( sum / valueCount ).ToString( "N" + col.DecimalPlaces );
                                     else if( col.Type == LayerColumnType.Integer )
-                                        data[i] = ( sum / num ).ToString( "N0" );
+                                        data[i] = ( sum / valueCount ).ToString( "N0" );
                                 }
                                 else
                                     data[i] = "";
@@ -189,8 +189,8 @@ namespace SymeLor.GeoMarketing.Gui
                             for( int i = 1; i < data.Length; i++ ) {
                                 if( alignCenter[i] ) {
                                     Column col = layer.Columns[columnIndices[i - 1]];
-                                    int num = col.Layer.CalcStatistics( col.Index, objectKeys, out sum, out min, out max );
-                                    if( num == 0 )
+                                    int valueCount = col.Layer.CalcStatistics( col.Index, objectKeys, out sum, out min, out max );
+                                    if( valueCount == 0 )
                                         data[i] = " ";
                                     else if( col.Type == LayerColumnType.Double )
                                         data[i] = sum.ToString( "N" + col.DecimalPlaces );

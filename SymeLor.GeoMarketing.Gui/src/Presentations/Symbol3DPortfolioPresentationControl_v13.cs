@@ -1043,12 +1043,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// Init rebuilds the column lists and re-checks the description. While
 			// _columnTypeChanged is true, checkDescription drops every column binding, even
 			// bindings to columns that still exist.
-			bool flag = Init(this._mapLayer, false);
+			bool initialized = Init(this._mapLayer, false);
 
 			// The flag is reset straight after Init, so later Init calls keep bindings whose
 			// columns still exist.
 			this._columnTypeChanged = false;
-			return flag;
+			return initialized;
 		}
 
 		/// <summary>

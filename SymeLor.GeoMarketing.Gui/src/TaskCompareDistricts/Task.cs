@@ -2067,20 +2067,20 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompareDistricts
             for (int j = 0; j < columnIndices.Count; j++)
             {
                 double value = 0;
-                double num = 0;
+                double valueCount = 0;
                 for (int d = 0; d < district1.ObjectCount; d++)
                 {
-                    object obj = district1.GetValue(d, columnIndices[j][0]);
-                    if (!Convert.IsDBNull(obj))
+                    object cellValue = district1.GetValue(d, columnIndices[j][0]);
+                    if (!Convert.IsDBNull(cellValue))
                     {
-                        value += Convert.ToDouble(obj);
-                        num += 1.0;
+                        value += Convert.ToDouble(cellValue);
+                        valueCount += 1.0;
                     }
                 }
 
-                if (num > 0)
+                if (valueCount > 0)
                 {
-                    columnAverages[j, 0] = value / num;
+                    columnAverages[j, 0] = value / valueCount;
                 }
                 else
                 {
@@ -2088,20 +2088,20 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompareDistricts
                 }
 
                 value = 0;
-                num = 0;
+                valueCount = 0;
                 for (int d = 0; d < district2.ObjectCount; d++)
                 {
-                    object obj = district2.GetValue(d, columnIndices[j][1]);
-                    if (!Convert.IsDBNull(obj))
+                    object cellValue = district2.GetValue(d, columnIndices[j][1]);
+                    if (!Convert.IsDBNull(cellValue))
                     {
-                        value += Convert.ToDouble(obj);
-                        num += 1.0;
+                        value += Convert.ToDouble(cellValue);
+                        valueCount += 1.0;
                     }
                 }
 
-                if (num > 0)
+                if (valueCount > 0)
                 {
-                    columnAverages[j, 1] = value / num;
+                    columnAverages[j, 1] = value / valueCount;
                 }
                 else
                 {
@@ -2114,19 +2114,19 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompareDistricts
             for (int j = 0; j < columnIndices1.Count; j++)
             {
                 double value = 0.0;
-                double num = 0;
+                double valueCount = 0;
                 for (int d = 0; d < district1.ObjectCount; d++)
                 {
-                    object obj = district1.GetValue(d, columnIndices1[j]);
-                    if (!Convert.IsDBNull(obj))
+                    object cellValue = district1.GetValue(d, columnIndices1[j]);
+                    if (!Convert.IsDBNull(cellValue))
                     {
-                        value += Convert.ToDouble(obj);
-                        num += 1.0;
+                        value += Convert.ToDouble(cellValue);
+                        valueCount += 1.0;
                     }
                 }
-                if (num > 0)
+                if (valueCount > 0)
                 {
-                    columnAverages1[j] = value / num;
+                    columnAverages1[j] = value / valueCount;
                 }
                 else
                 {
@@ -2139,19 +2139,19 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompareDistricts
             for (int j = 0; j < columnIndices2.Count; j++)
             {
                 double value = 0.0;
-                double num = 0;
+                double valueCount = 0;
                 for (int d = 0; d < district2.ObjectCount; d++)
                 {
-                    object obj = district2.GetValue(d, columnIndices2[j]);
-                    if (!Convert.IsDBNull(obj))
+                    object cellValue = district2.GetValue(d, columnIndices2[j]);
+                    if (!Convert.IsDBNull(cellValue))
                     {
-                        value += Convert.ToDouble(obj);
-                        num += 1.0;
+                        value += Convert.ToDouble(cellValue);
+                        valueCount += 1.0;
                     }
                 }
-                if (num > 0)
+                if (valueCount > 0)
                 {
-                    columnAverages2[j] = value / num;
+                    columnAverages2[j] = value / valueCount;
                 }
                 else
                 {

@@ -120,13 +120,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             this.cbOwnLocations.Items.Clear();
             this.cbOwnLocations.ResetText();
             this.cbOwnLocations.SelectedIndex = -1;
-            int num = 0;
+            int preselectedIndex = 0;
             if (this.cbCompetitorsColumn.SelectedItem != null)
             {
                 Layer item = (Layer)this.cbSourceLayer.SelectedItem;
                 try
                 {
-                    bool flag;
+                    bool incomplete;
                     int[] nums;
                     this._HuffHandler.Load(item);
                     ColumnCollection columns = item.Columns;
@@ -134,7 +134,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // The columns are looked up by the wrapper's ColumnID, turned into a string
                     // key.
                     Column column = columns[wrapper.ColumnID.ToString()];
-                    object[] characteristicValues = item.GetCharacteristicValues(column.Key, 0x186a0, false, out flag);
+                    object[] characteristicValues = item.GetCharacteristicValues(column.Key, 0x186a0, false, out incomplete);
                     // Null values become empty strings, so the sort and the Equals check below
                     // never see null.
                     string[] items = Array.ConvertAll<object, string>(characteristicValues, new Converter<object, string>(this.ConvertObjectToString));
@@ -143,16 +143,16 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     {
                         string str = items[j];
                         // The stored own-locations value is preselected if it is present.
-                        // Otherwise num stays 0 and the first value is selected.
+                        // Otherwise preselectedIndex stays 0 and the first value is selected.
                         if (str.Equals(this.HuffHandler.OwnLocationsString))
                         {
-                            num = this.cbOwnLocations.Items.Count;
+                            preselectedIndex = this.cbOwnLocations.Items.Count;
                         }
                         this.cbOwnLocations.Items.Add(str);
                     }
                     if (this.cbOwnLocations.Items.Count > 0)
                     {
-                        this.cbOwnLocations.SelectedIndex = num;
+                        this.cbOwnLocations.SelectedIndex = preselectedIndex;
                     }
                 }
                 finally
@@ -177,7 +177,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             this.cbAttractionColumn.ResetText();
             this.cbAttractionColumn.SelectedIndex = -1;
             Layer item = (Layer)this.cbSourceLayer.SelectedItem;
-            int num = 0;
+            int preselectedIndex = 0;
             try
             {
                 this._HuffHandler.Load(item);
@@ -207,7 +207,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     {
                         if (this._HuffHandler.AttractionColumnID == column.InternalColumn.ColumnID)
                         {
-                            num = this.cbAttractionColumn.Items.Count;
+                            preselectedIndex = this.cbAttractionColumn.Items.Count;
                         }
                         this.cbAttractionColumn.Items.Add(wrapper);
                     }
@@ -221,7 +221,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // writes AttractionColumnID and clears NewLocations and ClosingLocations.
             if (this.cbAttractionColumn.Items.Count > 0)
             {
-                this.cbAttractionColumn.SelectedIndex = num;
+                this.cbAttractionColumn.SelectedIndex = preselectedIndex;
             }
             // Leaves the stored ID at -1. ShowStep then rebuilds this list the next time the step
             // is shown, and validation reads the ID from the combo instead.
@@ -394,7 +394,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // earlier selections survive.
                 if (this.cbSourceLayer.Items.Count == 0)
                 {
-                    int num = 0;
+                    int preselectedIndex = 0;
                     Layer[] layerArray = this._HuffHandler.Layers.ToArray();
                     string[] items = new string[layerArray.Length];
                     for (int j = 0; j < layerArray.Length; j++)
@@ -405,7 +405,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     Array.Sort<string, Layer>(items, layerArray, comparer);
                     for (int k = 0; k < layerArray.Length; k++)
                     {
-                        // Only location layers are offered. num marks the layer whose name matches
+                        // Only location layers are offered. preselectedIndex marks the layer whose name matches
                         // the stored SourceLayerName.
                         if (layerArray[k].Type == LayerType.Location)
                         {
@@ -413,7 +413,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             {
                                 if (this._HuffHandler.SourceLayerName.Equals(layerArray[k].Name))
                                 {
-                                    num = this.cbSourceLayer.Items.Count;
+                                    preselectedIndex = this.cbSourceLayer.Items.Count;
                                 }
                             }
                             this.cbSourceLayer.Items.Add(layerArray[k]);
@@ -439,7 +439,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     {
                         // With no usable active layer, the stored layer is selected, or index 0 if
                         // no name matched.
-                        this.cbSourceLayer.SelectedIndex = num;
+                        this.cbSourceLayer.SelectedIndex = preselectedIndex;
                     }
                     else
                     {

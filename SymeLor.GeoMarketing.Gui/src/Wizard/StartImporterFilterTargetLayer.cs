@@ -331,7 +331,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             else
             {
-                bool flag = true;
+                bool importNeeded = true;
                 DataHandlerWizard wizard = (DataHandlerWizard)this.Wizard;
                 Layer importLayer = wizard.DataHandler.ImportLayer;
                 TemplateFile templateFile = null;
@@ -362,10 +362,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     }
                     if (currentKey.Equals(selectedKey))
                     {
-                        flag = false;
+                        importNeeded = false;
                     }
                 }
-                if (flag)
+                if (importNeeded)
                 {
                     // ImportLayer is cleared before the old layer is closed and deleted, so the
                     // handler never points at a deleted resource, even if the new import throws.

@@ -93,8 +93,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                 GuiMessages.ShowHint(this._initializationErrorMessage);
                 return false;
             }
-            bool flag = this.regRadialControl1.init(mapLayer, this, showErrorMessage);
-            return flag;
+            bool initialized = this.regRadialControl1.init(mapLayer, this, showErrorMessage);
+            return initialized;
         }
 
         /// <summary>
@@ -279,19 +279,19 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
         private void initLegend()
         {
             MatchedRadialPresentationDescription description = this.regRadialControl1.MatchedRadialPresentationDescription;
-            bool flag = false;
+            bool showLegend = false;
             // The legend is shown when the matched radial presentation is already active.
             // Otherwise the layer's current legend visibility is kept.
             if (this.regRadialControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.MatchedRadial)
             {
-                flag = true;
+                showLegend = true;
             }
             else
             {
-                flag = this.regRadialControl1.MapLayer.IsLegendVisible;
+                showLegend = this.regRadialControl1.MapLayer.IsLegendVisible;
             }
             this.legendControl1.init(description.LegendRangeStrings, this.regRadialControl1.RangeStats);
-            this.legendControl1.ShowLegend = flag;
+            this.legendControl1.ShowLegend = showLegend;
             this.legendControl1.Title = description.LegendTitle;
             this.legendControl1.TitleFont = description.LegendTitleFont;
             this.legendControl1.SubTitle = description.LegendSubtitle;
