@@ -721,7 +721,7 @@ namespace SymeLor.GeoMarketing.Gui
 					Form form = base.MdiChildren[i];
 					// Unlike the layout and layer search, this matches subclasses too and compares
 					// the form's internal key.
-					if ((object)form is frmPluginMdiChild && ((frmPluginMdiChild)form).InternalKey == Key)
+					if (form is frmPluginMdiChild && ((frmPluginMdiChild)form).InternalKey == Key)
 					{
 						return form as frmPluginMdiChild;
 					}

@@ -137,7 +137,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     {
                         // The ID value is treated as a string. Dictionary keys make duplicate
                         // detection linear in the number of objects.
-                        string s = (string)(object)layer.GetValue(i, layer.IdColumnIndex);
+                        string s = (string)layer.GetValue(i, layer.IdColumnIndex);
                         if (string.IsNullOrEmpty(s) || ids.ContainsKey(s))
                         {
                             GuiMessages.ShowHint(GuiManager.StringTable.Get("Msg_IdsNotUnique", layer.Name));
