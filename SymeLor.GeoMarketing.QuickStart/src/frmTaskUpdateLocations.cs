@@ -654,7 +654,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                     {
                         int idColumnIndex = this._dataHandler.GeocodeLayer.IdColumnIndex;
                         for (int objectIndex = objectCount; objectIndex < this._dataHandler.GeocodeLayer.ObjectCount; ++objectIndex)
-                            this._dataHandler.GeocodeLayer.SetValue(objectIndex, idColumnIndex, (object)(objectIndex + 1).ToString());
+                            this._dataHandler.GeocodeLayer.SetValue(objectIndex, idColumnIndex, (objectIndex + 1).ToString());
                     }
                     QuickStartTools.SaveLastImportAsLayerMetadata(this._dataHandler, this._dataHandler.GeocodeLayer);
                     // The error count joins unmatched rows and rows with format errors. Both
