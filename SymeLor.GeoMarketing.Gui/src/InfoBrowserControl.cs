@@ -280,18 +280,18 @@ internal class InfoBrowserControl : UserControl
 		{
 			return;
 		}
-		frmSelection val = new frmSelection(layer);
-		((Form)val).StartPosition = FormStartPosition.CenterParent;
+		frmSelection selectionDialog = new frmSelection(layer);
+		((Form)selectionDialog).StartPosition = FormStartPosition.CenterParent;
 		SelectionSettings selectionSettings = DialogManager.Instance.GetSelectionSettings(((ProjectResource)layer).Key);
 		// Stored settings are applied only when they carry conditions. A layer never queried opens
 		// with the dialog's defaults.
 		if (selectionSettings.Conditions != null)
 		{
-			val.InitializeDialog(selectionSettings);
+			selectionDialog.InitializeDialog(selectionSettings);
 		}
-		if (((Form)val).ShowDialog((IWin32Window)GuiComponentAccessor.Instance.MdiParent) == DialogResult.OK)
+		if (((Form)selectionDialog).ShowDialog((IWin32Window)GuiComponentAccessor.Instance.MdiParent) == DialogResult.OK)
 		{
-			selectionSettings = val.GetSelectionSettings();
+			selectionSettings = selectionDialog.GetSelectionSettings();
 			if (selectionSettings.SelectObjects)
 			{
 				// Tracks the smallest object index among the selected keys, so the view can move
@@ -302,10 +302,10 @@ internal class InfoBrowserControl : UserControl
 				// cleared first, so the result replaces it.
 				layer.BeginSelection();
 				layer.SelectAll(false);
-				for (int i = 0; i < val.SelectedObjects.Length; i++)
+				for (int i = 0; i < selectionDialog.SelectedObjects.Length; i++)
 				{
-					layer.SelectObjectByKey(val.SelectedObjects[i], true);
-					smallestObjectIndex = Math.Min(smallestObjectIndex, layer.GetObjectIndex(val.SelectedObjects[i]));
+					layer.SelectObjectByKey(selectionDialog.SelectedObjects[i], true);
+					smallestObjectIndex = Math.Min(smallestObjectIndex, layer.GetObjectIndex(selectionDialog.SelectedObjects[i]));
 				}
 				layer.EndSelection();
 				if (GuiComponentAccessor.Instance.ActivatedMap != null)
@@ -326,7 +326,7 @@ internal class InfoBrowserControl : UserControl
 						}
 					}
 				}
-				if (val.SelectedObjects.Length != 0)
+				if (selectionDialog.SelectedObjects.Length != 0)
 				{
 					GuiComponentAccessor.Instance.BringLayerObjectIntoView(layer, smallestObjectIndex);
 				}
@@ -337,7 +337,7 @@ internal class InfoBrowserControl : UserControl
 				{
 					// The last argument is true for Add mode, meaning results are appended rather
 					// than replaced.
-					_resultDisplay.ShowSelectionResult(layer, val.SelectedObjects, selectionSettings.ShowInBrowserType == ShowSelectionInBrowserType.Add);
+					_resultDisplay.ShowSelectionResult(layer, selectionDialog.SelectedObjects, selectionSettings.ShowInBrowserType == ShowSelectionInBrowserType.Add);
 				}
 				else
 				{
@@ -348,7 +348,7 @@ internal class InfoBrowserControl : UserControl
 						_navigationControl.ResetCheckedList();
 						_layerSelectionsContainerControl.UpdateAll();
 					}
-					_layerSelectionsContainerControl.ShowInBrowser(layer, val.SelectedObjects, selectionSettings.ShowInBrowserType == ShowSelectionInBrowserType.Add);
+					_layerSelectionsContainerControl.ShowInBrowser(layer, selectionDialog.SelectedObjects, selectionSettings.ShowInBrowserType == ShowSelectionInBrowserType.Add);
 					GuiManager.Instance.IsInfoBrowserVisible = true;
 				}
 			}
@@ -356,7 +356,7 @@ internal class InfoBrowserControl : UserControl
 			// them next time.
 			DialogManager.Instance.AddSelectionSetting(selectionSettings);
 		}
-		((Component)val).Dispose();
+		((Component)selectionDialog).Dispose();
 	}
 
 	/// <summary>
@@ -365,20 +365,20 @@ internal class InfoBrowserControl : UserControl
 	/// </summary>
 	public void ShowSettingsDialog()
 	{
-		frmInfoToolSettings val = new frmInfoToolSettings();
-		((Form)val).StartPosition = FormStartPosition.CenterParent;
-		val.Radius = GuiManager.RegioApplication.Settings.InfoToolRadius;
-		val.Buffer = GuiManager.RegioApplication.Settings.InfoToolBufferWidth;
-		val.DriveDistance = GuiManager.RegioApplication.Settings.InfoToolDriveDistance;
-		val.DriveTime = GuiManager.RegioApplication.Settings.InfoToolDriveTime;
-		if (((Form)val).ShowDialog((IWin32Window)GuiComponentAccessor.Instance.MdiParent) == DialogResult.OK)
+		frmInfoToolSettings settingsDialog = new frmInfoToolSettings();
+		((Form)settingsDialog).StartPosition = FormStartPosition.CenterParent;
+		settingsDialog.Radius = GuiManager.RegioApplication.Settings.InfoToolRadius;
+		settingsDialog.Buffer = GuiManager.RegioApplication.Settings.InfoToolBufferWidth;
+		settingsDialog.DriveDistance = GuiManager.RegioApplication.Settings.InfoToolDriveDistance;
+		settingsDialog.DriveTime = GuiManager.RegioApplication.Settings.InfoToolDriveTime;
+		if (((Form)settingsDialog).ShowDialog((IWin32Window)GuiComponentAccessor.Instance.MdiParent) == DialogResult.OK)
 		{
-			GuiManager.RegioApplication.Settings.InfoToolRadius = val.Radius;
-			GuiManager.RegioApplication.Settings.InfoToolBufferWidth = val.Buffer;
-			GuiManager.RegioApplication.Settings.InfoToolDriveDistance = val.DriveDistance;
-			GuiManager.RegioApplication.Settings.InfoToolDriveTime = val.DriveTime;
+			GuiManager.RegioApplication.Settings.InfoToolRadius = settingsDialog.Radius;
+			GuiManager.RegioApplication.Settings.InfoToolBufferWidth = settingsDialog.Buffer;
+			GuiManager.RegioApplication.Settings.InfoToolDriveDistance = settingsDialog.DriveDistance;
+			GuiManager.RegioApplication.Settings.InfoToolDriveTime = settingsDialog.DriveTime;
 		}
-		((Component)val).Dispose();
+		((Component)settingsDialog).Dispose();
 	}
 
 	/// <summary>
@@ -565,33 +565,33 @@ internal class InfoBrowserControl : UserControl
 			// Shift is read before tracking starts, so the key state at mouse-down decides whether
 			// results are added to the current ones.
 			bool shiftKeyDown = SG.IsShiftKeyDown();
-			FeedbackTool val = new FeedbackTool(((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle, (ICoordinateMapper)_CurrentLayoutControl.DisplayContext);
-			val.SetRectangleChangeDelegates(TrackRectangleChanging, TrackRectangleChanged);
-			val.UseLimitRectangle = false;
+			FeedbackTool feedbackTool = new FeedbackTool(((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle, (ICoordinateMapper)_CurrentLayoutControl.DisplayContext);
+			feedbackTool.SetRectangleChangeDelegates(TrackRectangleChanging, TrackRectangleChanged);
+			feedbackTool.UseLimitRectangle = false;
 			// GetRectangle tracks the mouse drag from the click point. The two delegates show the
 			// extent in the status bar while dragging and clear it when the drag ends.
-			RECTANGLE val2 = val.GetRectangle(ClickPointL, _CurrentLayoutControl.DisplayControl, false);
+			RECTANGLE trackedRect = feedbackTool.GetRectangle(ClickPointL, _CurrentLayoutControl.DisplayControl, false);
 			// A null rectangle means the drag was cancelled, so no query is made.
-			if (val2.IsNull())
+			if (trackedRect.IsNull())
 			{
 				return false;
 			}
-			MapLayer[] array = getInfoLayers();
+			MapLayer[] infoLayers = getInfoLayers();
 			// A null layer array means there is nothing to query.
-			if (array == null)
+			if (infoLayers == null)
 			{
 				return false;
 			}
 			// A drag with real width and height queries the rectangle. A plain click gives a
 			// zero-sized rectangle and falls back to the objects under the click point.
-			if (val2.IsValidLAndLargerThanZero())
+			if (trackedRect.IsValidLAndLargerThanZero())
 			{
-				int[][] objectKeysInRect = _CurrentLayoutControl.ActiveMap.GetObjectKeysInRect(val2, _CurrentLayoutControl.DisplayContext, false, array);
+				int[][] objectKeysInRect = _CurrentLayoutControl.ActiveMap.GetObjectKeysInRect(trackedRect, _CurrentLayoutControl.DisplayContext, false, infoLayers);
 				showInBrowser(objectKeysInRect, shiftKeyDown);
 			}
 			else
 			{
-				int[][] objectKeysAtLayoutPoint = _CurrentLayoutControl.ActiveMap.GetObjectKeysAtLayoutPoint(ClickPointL, _CurrentLayoutControl.DisplayContext, false, array);
+				int[][] objectKeysAtLayoutPoint = _CurrentLayoutControl.ActiveMap.GetObjectKeysAtLayoutPoint(ClickPointL, _CurrentLayoutControl.DisplayContext, false, infoLayers);
 				showInBrowser(objectKeysAtLayoutPoint, shiftKeyDown);
 			}
 			_CurrentLayoutControl.DisplayControl.Focus();
@@ -617,21 +617,21 @@ internal class InfoBrowserControl : UserControl
 				return false;
 			}
 			bool shiftKeyDown = SG.IsShiftKeyDown();
-			FeedbackTool val = new FeedbackTool(((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle, (ICoordinateMapper)_CurrentLayoutControl.DisplayContext);
+			FeedbackTool feedbackTool = new FeedbackTool(((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle, (ICoordinateMapper)_CurrentLayoutControl.DisplayContext);
 			// The circle delegate shows the radius in the status bar instead of the extent.
-			val.SetRectangleChangeDelegates(TrackCircleChanging, TrackRectangleChanged);
-			val.UseLimitRectangle = false;
-			RECTANGLE val2 = val.GetEllipse(ClickPointL, _CurrentLayoutControl.DisplayControl, true, true);
-			if (!val2.IsValidLAndLargerThanZero())
+			feedbackTool.SetRectangleChangeDelegates(TrackCircleChanging, TrackRectangleChanged);
+			feedbackTool.UseLimitRectangle = false;
+			RECTANGLE ellipseBounds = feedbackTool.GetEllipse(ClickPointL, _CurrentLayoutControl.DisplayControl, true, true);
+			if (!ellipseBounds.IsValidLAndLargerThanZero())
 			{
 				return false;
 			}
-			MapLayer[] array = getInfoLayers();
-			if (array == null)
+			MapLayer[] infoLayers = getInfoLayers();
+			if (infoLayers == null)
 			{
 				return false;
 			}
-			int[][] objectKeysInEllipse = _CurrentLayoutControl.ActiveMap.GetObjectKeysInEllipse(val2, _CurrentLayoutControl.DisplayContext, false, array);
+			int[][] objectKeysInEllipse = _CurrentLayoutControl.ActiveMap.GetObjectKeysInEllipse(ellipseBounds, _CurrentLayoutControl.DisplayContext, false, infoLayers);
 			showInBrowser(objectKeysInEllipse, shiftKeyDown);
 			_CurrentLayoutControl.DisplayControl.Focus();
 			return true;
@@ -656,19 +656,19 @@ internal class InfoBrowserControl : UserControl
 				return false;
 			}
 			bool shiftKeyDown = SG.IsShiftKeyDown();
-			FeedbackTool val = new FeedbackTool(_CurrentLayoutControl.DisplayContext.LayoutRectangle, ((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle, (ICoordinateMapper)_CurrentLayoutControl.DisplayContext);
-			val.SetRectangleChangeDelegates(TrackRectangleChanging, TrackRectangleChanged);
-			Point[] polygon = val.GetPolygon(ClickPointL, _CurrentLayoutControl.DisplayControl);
+			FeedbackTool feedbackTool = new FeedbackTool(_CurrentLayoutControl.DisplayContext.LayoutRectangle, ((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle, (ICoordinateMapper)_CurrentLayoutControl.DisplayContext);
+			feedbackTool.SetRectangleChangeDelegates(TrackRectangleChanging, TrackRectangleChanged);
+			Point[] polygon = feedbackTool.GetPolygon(ClickPointL, _CurrentLayoutControl.DisplayControl);
 			if (polygon == null)
 			{
 				return false;
 			}
-			MapLayer[] array = getInfoLayers();
-			if (array == null)
+			MapLayer[] infoLayers = getInfoLayers();
+			if (infoLayers == null)
 			{
 				return false;
 			}
-			int[][] objectKeysInPolygon = _CurrentLayoutControl.ActiveMap.GetObjectKeysInPolygon(polygon, _CurrentLayoutControl.DisplayContext, false, array);
+			int[][] objectKeysInPolygon = _CurrentLayoutControl.ActiveMap.GetObjectKeysInPolygon(polygon, _CurrentLayoutControl.DisplayContext, false, infoLayers);
 			showInBrowser(objectKeysInPolygon, shiftKeyDown);
 			_CurrentLayoutControl.DisplayControl.Focus();
 			return true;
@@ -697,10 +697,10 @@ internal class InfoBrowserControl : UserControl
 			if (objectKeyAt != -1)
 			{
 				bool shiftKeyDown = SG.IsShiftKeyDown();
-				MapLayer[] array = getInfoLayers();
-				if (array != null)
+				MapLayer[] infoLayers = getInfoLayers();
+				if (infoLayers != null)
 				{
-					int[][] objectKeysInObject = _CurrentLayoutControl.ActiveMap.GetObjectKeysInObject(_CurrentLayoutControl.ActiveMap.WorkLayer.Layer, objectKeyAt, false, array);
+					int[][] objectKeysInObject = _CurrentLayoutControl.ActiveMap.GetObjectKeysInObject(_CurrentLayoutControl.ActiveMap.WorkLayer.Layer, objectKeyAt, false, infoLayers);
 					showInBrowser(objectKeysInObject, shiftKeyDown);
 					_CurrentLayoutControl.DisplayControl.Focus();
 				}
@@ -725,15 +725,15 @@ internal class InfoBrowserControl : UserControl
 			}
 			bool valid = false;
 			bool shiftKeyDown = SG.IsShiftKeyDown();
-			Point val = _CurrentLayoutControl.ActiveMap.LayoutToGeo(ClickPointL, out valid);
+			Point geoPoint = _CurrentLayoutControl.ActiveMap.LayoutToGeo(ClickPointL, out valid);
 			// LayoutToGeo reports whether the point could be converted. If it could not, nothing
 			// is queried.
 			if (valid)
 			{
-				MapLayer[] array = getInfoLayers();
-				if (array != null)
+				MapLayer[] infoLayers = getInfoLayers();
+				if (infoLayers != null)
 				{
-					int[][] objectKeysInRadius = _CurrentLayoutControl.ActiveMap.GetObjectKeysInRadius(val, (float)ApiTools.ConvertDistanceUnits((double)GuiManager.RegioApplication.Settings.InfoToolRadius, GeoLengthUnit.Meter, GeoLengthUnit.Kilometer), false, array);
+					int[][] objectKeysInRadius = _CurrentLayoutControl.ActiveMap.GetObjectKeysInRadius(geoPoint, (float)ApiTools.ConvertDistanceUnits((double)GuiManager.RegioApplication.Settings.InfoToolRadius, GeoLengthUnit.Meter, GeoLengthUnit.Kilometer), false, infoLayers);
 					showInBrowser(objectKeysInRadius, shiftKeyDown);
 					_CurrentLayoutControl.DisplayControl.Focus();
 				}
@@ -761,10 +761,10 @@ internal class InfoBrowserControl : UserControl
 			int objectKeyAt = _CurrentLayoutControl.ActiveMap.WorkLayer.GetObjectKeyAt(ClickPointL, _CurrentLayoutControl.DisplayContext, false);
 			if (objectKeyAt != -1)
 			{
-				MapLayer[] array = getInfoLayers();
-				if (array != null)
+				MapLayer[] infoLayers = getInfoLayers();
+				if (infoLayers != null)
 				{
-					int[][] objectKeysInBuffer = _CurrentLayoutControl.ActiveMap.GetObjectKeysInBuffer(_CurrentLayoutControl.ActiveMap.WorkLayer.Layer, objectKeyAt, (float)ApiTools.ConvertDistanceUnits((double)GuiManager.RegioApplication.Settings.InfoToolBufferWidth, GeoLengthUnit.Meter, GeoLengthUnit.Kilometer), false, array);
+					int[][] objectKeysInBuffer = _CurrentLayoutControl.ActiveMap.GetObjectKeysInBuffer(_CurrentLayoutControl.ActiveMap.WorkLayer.Layer, objectKeyAt, (float)ApiTools.ConvertDistanceUnits((double)GuiManager.RegioApplication.Settings.InfoToolBufferWidth, GeoLengthUnit.Meter, GeoLengthUnit.Kilometer), false, infoLayers);
 					showInBrowser(objectKeysInBuffer, shiftKeyDown);
 					_CurrentLayoutControl.DisplayControl.Focus();
 				}
@@ -789,15 +789,15 @@ internal class InfoBrowserControl : UserControl
 				return;
 			}
 			bool shiftKeyDown = SG.IsShiftKeyDown();
-			Point val = _CurrentLayoutControl.ActiveMap.LayoutToGeo(ClickPointL);
+			Point geoPoint = _CurrentLayoutControl.ActiveMap.LayoutToGeo(ClickPointL);
 			float infoToolDriveDistance = (float)ApiTools.ConvertDistanceUnits((double)GuiManager.RegioApplication.Settings.InfoToolDriveDistance, GeoLengthUnit.Meter, GeoLengthUnit.Kilometer);
-			MapLayer[] array = getInfoLayers();
-			if (array != null)
+			MapLayer[] infoLayers = getInfoLayers();
+			if (infoLayers != null)
 			{
 				IRoutingProvider[] providers = GuiManager.RegioApplication.RouterApi.GetProviders();
 				if (providers != null && providers.Length != 0)
 				{
-					int[][] objectKeysInDriveDistance = GuiManager.RegioApplication.RouterApi.GetObjectKeysInDriveDistance(array, providers, val, infoToolDriveDistance, IsochronDirection.IgnoreOneWay, false);
+					int[][] objectKeysInDriveDistance = GuiManager.RegioApplication.RouterApi.GetObjectKeysInDriveDistance(infoLayers, providers, geoPoint, infoToolDriveDistance, IsochronDirection.IgnoreOneWay, false);
 					showInBrowser(objectKeysInDriveDistance, shiftKeyDown);
 					_CurrentLayoutControl.DisplayControl.Focus();
 					// The drive query can take a while. Mouse capture is released afterwards so
@@ -833,15 +833,15 @@ internal class InfoBrowserControl : UserControl
 			if (_CurrentLayoutControl != null && _CurrentLayoutControl.ActiveMap != null && _CurrentLayoutControl.ActiveMap.WorkLayer != null && GuiManager.RegioApplication.IsRouterPresent)
 			{
 				bool shiftKeyDown = SG.IsShiftKeyDown();
-				Point val = _CurrentLayoutControl.ActiveMap.LayoutToGeo(ClickPointL);
+				Point geoPoint = _CurrentLayoutControl.ActiveMap.LayoutToGeo(ClickPointL);
 				float infoToolDriveTime = GuiManager.RegioApplication.Settings.InfoToolDriveTime;
-				MapLayer[] array = getInfoLayers();
-				if (array != null)
+				MapLayer[] infoLayers = getInfoLayers();
+				if (infoLayers != null)
 				{
 					IRoutingProvider[] providers = GuiManager.RegioApplication.RouterApi.GetProviders();
 					if (providers != null && providers.Length != 0)
 					{
-						int[][] objectKeysInDriveTime = GuiManager.RegioApplication.RouterApi.GetObjectKeysInDriveTime(array, providers, val, infoToolDriveTime, GuiManager.RegioApplication.RouterApi.DefaultSpeedProfile, IsochronDirection.IgnoreOneWay, false);
+						int[][] objectKeysInDriveTime = GuiManager.RegioApplication.RouterApi.GetObjectKeysInDriveTime(infoLayers, providers, geoPoint, infoToolDriveTime, GuiManager.RegioApplication.RouterApi.DefaultSpeedProfile, IsochronDirection.IgnoreOneWay, false);
 						showInBrowser(objectKeysInDriveTime, shiftKeyDown);
 						_CurrentLayoutControl.DisplayControl.Focus();
 						_CurrentLayoutControl.DisplayControl.Capture = false;
@@ -924,14 +924,14 @@ internal class InfoBrowserControl : UserControl
 	/// </summary>
 	private void TrackRectangleChanging(RECTANGLE rectangle)
 	{
-		Point layout = new Point(rectangle.Left, rectangle.Top);
-		Point layout2 = new Point(rectangle.Right, rectangle.Top);
-		Point layout3 = new Point(rectangle.Left, rectangle.Bottom);
-		layout = _CurrentLayoutControl.ActiveMap.LayoutToGeo(layout);
-		layout2 = _CurrentLayoutControl.ActiveMap.LayoutToGeo(layout2);
-		layout3 = _CurrentLayoutControl.ActiveMap.LayoutToGeo(layout3);
-		float width = GeometryTools.GeoDistance(layout, layout2);
-		float height = GeometryTools.GeoDistance(layout, layout3);
+		Point topLeft = new Point(rectangle.Left, rectangle.Top);
+		Point topRight = new Point(rectangle.Right, rectangle.Top);
+		Point bottomLeft = new Point(rectangle.Left, rectangle.Bottom);
+		topLeft = _CurrentLayoutControl.ActiveMap.LayoutToGeo(topLeft);
+		topRight = _CurrentLayoutControl.ActiveMap.LayoutToGeo(topRight);
+		bottomLeft = _CurrentLayoutControl.ActiveMap.LayoutToGeo(bottomLeft);
+		float width = GeometryTools.GeoDistance(topLeft, topRight);
+		float height = GeometryTools.GeoDistance(topLeft, bottomLeft);
 		GuiComponentAccessor.Instance.ShowGeoExtentInStatusbar(width, height);
 	}
 
@@ -948,11 +948,11 @@ internal class InfoBrowserControl : UserControl
 	{
 		if (rectangle.AbsWidth == rectangle.AbsHeight)
 		{
-			Point layout = new Point(rectangle.Left, rectangle.Top);
-			Point layout2 = new Point(rectangle.Right, rectangle.Top);
-			layout = _CurrentLayoutControl.ActiveMap.LayoutToGeo(layout);
-			layout2 = _CurrentLayoutControl.ActiveMap.LayoutToGeo(layout2);
-			float radius = GeometryTools.GeoDistance(layout, layout2) / 2f;
+			Point topLeft = new Point(rectangle.Left, rectangle.Top);
+			Point topRight = new Point(rectangle.Right, rectangle.Top);
+			topLeft = _CurrentLayoutControl.ActiveMap.LayoutToGeo(topLeft);
+			topRight = _CurrentLayoutControl.ActiveMap.LayoutToGeo(topRight);
+			float radius = GeometryTools.GeoDistance(topLeft, topRight) / 2f;
 			GuiComponentAccessor.Instance.ShowGeoRadiusInStatusbar(radius);
 		}
 	}
@@ -1033,10 +1033,10 @@ internal class InfoBrowserControl : UserControl
 	{
 		if (((KeyedSubObjectBase)tb).Key == "InfosByClick" || ((KeyedSubObjectBase)tb).Key == "InfosByCircle" || ((KeyedSubObjectBase)tb).Key == "InfosByPolygon" || ((KeyedSubObjectBase)tb).Key == "InfosInsideRegion" || ((KeyedSubObjectBase)tb).Key == "InfosInsideRadius" || ((KeyedSubObjectBase)tb).Key == "InfosInsideBuffer" || ((KeyedSubObjectBase)tb).Key == "InfosInsideDriveDistance" || ((KeyedSubObjectBase)tb).Key == "InfosInsideDriveTime")
 		{
-			ToolBase val = ((ToolsCollectionBase)((UltraToolbarBase)((ToolbarsManagerBase)ultraToolbarsManager1).Toolbars[0]).Tools)["Infos"];
-			((ToolPropsBase)val.InstanceProps).AppearancesSmall.Appearance.Image = ((ToolPropsBase)((ToolBase)tb).SharedProps).AppearancesSmall.Appearance.Image;
-			((ToolPropsBase)val.InstanceProps).Caption = ((ToolPropsBase)((ToolBase)tb).SharedProps).Caption;
-			((SubObjectBase)val).Tag = ((KeyedSubObjectBase)tb).Key;
+			ToolBase infosTool = ((ToolsCollectionBase)((UltraToolbarBase)((ToolbarsManagerBase)ultraToolbarsManager1).Toolbars[0]).Tools)["Infos"];
+			((ToolPropsBase)infosTool.InstanceProps).AppearancesSmall.Appearance.Image = ((ToolPropsBase)((ToolBase)tb).SharedProps).AppearancesSmall.Appearance.Image;
+			((ToolPropsBase)infosTool.InstanceProps).Caption = ((ToolPropsBase)((ToolBase)tb).SharedProps).Caption;
+			((SubObjectBase)infosTool).Tag = ((KeyedSubObjectBase)tb).Key;
 			return ((KeyedSubObjectBase)tb).Key;
 		}
 		if (((KeyedSubObjectBase)tb).Key == "Infos")
@@ -1181,8 +1181,8 @@ internal class InfoBrowserControl : UserControl
 		{
 			if (r is Layout && _navigationControl.Map != null)
 			{
-				Layout val = (Layout)r;
-				foreach (Map allMap in val.AllMaps)
+				Layout layout = (Layout)r;
+				foreach (Map allMap in layout.AllMaps)
 				{
 					if (((LayoutElement)allMap).Key == ((LayoutElement)_navigationControl.Map).Key)
 					{
@@ -1308,8 +1308,8 @@ internal class InfoBrowserControl : UserControl
 			}
 			// The cursor shows the info cursor only inside the active map's rectangle and the
 			// default cursor elsewhere.
-			Point val = _CurrentLayoutControl.DisplayContext.ToLayout(((System.Windows.Forms.MouseEventArgs)e).Location);
-			bool insideActiveMap = ((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle.IsPointInsideL(val);
+			Point layoutPoint = _CurrentLayoutControl.DisplayContext.ToLayout(((System.Windows.Forms.MouseEventArgs)e).Location);
+			bool insideActiveMap = ((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle.IsPointInsideL(layoutPoint);
 			switch (_ClickType)
 			{
 			case InfoBrowserClickType.InfosByClick:
@@ -1388,10 +1388,10 @@ internal class InfoBrowserControl : UserControl
 			{
 				return;
 			}
-			Point val = _CurrentLayoutControl.DisplayContext.ToLayout(((System.Windows.Forms.MouseEventArgs)e).Location);
+			Point layoutPoint = _CurrentLayoutControl.DisplayContext.ToLayout(((System.Windows.Forms.MouseEventArgs)e).Location);
 			// A click outside the active map leaves info mode for Select and clears the active
 			// map, so another map can be activated.
-			if (!((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle.IsPointInsideL(val))
+			if (!((LayoutElement)_CurrentLayoutControl.ActiveMap).Rectangle.IsPointInsideL(layoutPoint))
 			{
 				_CurrentLayoutControl.ClickType = LayoutClickType.Select;
 				_CurrentLayoutControl.ActiveMap = null;
@@ -1409,7 +1409,7 @@ internal class InfoBrowserControl : UserControl
 					_navigationControl.ResetCheckedList();
 					_layerSelectionsContainerControl.UpdateAll();
 				}
-				if (GetInfo(val))
+				if (GetInfo(layoutPoint))
 				{
 					SetInfoBrowserVisible();
 				}
@@ -1421,7 +1421,7 @@ internal class InfoBrowserControl : UserControl
 					_navigationControl.ResetCheckedList();
 					_layerSelectionsContainerControl.UpdateAll();
 				}
-				if (GetInfoByCircle(val))
+				if (GetInfoByCircle(layoutPoint))
 				{
 					SetInfoBrowserVisible();
 				}
@@ -1435,7 +1435,7 @@ internal class InfoBrowserControl : UserControl
 				}
 				// Unlike the other modes, a cancelled polygon does not set Cancel, so the layout
 				// still sees the press.
-				if (GetInfoByPolygon(val))
+				if (GetInfoByPolygon(layoutPoint))
 				{
 					SetInfoBrowserVisible();
 					Cancel = true;
@@ -1449,7 +1449,7 @@ internal class InfoBrowserControl : UserControl
 				}
 				// These query methods return nothing, so the browser is made visible even when
 				// nothing was found.
-				GetInfoInsideRegion(val);
+				GetInfoInsideRegion(layoutPoint);
 				SetInfoBrowserVisible();
 				Cancel = true;
 				break;
@@ -1459,7 +1459,7 @@ internal class InfoBrowserControl : UserControl
 					_navigationControl.ResetCheckedList();
 					_layerSelectionsContainerControl.UpdateAll();
 				}
-				GetInfoInsideRadius(val);
+				GetInfoInsideRadius(layoutPoint);
 				SetInfoBrowserVisible();
 				Cancel = true;
 				break;
@@ -1469,7 +1469,7 @@ internal class InfoBrowserControl : UserControl
 					_navigationControl.ResetCheckedList();
 					_layerSelectionsContainerControl.UpdateAll();
 				}
-				GetInfoInsideBuffer(val);
+				GetInfoInsideBuffer(layoutPoint);
 				SetInfoBrowserVisible();
 				Cancel = true;
 				break;
@@ -1479,7 +1479,7 @@ internal class InfoBrowserControl : UserControl
 					_navigationControl.ResetCheckedList();
 					_layerSelectionsContainerControl.UpdateAll();
 				}
-				GetInfosWithinDriveDistance(val);
+				GetInfosWithinDriveDistance(layoutPoint);
 				SetInfoBrowserVisible();
 				Cancel = true;
 				break;
@@ -1489,7 +1489,7 @@ internal class InfoBrowserControl : UserControl
 					_navigationControl.ResetCheckedList();
 					_layerSelectionsContainerControl.UpdateAll();
 				}
-				GetInfosWithinDriveTime(val);
+				GetInfosWithinDriveTime(layoutPoint);
 				SetInfoBrowserVisible();
 				Cancel = true;
 				break;
