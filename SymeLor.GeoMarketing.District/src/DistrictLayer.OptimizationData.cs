@@ -134,23 +134,23 @@ namespace SymeLor.GeoMarketing.District {
 
 			public IList<string> ExistingOwnerNames {
 				get {
-					List<string> list = new List<string>();
+					List<string> names = new List<string>();
 					for (int i = 0; i < this.NewOwnersStartAt; i++) {
-						list.Add(this.OwnerNames[i]);
+						names.Add(this.OwnerNames[i]);
 					}
-					return list;
+					return names;
 				}
 			}
 
 			public IList<string> ExistingKeptOwnerNames {
 				get {
-					List<string> list = new List<string>();
+					List<string> names = new List<string>();
 					for (int i = 0; i < this.NewOwnersStartAt; i++) {
 						if (this.OwnerOrAnyMemberLocked[i]) {
-							list.Add(this.OwnerNames[i]);
+							names.Add(this.OwnerNames[i]);
 						}
 					}
-					return list;
+					return names;
 				}
 			}
 

@@ -534,7 +534,7 @@ namespace SymeLor.GeoMarketing.District
                     {
                         if (stopOnReachingTolerance)
                         {
-                            bool flag = true;
+                            bool allOwnersWithinTolerance = true;
                             for (int owner = 0; owner < optimizationData.OwnerKeys.Length; owner++)
                             {
                                 if (!optimizationData.OwnerLocked[owner])
@@ -546,7 +546,7 @@ namespace SymeLor.GeoMarketing.District
                                         double factor2 = (optimizationData.OwnerValue[owner] - (double)optimizationData.OwnerTarget[owner]) / ((double)optimizationData.OwnerUpperTarget[owner] - (double)optimizationData.OwnerTarget[owner]);
                                         if (factor2 > 1 && optimizationData.MemberLists[owner].Count > 1)
                                         {
-                                            flag = false;
+                                            allOwnersWithinTolerance = false;
                                             break;
                                         }
                                     }
@@ -557,13 +557,13 @@ namespace SymeLor.GeoMarketing.District
                                         double factor2 = (optimizationData.OwnerValue[owner] - (double)optimizationData.OwnerTarget[owner]) / ((double)optimizationData.OwnerLowerTarget[owner] - (double)optimizationData.OwnerTarget[owner]);
                                         if (factor2 > 1)
                                         {
-                                            flag = false;
+                                            allOwnersWithinTolerance = false;
                                             break;
                                         }
                                     }
                                 }
                             }
-                            if (flag)
+                            if (allOwnersWithinTolerance)
                             {
                                 // Optimierung beendet
                                 return;
@@ -574,7 +574,7 @@ namespace SymeLor.GeoMarketing.District
                             if (minimizeOwnerCount)
                             {
                                 // Quetsch-Kriterium
-                                bool flag = false;
+                                bool someGroupUnfinished = false;
                                 // The run ends only when every group has reached its target owner
                                 // count and has no owner outside tolerance. It must also be the
                                 // first-pass strategy, so the other strategy gets one last pass
@@ -584,11 +584,11 @@ namespace SymeLor.GeoMarketing.District
                                     if (ownerOwnerCount[t]
                                         < ownerOwnerSize[t] || optimizationData.CurrentOwnersOutsideTolerance(t) > 0)
                                     {
-                                        flag = true;
+                                        someGroupUnfinished = true;
                                         break;
                                     }
                                 }
-                                if (!flag)
+                                if (!someGroupUnfinished)
                                 {
                                     if (firstLoopPass)
                                     {
@@ -601,17 +601,17 @@ namespace SymeLor.GeoMarketing.District
                             else if (maximizeOwnerCount)
                             {
                                 // Quetsch-Kriterium
-                                bool flag = false;
+                                bool someGroupUnfinished = false;
                                 foreach (var t in ownerOwnerCount.Keys)
                                 {
                                     if (ownerOwnerCount[t]
                                         > ownerOwnerSize[t] || optimizationData.CurrentOwnersOutsideTolerance(t) > 0)
                                     {
-                                        flag = true;
+                                        someGroupUnfinished = true;
                                         break;
                                     }
                                 }
-                                if (!flag)
+                                if (!someGroupUnfinished)
                                 {
                                     if (firstLoopPass)
                                     {

@@ -714,23 +714,23 @@ namespace SymeLor.GeoMarketing.District
         private PairOf<int> GetRandomPair(Dictionary<int, bool> memberList)
         {
             PairOf<int> res = new PairOf<int>(0, 0);
-            int index1 = -1;
-            int index2 = -1;
+            int firstPosition = -1;
+            int secondPosition = -1;
 
             // Needs at least two members, otherwise this loop never ends.
-            while (index1 == index2) //assure different numbers
+            while (firstPosition == secondPosition) //assure different numbers
             {
                 // Two distinct positions are drawn uniformly and then mapped to keys by
                 // enumeration order.
-                index1 = random.Next(memberList.Count);
-                index2 = random.Next(memberList.Count);
+                firstPosition = random.Next(memberList.Count);
+                secondPosition = random.Next(memberList.Count);
             }
             int counter = 0;
             foreach (int el in memberList.Keys)
             {
-                if (counter == index1)
+                if (counter == firstPosition)
                     res[0] = el;
-                else if (counter == index2)
+                else if (counter == secondPosition)
                     res[1] = el;
                 counter++;
             }

@@ -261,11 +261,11 @@ namespace SymeLor.GeoMarketing.District
             {
                 // A missing per-user object yields fresh defaults, which are not stored until the
                 // setter is called.
-                object obj = MultiUserManager.GetUserObject( -1, "DistrictPreferences" );
-                if (obj == null)
+                object storedPreferences = MultiUserManager.GetUserObject( -1, "DistrictPreferences" );
+                if (storedPreferences == null)
                     return DistrictPreferences.CreateDefault();
                 else
-                    return (DistrictPreferences)obj;
+                    return (DistrictPreferences)storedPreferences;
             }
             set
             {

@@ -365,12 +365,12 @@ namespace SymeLor.GeoMarketing.District
 					}
 					continue;
 				}
-				double num = Evaluate(values, _suggestionList[i].FromOwner, _suggestionList[i].ToOwner);
+				double valueFactor = Evaluate(values, _suggestionList[i].FromOwner, _suggestionList[i].ToOwner);
 				// Only improving moves stay listed; exactly 100 is kept only when neutral
 				// suggestions are enabled in the preferences.
-				if (num < 100 || (num == 100 && Facade.Instance.Preferences.ShowNeutralSuggestions))
+				if (valueFactor < 100 || (valueFactor == 100 && Facade.Instance.Preferences.ShowNeutralSuggestions))
 				{
-					_suggestionList[i].UpdateValueFactor(num);
+					_suggestionList[i].UpdateValueFactor(valueFactor);
 				}
 				else
 				{
@@ -488,10 +488,10 @@ namespace SymeLor.GeoMarketing.District
 							_layer.LoadValues(values, unsortedMemberIndex);
 							loaded = true;
 						}
-						double num = Evaluate(values, from, to);
-						if (num < 100 || (num == 100 && Facade.Instance.Preferences.ShowNeutralSuggestions))
+						double valueFactor = Evaluate(values, from, to);
+						if (valueFactor < 100 || (valueFactor == 100 && Facade.Instance.Preferences.ShowNeutralSuggestions))
 						{
-							s.UpdateValueFactor(num);
+							s.UpdateValueFactor(valueFactor);
 							_suggestionList.Insert(posi, s);
 							bbox.Merge(baseLayer.GetGeoObjectBox_Unsorted_Impl(unsortedMemberIndex));
 							if (fireEvents && SuggestionAdded != null)
