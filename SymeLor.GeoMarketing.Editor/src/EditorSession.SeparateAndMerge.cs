@@ -689,10 +689,10 @@ namespace SymeLor.GeoMarketing.Editor
                                 throw new TransactionCancelledException();
                             }
                             ++epp.Progress.Value;
-                            var obj = (SegmentedGeoObject)layer.GetGeoObject_Unsorted_Impl(i);
+                            var sourceObject = (SegmentedGeoObject)layer.GetGeoObject_Unsorted_Impl(i);
                             // The segmented parts are combined by XOR, so an area covered by an
                             // even number of selected objects drops out of the result.
-                            aggHelper.XorWithObject(obj.GetSegmentedCoords(), false);
+                            aggHelper.XorWithObject(sourceObject.GetSegmentedCoords(), false);
                         }
                         // The source objects are deleted only after all geometry has been read and
                         // combined, and before the result is inserted.
@@ -712,8 +712,8 @@ namespace SymeLor.GeoMarketing.Editor
                                 throw new TransactionCancelledException();
                             }
                             ++epp.Progress.Value;
-                            IGeoObject obj = layer.GetGeoObject_Unsorted_Impl(i);
-                            Point[][] side = obj.GetCoords();
+                            IGeoObject sourceObject = layer.GetGeoObject_Unsorted_Impl(i);
+                            Point[][] side = sourceObject.GetCoords();
                             // Hole flags let the clipper tell which rings subtract from the union.
                             bool[] holes = UnboundGeoObject.CalcHoles(side);
                             clipper.Union(side, holes);

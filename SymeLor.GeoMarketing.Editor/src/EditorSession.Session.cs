@@ -67,14 +67,14 @@ namespace SymeLor.GeoMarketing.Editor
         internal string CreateErrorDescription(PairOf<int>[] involvedObjects)
         {
             StringBuilder sb = new StringBuilder();
-            foreach (PairOf<int> obj in involvedObjects)
+            foreach (PairOf<int> involvedObject in involvedObjects)
             {
-                Layer l = _virtualLayout.Project.GetLayer(Tools.CreateResourceKey(ProjectResourceType.Layer, obj[0])) as Layer;
+                Layer l = _virtualLayout.Project.GetLayer(Tools.CreateResourceKey(ProjectResourceType.Layer, involvedObject[0])) as Layer;
                 if (l == null)
                     continue;
                 if (sb.Length > 0)
                     sb.Append(", ");
-                sb.Append(l.Name).Append(": ").Append(l.IDColumn[obj[1]]);
+                sb.Append(l.Name).Append(": ").Append(l.IDColumn[involvedObject[1]]);
             }
             return sb.ToString();
         }

@@ -196,12 +196,12 @@ namespace SymeLor.GeoMarketing.Editor
 
                 // Removing the hole part shifts every later part down by one index. Other errors
                 // of this object that store part indices can then point at different parts.
-                List<Point[]> list = new List<Point[]>(go.GetCoords());
-                list.RemoveAt(_partIndex);
+                List<Point[]> parts = new List<Point[]>(go.GetCoords());
+                parts.RemoveAt(_partIndex);
 
                 // The centroid is carried over unchanged, because removing a hole does not alter
                 // the outer shape.
-                UnboundGeoObject ugo = new UnboundGeoObject(list.ToArray(), go.Centroid);
+                UnboundGeoObject ugo = new UnboundGeoObject(parts.ToArray(), go.Centroid);
 
                 // SetGeoObject takes a sorted index, while the error stores unsorted ones, so the
                 // index is converted here.
@@ -440,13 +440,13 @@ namespace SymeLor.GeoMarketing.Editor
                     return;
                 }
 
-                List<Point[]> list = new List<Point[]>(go.GetCoords());
+                List<Point[]> parts = new List<Point[]>(go.GetCoords());
                 // The enclave ring is inserted right after its containing part, so it follows that
                 // ring as a hole. Parts after it shift up by one index.
-                list.Insert(_containingPartIndex + 1, points);
+                parts.Insert(_containingPartIndex + 1, points);
 
                 // The containing object keeps its own centroid.
-                UnboundGeoObject ugo = new UnboundGeoObject(list.ToArray(), go.Centroid);
+                UnboundGeoObject ugo = new UnboundGeoObject(parts.ToArray(), go.Centroid);
 
                 // Only the containing object is replaced here. The enclave object is left as it
                 // is.
