@@ -192,17 +192,17 @@ namespace SymeLor.GeoMarketing.EditorApi
 				this.fpSpread1_Sheet1.Cells[i, 0].Value = _Layer.Columns[i].Name; 
 				if (_Layer.Columns[i].Type == LayerColumnType.Double)
 				{ 
-					NumberCellType num = new NumberCellType();
-					num.DecimalPlaces = _Layer.Columns[i].DecimalPlaces;
-					this.fpSpread1_Sheet1.Cells[i, 1].CellType = num; 
+					NumberCellType numberCellType = new NumberCellType();
+					numberCellType.DecimalPlaces = _Layer.Columns[i].DecimalPlaces;
+					this.fpSpread1_Sheet1.Cells[i, 1].CellType = numberCellType; 
 					// Numeric columns start with the sum over the selected objects.
 					fpSpread1_Sheet1.Cells[i, 1].Value = _Layer.Columns[i].CalcStatForSelectedObjects(ColumnImportAction.AddUp); 
 				}
 				else if (_Layer.Columns[i].Type== LayerColumnType.Integer)
 				{
-					NumberCellType num = new NumberCellType();
-					num.DecimalPlaces = 0;
-					this.fpSpread1_Sheet1.Cells[i, 1].CellType = num;
+					NumberCellType numberCellType = new NumberCellType();
+					numberCellType.DecimalPlaces = 0;
+					this.fpSpread1_Sheet1.Cells[i, 1].CellType = numberCellType;
 					this.fpSpread1_Sheet1.Cells[i, 1].Value = _Layer.Columns[i].CalcStatForSelectedObjects(ColumnImportAction.AddUp);
 				}
 				else

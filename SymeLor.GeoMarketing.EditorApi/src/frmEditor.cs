@@ -1553,8 +1553,8 @@ namespace SymeLor.GeoMarketing.EditorApi
                                                                     int length = max - min + 1;
                                                                     Point[] newSection = new Point[length];
 
-                                                                    for (int index2 = 0; index2 < length; index2++)
-                                                                        newSection[index2] = part[min + index2];
+                                                                    for (int vertexIndex = 0; vertexIndex < length; vertexIndex++)
+                                                                        newSection[vertexIndex] = part[min + vertexIndex];
 
                                                                     // This overload records the layer number next to
                                                                     // each section, so the chosen section can be
@@ -1625,12 +1625,12 @@ namespace SymeLor.GeoMarketing.EditorApi
                                                                     oldIndex2 = numberOfOuterSection;
 
                                                                     Point[] oldSelectedVertices = EditorManager.Instance.EditorSession.GetSnapVertices();
-                                                                    for (int index2 = 0; index2 < oldSelectedVertices.Length; index2++)
-                                                                        refreshBoundingBox2.Extend(oldSelectedVertices[index2]);
+                                                                    for (int vertexIndex = 0; vertexIndex < oldSelectedVertices.Length; vertexIndex++)
+                                                                        refreshBoundingBox2.Extend(oldSelectedVertices[vertexIndex]);
 
                                                                     EditorManager.Instance.EditorSession.SelectSnapVertices(allPossibleOuterSections[numberOfOuterSection], "LY" + sectionLayerKeys[numberOfOuterSection].ToString());
-                                                                    for (int index2 = 0; index2 < allPossibleOuterSections[numberOfOuterSection].Length; index2++)
-                                                                        refreshBoundingBox2.Extend(allPossibleOuterSections[numberOfOuterSection][index2]);
+                                                                    for (int vertexIndex = 0; vertexIndex < allPossibleOuterSections[numberOfOuterSection].Length; vertexIndex++)
+                                                                        refreshBoundingBox2.Extend(allPossibleOuterSections[numberOfOuterSection][vertexIndex]);
                                                                     this.layoutControl1.ActiveMap.InternalMap.RedrawFromEditor(refreshBoundingBox2);
                                                                 }
 
