@@ -188,9 +188,9 @@ namespace SymeLor.GeoMarketing.DistrictApi
             fpSpread1_Sheet1.Rows[row].Font = f2;
             fpSpread1_Sheet1.Rows[row].BackColor = Color.White;
 
-            List<SuggestionKey> list = new List<SuggestionKey>();
-            list.AddRange(_Sums.Keys);
-            list.Sort();
+            List<SuggestionKey> sortedKeys = new List<SuggestionKey>();
+            sortedKeys.AddRange(_Sums.Keys);
+            sortedKeys.Sort();
 
             int descriptionColumnIndex = _BaseLayer.OwnerLayer.Columns[_OwnerLayerDescriptionColumnKey].Index;
             for (int j = 0; j < _OwnerIndices.Count; j++)
@@ -223,18 +223,18 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 {
                     string key = _ColumnKeys[l];
                     double changeInOwner = 0.0;
-                    for (int k = 0; k < list.Count; k++)
+                    for (int k = 0; k < sortedKeys.Count; k++)
                     {
                         // Outgoing sums subtract and incoming sums add, e.g. A->B 10 and C->A 4
                         // give -6 for A. Because of the else, a key whose FromOwner and ToOwner
                         // are the same owner counts only as outgoing.
-                        if (list[k].FromOwner == ownerKey && list[k].ColumnKey == key)
+                        if (sortedKeys[k].FromOwner == ownerKey && sortedKeys[k].ColumnKey == key)
                         {
-                            changeInOwner -= _Sums[list[k]];
+                            changeInOwner -= _Sums[sortedKeys[k]];
                         }
-                        else if (list[k].ToOwner == ownerKey && list[k].ColumnKey == key)
+                        else if (sortedKeys[k].ToOwner == ownerKey && sortedKeys[k].ColumnKey == key)
                         {
-                            changeInOwner += _Sums[list[k]];
+                            changeInOwner += _Sums[sortedKeys[k]];
                         }
                     }
 

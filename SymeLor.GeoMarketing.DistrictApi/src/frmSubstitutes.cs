@@ -43,15 +43,15 @@ namespace SymeLor.GeoMarketing.DistrictApi
         {
             get
             {
-                List<string> list = new List<string>();
+                List<string> columnKeys = new List<string>();
                 for (int i = 0; i < fpSpread1_Sheet1.RowCount; i++)
                 {
                     if ((bool)fpSpread1_Sheet1.Cells[i, 0].Value == true)
                     {
-                        list.Add(((ColumnWrapper)fpSpread1_Sheet1.Cells[i, 1].Value).ColumnKey);
+                        columnKeys.Add(((ColumnWrapper)fpSpread1_Sheet1.Cells[i, 1].Value).ColumnKey);
                     }
                 }
-                return list.ToArray();
+                return columnKeys.ToArray();
             }
         }
 
