@@ -210,7 +210,7 @@ namespace SymeLor.GeoMarketing.Projections
       // latitude.
       if (bbox.Contains(new Point(this._cutMeridian, bbox.LatCenter)))
       {
-        float num;
+        float halfWidth;
         // Raising int.MinValue by one keeps Math.Abs from overflowing on it.
         if (bbox.North == int.MinValue)
           bbox.North = int.MinValue + 1;
@@ -218,14 +218,14 @@ namespace SymeLor.GeoMarketing.Projections
           bbox.South = int.MinValue + 1;
         if (bbox.Contains(new Point(this._cutMeridian, 0)))
         {
-          num = this._width;
+          halfWidth = this._width;
         }
         else
         {
-          num = System.Math.Abs(bbox.North) <= System.Math.Abs(bbox.South) ? System.Math.Abs(this.Project(new Point(this._cutMeridian, bbox.North)).X) : System.Math.Abs(this.Project(new Point(this._cutMeridian, bbox.South)).X);
+          halfWidth = System.Math.Abs(bbox.North) <= System.Math.Abs(bbox.South) ? System.Math.Abs(this.Project(new Point(this._cutMeridian, bbox.North)).X) : System.Math.Abs(this.Project(new Point(this._cutMeridian, bbox.South)).X);
         }
-        rect.Left = -num;
-        rect.Right = num;
+        rect.Left = -halfWidth;
+        rect.Right = halfWidth;
       }
       return rect;
     }
