@@ -419,15 +419,15 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// <returns>Hash code.</returns>
 		public unsafe override int GetHashCode()
 		{
-			byte[] array = ProjectionCode;
+			byte[] code = ProjectionCode;
 			int r = 0;
 			// XORs whole 4-byte words only, so up to three trailing bytes are ignored; codes
 			// differing only there share a hash, which Equals still tells apart. Word order does
 			// not matter either, since XOR is commutative.
-			fixed (byte* arrayP8 = array)
+			fixed (byte* arrayP8 = code)
 			{
 				int* arrayP32 = (int*)arrayP8;
-				for (int i = 0; i < array.Length / 4; ++i)
+				for (int i = 0; i < code.Length / 4; ++i)
 					r = r ^ arrayP32[i];
 			}
 			return r;
