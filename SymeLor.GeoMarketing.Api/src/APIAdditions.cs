@@ -271,16 +271,16 @@ namespace SymeLor.GeoMarketing.Api
             {
                 if (x.Fonts.Length != y.Fonts.Length)
                     return false;
-                // Casting to object selects the Equals(object) overload of RgFont.
+                // RgFont.Equals compares the fonts by their internal font descriptions.
                 for (int i = 0; i < x.Fonts.Length; ++i)
                     if (!((x.Fonts[i] == null && y.Fonts[i] == null) || 
-                        (x.Fonts[i] != null && y.Fonts[i] != null && x.Fonts[i].Equals((object)y.Fonts[i]))))
+                        (x.Fonts[i] != null && y.Fonts[i] != null && x.Fonts[i].Equals(y.Fonts[i]))))
                         return false;
             }
 
             if (x.Pen == null && y.Pen != null || x.Pen != null && y.Pen == null)
                 return false;
-            if (x.Pen != null && y.Pen != null && !x.Pen.Equals((object)y.Pen))
+            if (x.Pen != null && y.Pen != null && !x.Pen.Equals(y.Pen))
                 return false;
             if (x.Pen_Valid != y.Pen_Valid || x.Visibility_Valid != y.Visibility_Valid || x.LabelAlignmentType_Valid != y.LabelAlignmentType_Valid
                 || x.LabelAlignment_Valid != y.LabelAlignment_Valid || x.ColumnAlignment_Valid != y.ColumnAlignment_Valid || x.Angle_Valid != y.Angle_Valid)

@@ -1878,10 +1878,10 @@ namespace SymeLor.GeoMarketing.Api
 				object key = matched ? locationLayer.GetValue(i, locationColumn.Index) : null;
 				if (key != null && key != DBNull.Value)
 				{
-					List<Point> list;
-					if (!locations.TryGetValue(key.ToString(), out list))
-						locations[key.ToString()] = list = new List<Point>();
-					list.Add(p);
+					List<Point> locationPoints;
+					if (!locations.TryGetValue(key.ToString(), out locationPoints))
+						locations[key.ToString()] = locationPoints = new List<Point>();
+					locationPoints.Add(p);
 				}
 			}
 

@@ -154,12 +154,12 @@ namespace SymeLor.GeoMarketing.Api
         /// <returns>keys of map layers that mutually reference each other</returns>
         public int[] GetExternalReferencingKeys(string[] mapLayerKeys)
         {
-            List<int> list = new List<int>();
+            List<int> backendKeys = new List<int>();
             foreach (string key in mapLayerKeys)
             {
-                list.Add(ApiTools.ToBackendMapLayerKey(key));
+                backendKeys.Add(ApiTools.ToBackendMapLayerKey(key));
             }
-            return BackendMap.GetExternalReferencingKeys(list.ToArray());
+            return BackendMap.GetExternalReferencingKeys(backendKeys.ToArray());
         }
 
         

@@ -38,12 +38,12 @@ namespace SymeLor.GeoMarketing.Api
 		    {
 			    // Each call builds a new list of new wrappers. Adding to it does not change the
 			    // folder, and repeated calls give different wrapper instances.
-			    ArrayList list = new ArrayList(_Origin.Templates.Count);
+			    ArrayList templates = new ArrayList(_Origin.Templates.Count);
 			    foreach (ITemplateFile templateFile in _Origin.Templates)
 			    {
-				    list.Add(new TemplateFile(templateFile));
+				    templates.Add(new TemplateFile(templateFile));
 			    }
-			    return list;
+			    return templates;
 		    }
 	    }
 
@@ -54,13 +54,13 @@ namespace SymeLor.GeoMarketing.Api
 	    {
 		    get
 		    {
-			    ArrayList list = new ArrayList(_Origin.Folders.Count);
+			    ArrayList subfolders = new ArrayList(_Origin.Folders.Count);
 			    // Only the direct subfolders are returned. Use GetTemplatesRecursive to go deeper.
 			    foreach (ITemplateFolder folder in _Origin.Folders)
 			    {
-				    list.Add(new TemplateFolder(folder));
+				    subfolders.Add(new TemplateFolder(folder));
 			    }
-			    return list;
+			    return subfolders;
 		    }
 	    }
 	

@@ -970,9 +970,9 @@ namespace SymeLor.GeoMarketing.Api.Import
                     Geocoders = new IAddressLocator[backMatch.Geocoders.Length];
                     for (int index = 0; index < Geocoders.Length; index++)
                     {
-                        for (int index2 = 0; index2 < geocoders.Length; index2++)
-                            if (geocoders[index2].InternalGeocoder == backMatch.Geocoders[index])
-                                Geocoders[index] = geocoders[index2];
+                        for (int locatorIndex = 0; locatorIndex < geocoders.Length; locatorIndex++)
+                            if (geocoders[locatorIndex].InternalGeocoder == backMatch.Geocoders[index])
+                                Geocoders[index] = geocoders[locatorIndex];
                     }
                 }
                 if (backMatch.IPGeocoders == null)
@@ -985,9 +985,9 @@ namespace SymeLor.GeoMarketing.Api.Import
                     IPGeocoders = new IIPLocator[backMatch.IPGeocoders.Length];
                     for (int index = 0; index < IPGeocoders.Length; index++)
                     {
-                        for (int index2 = 0; index2 < ipgeocoders.Length; index2++)
-                            if (ipgeocoders[index2].InternalIPGeocoder == backMatch.IPGeocoders[index])
-                                IPGeocoders[index] = ipgeocoders[index2];
+                        for (int locatorIndex = 0; locatorIndex < ipgeocoders.Length; locatorIndex++)
+                            if (ipgeocoders[locatorIndex].InternalIPGeocoder == backMatch.IPGeocoders[index])
+                                IPGeocoders[index] = ipgeocoders[locatorIndex];
                     }
                 }
                 if (backMatch.MatchColumns == null)
