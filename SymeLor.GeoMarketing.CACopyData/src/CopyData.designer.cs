@@ -691,7 +691,7 @@ namespace SymeLor.GeoMarketing.CACopyData
                         Context.LogMessage("      Copying file " + fi.FullName + " to " + pluginPath + fi.Name + "...");
                         fi.CopyTo(pluginTargetPath + fi.Name, false);
 
-                        // allow read & write access for all 
+                        // allow read & execute access for all 
                         System.IO.FileInfo newFi = new System.IO.FileInfo(pluginTargetPath + fi.Name);
                         newFi.Attributes = newFi.Attributes & ~FileAttributes.ReadOnly;
                         if (Environment.OSVersion.Platform == PlatformID.Win32NT) // file access rules exist on Windows only
@@ -699,7 +699,7 @@ namespace SymeLor.GeoMarketing.CACopyData
                         System.Security.AccessControl.FileSecurity fSecurity = newFi.GetAccessControl();
                         SecurityIdentifier allUsers = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
                         NTAccount allAccount = (NTAccount)allUsers.Translate(typeof(NTAccount));
-                        fSecurity.AddAccessRule(new FileSystemAccessRule(allAccount, FileSystemRights.FullControl, AccessControlType.Allow));
+                        fSecurity.AddAccessRule(new FileSystemAccessRule(allAccount, FileSystemRights.ReadAndExecute, AccessControlType.Allow));
                         newFi.SetAccessControl(fSecurity);
                         }
                         
