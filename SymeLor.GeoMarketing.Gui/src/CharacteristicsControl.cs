@@ -545,11 +545,11 @@ namespace SymeLor.GeoMarketing.Gui {
             // needs this rebuild again.
             for (int i = 0; i < this._Characteristics.Count; i++) {
                 if (_Mode == CharacteristicsControl.BRUSH || _Mode == CharacteristicsControl.SOLIDBRUSH) {
-                    this.setRowBrush(i, _Characteristics[i].Brush);
+                    this.setRowBrush(i, _Characteristics[i].Brush, _Characteristics[i].IsVisible);
                 } else if (_Mode == CharacteristicsControl.SYMBOL) {
-                    this.setRowSymbol(i, _Characteristics[i].Symbol);
+                    this.setRowSymbol(i, _Characteristics[i].Symbol, _Characteristics[i].IsVisible);
                 } else if (_Mode == CharacteristicsControl.PEN) {
-                    this.setRowPen(i, _Characteristics[i].Pen);
+                    this.setRowPen(i, _Characteristics[i].Pen, _Characteristics[i].IsVisible);
                 } else if (_Mode == CharacteristicsControl.SIZE) {
                     this.fpSpread1_Sheet1.Cells[i, 0].Value = _Characteristics[i].Size;
                 }
@@ -564,9 +564,8 @@ namespace SymeLor.GeoMarketing.Gui {
                     strValue = val2.ToString();
 
                 fpSpread1_Sheet1.Cells[i, 1].Value = strValue;
-                // Every row gets the enabled colour here, whatever IsVisible holds. After any
-                // rebuild all rows accept clicks.
-                fpSpread1_Sheet1.Rows[i].BackColor = this.ROW_COLOR_ENABLED;
+                // As in InitContent, hidden categories keep the disabled colour and ignore clicks.
+                fpSpread1_Sheet1.Rows[i].BackColor = _Characteristics[i].IsVisible ? this.ROW_COLOR_ENABLED : this.ROW_COLOR_DISABLED;
             }
             this.fpSpread1.Refresh();
         }
