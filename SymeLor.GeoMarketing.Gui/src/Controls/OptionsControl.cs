@@ -1435,11 +1435,11 @@ namespace SymeLor.GeoMarketing.Gui.Controls
             {
                 // The boxes show and are read back with decimals (ControlsToSettings), so they take
                 // them as typed; an integer check undid each decimal point typed (2.5 came out as 52).
-                float checkN;
+                double checkN;
 
                 try
                 {
-                    checkN = float.Parse(((TextBox)sender).Text);
+                    checkN = double.Parse(((TextBox)sender).Text);
                 }
                 catch
                 {
@@ -1476,7 +1476,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                 }
                 else if (sender == this.tbDriveTime)
                 {
-                    this._InfoDriveTime = checkN;
+                    this._InfoDriveTime = (float)checkN;
                 }
 
             }
