@@ -254,8 +254,8 @@ namespace SymeLor.GeoMarketing.Gui.Controls
             _ColumnsPerPage = lpd.ColumnsPerPage;
 
             // The control owns the layout print document: a previous one is disposed before the
-            // new one replaces it.
-            if (_LayoutPrintDocument != null)
+            // new one replaces it; the same one set again is kept.
+            if (_LayoutPrintDocument != null && _LayoutPrintDocument != lpd)
                 _LayoutPrintDocument.Dispose();
             _LayoutPrintDocument = lpd;
 
