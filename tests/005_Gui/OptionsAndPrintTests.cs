@@ -1,0 +1,98 @@
+using System;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinToolbars;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.Gui
+{
+    /// <summary>
+    /// The categories grid of the presentations (CharacteristicsControl), the info tool distances of
+    /// the options page (J66) and the print popup's layout document (J34), in the started program.
+    /// </summary>
+    [Collection("Started program")]
+    public class OptionsAndPrintTests
+    {
+        private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        private readonly StartedProgram _started;
+
+        public OptionsAndPrintTests(StartedProgram started)
+        {
+            _started = started;
+        }
+
+        private static object Call(object o, string name, params object[] args)
+        {
+            return o.GetType().GetMethod(name, Any, null, Array.ConvertAll(args, a => a.GetType()), null).Invoke(o, args);
+        }
+
+        // A hidden category keeps its disabled colour, and ignores clicks, when new colours rebuild
+        // the grid (every row came back enabled).
+        [Fact]
+        public void CategoriesGrid_NewColours_KeepAHiddenCategoryDisabled()
+        {
+            Control grid = (Control)Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.CharacteristicsControl", true));
+            Call(grid, "InitContent", new object[] { "A", "B" }, new object[] { new RgBrush(), new RgBrush() }, new[] { 3, 4 }, new[] { true, false }, 0);
+            Assert.False((bool)Call(grid, "isRowEnabled", 1));
+
+            Call(grid, "SetColors", (object)new[] { Color.Red, Color.Blue });
+            Assert.True((bool)Call(grid, "isRowEnabled", 0));
+            Assert.False((bool)Call(grid, "isRowEnabled", 1));
+        }
+
+        // J66: a decimal distance whose next key does not parse comes back as typed (2.1 came back
+        // as 2.09999990463257).
+        [Fact]
+        public void ExtrasOptions_ABufferKeyThatDoesNotParse_PutsBackTheDecimalsTyped()
+        {
+            RegioApplication app = _started.App;
+            float buffer = app.Settings.InfoToolBufferWidth;
+            GeoLengthUnit unit = app.Settings.DistanceDisplayUnits;
+            app.Settings.DistanceDisplayUnits = GeoLengthUnit.Kilometer;
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main);
+            ToolBase tool = ribbon.Tools["ExtrasOptions"];
+            try
+            {
+                typeof(UltraToolbarsManager).GetMethod("OnBeforeToolDropdown", Any).Invoke(ribbon, new object[] { tool });
+                TextBox tbBuffer = (TextBox)tool.Control.Controls.Find("tbBuffer", true)[0];
+                tbBuffer.Text = 2.1.ToString();
+                tbBuffer.Text = 2.1.ToString() + "x";
+                Assert.Equal(2.1.ToString(), tbBuffer.Text);
+                typeof(UltraToolbarsManager).GetMethod("OnAfterToolCloseup", Any).Invoke(ribbon, new object[] { tool });
+                Assert.Equal(2100f, app.Settings.InfoToolBufferWidth, 2);
+            }
+            finally
+            {
+                app.Settings.InfoToolBufferWidth = buffer;
+                app.Settings.DistanceDisplayUnits = unit;
+            }
+        }
+
+        // J34: the print popup's layout document, set again when the printers are read again, is
+        // kept whole (it was disposed, then kept and printed).
+        [Fact]
+        public void PrintPopup_ItsLayoutDocumentSetAgain_IsNotDisposed()
+        {
+            _started.NewProject();
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object toolbar = gm.GetType().GetProperty("Toolbar", Any).GetValue(gm);
+            UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
+            PopupControlContainerTool print = (PopupControlContainerTool)manager.Tools["FilePrint"];
+            typeof(UltraToolbarsManager).GetMethod("OnBeforeToolDropdown", Any).Invoke(manager, new object[] { print });
+            LayoutPrintDocument document = (LayoutPrintDocument)print.Control.GetType().GetField("_LayoutPrintDocument", Any).GetValue(print.Control);
+            bool disposed = false;
+            document.Disposed += delegate { disposed = true; };
+
+            // without a printer here the document has no sheets, and the page box after it takes
+            // no page 1; the old document is disposed or kept before that
+            try { Call(print.Control, "SetPrintDocument", document); }
+            catch (TargetInvocationException) { }
+            Assert.False(disposed);
+            Assert.Same(document, print.Control.GetType().GetField("_LayoutPrintDocument", Any).GetValue(print.Control));
+        }
+    }
+}
