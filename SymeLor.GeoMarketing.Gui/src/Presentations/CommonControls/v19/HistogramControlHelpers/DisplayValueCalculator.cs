@@ -193,7 +193,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.v19.HistogramCon
         /// <returns>First raster position</returns>
         private decimal calcFirstRasterPosition(decimal rasterDistance)
         {
-            Decimal calcValue = getValueRoundedToFirstDigit(_lowerBound + rasterDistance);
+            Decimal calcValue = Math.Round((_lowerBound + rasterDistance) / rasterDistance) * rasterDistance;
             // The first raster starts one distance below the rounded value only while that still
             // lies above the lower bound. Example: with lower bound 10 and distance 10, the
             // rounded value is 20; 10 is not above 10, so the first raster is 20.
