@@ -226,9 +226,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private void handle_LegendContentControl_MinSizeChanged(System.Drawing.Size newMinSize)
 		{
             // Both values get the same size, so the panel never shrinks below what the content
-            // needs and scrolls once it is smaller.
+            // needs. A scrolling host scrolls to the minimum size it read when it showed this
+            // panel, so a later change is passed on to it, or the grown content is clipped.
             this.MinimumSize = newMinSize;
             this.AutoScrollMinSize = newMinSize;
+            System.Windows.Forms.ScrollableControl host = this.Parent as System.Windows.Forms.ScrollableControl;
+            if (host != null && host.AutoScroll)
+                host.AutoScrollMinSize = newMinSize;
 		}
 
 		#endregion Event Handlers
