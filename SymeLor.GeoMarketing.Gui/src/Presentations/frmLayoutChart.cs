@@ -279,7 +279,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 				// Only display settings are carried over from the previous description; column
 				// selections are carried over only below, when the layer is unchanged.
-				for (i = 0; i < _ChartPresentationDescription.ChartDescriptions.Length; i++)
+				for (i = 0; i < oldCount; i++)
 				{
 					_ChartPresentationDescription.ChartDescriptions[i].Alignment = old.ChartDescriptions[i].Alignment;
 					_ChartPresentationDescription.ChartDescriptions[i].CompareType = old.ChartDescriptions[i].CompareType;
@@ -307,7 +307,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					_ChartPresentationDescription.ChartDescriptions[0].ObjectNameColumnKey = old.ChartDescriptions[0].ObjectNameColumnKey;
 					_ChartPresentationDescription.ChartDescriptions[0].Symbols = old.ChartDescriptions[0].Symbols;
 				}
-				if(_ChartPresentationDescription.ChartDescriptions.Length > 1 && Layer == cCSecondary.Layer)
+				if(oldCount > 1 && Layer == cCSecondary.Layer)
 				{
 					_ChartPresentationDescription.ChartDescriptions[1].Brushes = old.ChartDescriptions[1].Brushes;
 					_ChartPresentationDescription.ChartDescriptions[1].ColumnKeys = old.ChartDescriptions[1].ColumnKeys;
