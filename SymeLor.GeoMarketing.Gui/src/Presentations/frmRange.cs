@@ -340,8 +340,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 		/// <summary>
 		/// Makes neighbouring classes share a bound before the ranges are read out. In the
-		/// upper-bound modes each upper bound is copied from the next class's lower bound. In the
-		/// lower-bound modes each lower bound is copied from the previous class's upper bound. The
+		/// upper-bound modes each upper bound is copied to the next class's lower bound. In the
+		/// lower-bound modes each lower bound is copied to the previous class's upper bound. The
 		/// outer ends stay as they are.
 		/// </summary>
 		private void checkRanges()
@@ -351,7 +351,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
 				for (int i = 0; i < rangeGridControl1.Ranges.Length - 1; i++)
 				{
-					rangeGridControl1.Ranges[i].HighValue = rangeGridControl1.Ranges[i + 1].LowValue;
+					rangeGridControl1.Ranges[i + 1].LowValue = rangeGridControl1.Ranges[i].HighValue;
 				}
 			}
 			else if (rangeGridControl1.RangeBoundsMode == RangeBoundsMode.LowerBoundsAreIncluded
@@ -359,7 +359,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
 				for (int i = 1; i < rangeGridControl1.Ranges.Length; i++)
 				{
-					rangeGridControl1.Ranges[i].LowValue = rangeGridControl1.Ranges[i - 1].HighValue;
+					rangeGridControl1.Ranges[i - 1].HighValue = rangeGridControl1.Ranges[i].LowValue;
 				}
 			}
 		}
