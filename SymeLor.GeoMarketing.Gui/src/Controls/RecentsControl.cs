@@ -491,10 +491,10 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                 GuiComponentAccessor.Instance.TeamConnectControl.Initialize();
                 return;
             }
-            if (!GuiComponentAccessor.Instance.TeamConnectControl.Initialize())
+            if (!GuiComponentAccessor.Instance.TeamConnectControl.Initialize() && !GuiComponentAccessor.Instance.TeamConnectControl.IsLoggedIn)
             {
-                // When Initialize returns false the handler calls itself again, and this repeats
-                // for as long as Initialize keeps returning false.
+                // When Initialize fails because the login has lapsed, the handler calls itself
+                // once more, which asks for a new login.
                 btnTC_Click(this, EventArgs.Empty);
             }
         }
