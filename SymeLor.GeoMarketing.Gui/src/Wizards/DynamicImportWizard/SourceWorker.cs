@@ -193,12 +193,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                     // Header clicks must select columns, so the columns may not be sortable.
                     dataGridViewColumn.SortMode = DataGridViewColumnSortMode.NotSortable;
                 }
-
-                dataGridView1.ColumnHeadersVisible = true;
-                dataGridView1.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.DisplayedCells;
-                dataGridView1.SelectionMode = DataGridViewSelectionMode.ColumnHeaderSelect;
-                dataGridView1.ResumeLayout();
             }
+
+            dataGridView1.ColumnHeadersVisible = true;
+            dataGridView1.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.DisplayedCells;
+            dataGridView1.SelectionMode = DataGridViewSelectionMode.ColumnHeaderSelect;
+            dataGridView1.ResumeLayout();
 
             // Selections made before the preview loaded, or kept from the last preview, are
             // applied again to the freshly bound columns.
