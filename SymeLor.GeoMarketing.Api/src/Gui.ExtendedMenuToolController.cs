@@ -109,9 +109,8 @@ namespace SymeLor.GeoMarketing.Api
             /// </summary>
             private System.Collections.Generic.Dictionary<string, bool> _DisabledToolKeys = new Dictionary<string, bool>();
             /// <summary>
-            /// Entries are only overwritten, never added, because no member of this class adds a
-            /// key. While the dictionary is empty, SetToolClickHandler stores nothing and
-            /// CallClickHandler returns false.
+            /// Holds the click handler SetToolClickHandler set for each tool key. For a key without
+            /// an entry CallClickHandler returns false.
             /// </summary>
             private System.Collections.Generic.Dictionary<string, ExtendedMenuToolClickHandler> _ClickHandlers = new Dictionary<string, ExtendedMenuToolClickHandler>();
 
@@ -315,12 +314,13 @@ namespace SymeLor.GeoMarketing.Api
             [Obsolete("Use the IntrinsicMenuController in the SymeLor.GeoMarketing.Gui assembly instead")]
             public void SetToolClickHandler(string ToolKey, ExtendedMenuToolClickHandler handler)
             {
-                // Only replaces a handler for a key that already exists. A new key is ignored
-                // silently and no exception is thrown.
+                // Replaces the handler for a key that already exists, else adds the key.
                 if (_ClickHandlers.ContainsKey(ToolKey))
                 {
                     _ClickHandlers[ToolKey] = handler;
                 }
+                else
+                    _ClickHandlers.Add(ToolKey, handler);
             }
 
             ///<summary>
