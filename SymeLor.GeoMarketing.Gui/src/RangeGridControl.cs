@@ -907,6 +907,7 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     fs = new System.IO.FileStream(this.loadRangesDialog.FileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                     System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                    bf.Binder = new Presentations.StarDistControl.LegendSettingsBinder();
                     SymeLor.GeoMarketing.Api.RangeBoundsMode rbm = (SymeLor.GeoMarketing.Api.RangeBoundsMode)bf.Deserialize(fs);
                     SymeLor.GeoMarketing.Api.Range[] ranges = (SymeLor.GeoMarketing.Api.Range[])bf.Deserialize(fs);
                     fireRangesLoaded(rbm, ranges);

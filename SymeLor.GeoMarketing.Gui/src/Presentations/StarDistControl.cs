@@ -1097,9 +1097,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         }
 
         /// <summary>
-        /// Restricts the types read from a legend settings file to plain values, drawing types and API types.
+        /// Restricts the types read from a ranges file (its ranges and legend settings) to plain values, drawing types,
+        /// API types and the shared descriptions these hold.
         /// </summary>
-        private sealed class LegendSettingsBinder : SerializationBinder
+        internal sealed class LegendSettingsBinder : SerializationBinder
         {
             public override Type BindToType(string assemblyName, string typeName)
             {
@@ -1107,11 +1108,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 Type elementType = (type != null && type.IsArray) ? type.GetElementType() : type;
                 if (elementType != null
                     && (elementType.IsPrimitive || elementType.IsEnum || elementType == typeof(string)
-                        || elementType.Assembly == typeof(RgFont).Assembly || elementType.Assembly == typeof(Color).Assembly))
+                        || elementType.Assembly == typeof(RgFont).Assembly || elementType.Assembly == typeof(Color).Assembly
+                        || elementType.Assembly == typeof(SymeLor.GeoMarketing.Shared.FontDescription).Assembly))
                 {
                     return type;
                 }
-                throw new SerializationException("Unexpected type in legend settings: " + typeName);
+                throw new SerializationException("Unexpected type in ranges file: " + typeName);
             }
         }
 
