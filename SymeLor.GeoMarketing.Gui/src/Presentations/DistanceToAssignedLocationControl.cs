@@ -953,6 +953,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     try
                     {
                         BinaryFormatter bif = new BinaryFormatter();
+                        bif.Binder = new StarDistControl.LegendSettingsBinder();
                         _presentationDescription.LegendColumns = (int)bif.Deserialize(fs);
                         _presentationDescription.LegendRangeStrings = (string[])bif.Deserialize(fs);
                         _presentationDescription.LegendRangeStringsFont = (RgFont)bif.Deserialize(fs);
