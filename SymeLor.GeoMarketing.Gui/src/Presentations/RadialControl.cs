@@ -873,6 +873,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 				if (fileStream != null) {
 					try {
 						BinaryFormatter formatter = new BinaryFormatter();
+						formatter.Binder = new StarDistControl.LegendSettingsBinder();
 						_presentationDescription.LegendColumns					= (int) formatter.Deserialize(fileStream);
 						_presentationDescription.LegendRangeStrings			= (string[]) formatter.Deserialize(fileStream);
 						_presentationDescription.LegendRangeStringsFont	= (SymeLor.GeoMarketing.Api.RgFont) formatter.Deserialize(fileStream);
