@@ -933,6 +933,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                         try
                         {
                             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                            formatter.Binder = new StarDistControl.LegendSettingsBinder();
                             _presentationDescription.LegendColumns = (int)formatter.Deserialize(fileStream);
                             _presentationDescription.LegendRangeStrings = (string[])formatter.Deserialize(fileStream);
                             _presentationDescription.LegendRangeStringsFont = (SymeLor.GeoMarketing.Api.RgFont)formatter.Deserialize(fileStream);
