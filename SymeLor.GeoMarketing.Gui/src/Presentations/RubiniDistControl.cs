@@ -869,6 +869,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 						try
 						{
 							System.Runtime.Serialization.Formatters.Binary.BinaryFormatter f = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+							f.Binder = new StarDistControl.LegendSettingsBinder();
 							this._presentationDescription.LegendColumns = (int)f.Deserialize(stream);
 							this._presentationDescription.LegendRangeStrings = (string[])f.Deserialize(stream);
 							this._presentationDescription.LegendRangeStringsFont = (RgFont)f.Deserialize(stream);
