@@ -895,7 +895,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 						}
 					}
 				}
-				this.descriptionChanged(setDefaultLegendText: true);
+				this.descriptionChanged(setDefaultLegendText: this._presentationDescription.UseDefaultLegendText);
 			}
 			catch (Exception exc)
 			{
