@@ -753,6 +753,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					try
                     {
                         System.Runtime.Serialization.Formatters.Binary.BinaryFormatter b = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                        b.Binder = new StarDistControl.LegendSettingsBinder();
                         _presentationDescription.LegendColumns = (int)b.Deserialize(fs);
                         _presentationDescription.LegendRangeStrings = (string[])b.Deserialize(fs);
                         b.Deserialize(fs);
