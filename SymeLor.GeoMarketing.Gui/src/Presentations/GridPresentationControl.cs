@@ -902,6 +902,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
           try
           {
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            bf.Binder = new StarDistControl.LegendSettingsBinder();
             _presentationDescription.LegendColumns = (int)bf.Deserialize(fs);
             _presentationDescription.LegendRangeStrings = (string[])bf.Deserialize(fs);
             _presentationDescription.LegendRangeStringsFont = (RgFont)bf.Deserialize(fs);

@@ -884,6 +884,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
           using (strmRanges) {
             try {
               BinaryFormatter formatter = new BinaryFormatter();
+              formatter.Binder = new StarDistControl.LegendSettingsBinder();
 
               _presentationDescription.LegendColumns = (int)formatter.Deserialize(strmRanges);
               _presentationDescription.LegendRangeStrings = (string[])formatter.Deserialize(strmRanges);
