@@ -31,7 +31,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
         // A work layer of four shops with their sales and kind, in a new project, with the renderer
         // of the given type that the Backend adds after the licence check.
-        MapLayer ShopsLayer(ushort rendererType)
+        internal MapLayer ShopsLayer(ushort rendererType)
         {
             object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
             // the layers of the former test are not saved

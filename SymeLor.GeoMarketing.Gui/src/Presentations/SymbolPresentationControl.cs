@@ -832,6 +832,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 						try
 						{
 							BinaryFormatter bf = new BinaryFormatter();
+							bf.Binder = new StarDistControl.LegendSettingsBinder();
 							this._presentationDescription.LegendColumns = (int)bf.Deserialize(fs);
 							this._presentationDescription.LegendRangeStrings = (string[])bf.Deserialize(fs);
 							this._presentationDescription.LegendRangeStringsFont = (RgFont)bf.Deserialize(fs);
