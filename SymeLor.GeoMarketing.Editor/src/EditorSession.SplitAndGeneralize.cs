@@ -392,7 +392,7 @@ namespace SymeLor.GeoMarketing.Editor
 							Array.Reverse(newPart, 0, position);
 
 							Array.Copy(geoSplitLine, 1, newPart, position, geoSplitLine.Length - 2);
-							if(endSplitIndex >= 0)
+							if(startSplitIndex >= 0)
 								Array.Reverse(newPart, position, geoSplitLine.Length - 2);
 							position += geoSplitLine.Length - 2;
 
@@ -402,7 +402,7 @@ namespace SymeLor.GeoMarketing.Editor
 							position += end + 1;
 
 							Array.Copy(geoSplitLine, 1, newPart, position, geoSplitLine.Length - 2);
-							if(startSplitIndex >= 0)
+							if(endSplitIndex >= 0)
 								Array.Reverse(newPart, position, geoSplitLine.Length - 2);
 							position += geoSplitLine.Length - 2;
 
