@@ -1095,7 +1095,7 @@ namespace SymeLor.GeoMarketing.Filters {
                             IsWithinFolder(Path.GetTempPath(), entry.FileName)) {
                             entry.Extract(Path.GetTempPath(), ExtractExistingFileAction.OverwriteSilently);
                             zipName = filename;
-                            filename = Path.GetTempPath() + Path.GetFileNameWithoutExtension(entry.FileName) + ".kml";
+                            filename = Path.GetTempPath() + entry.FileName;
                             break;
                         }
                     }
