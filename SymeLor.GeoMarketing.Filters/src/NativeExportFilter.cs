@@ -160,7 +160,8 @@ namespace SymeLor.GeoMarketing.Filters {
                 // characters, so the UTF-16 bytes never exceed 128.
                 if (logicalName == null) {
                     logicalName = layer.Name;
-                } else if (logicalName.Length > 64) {
+                }
+                if (logicalName.Length > 64) {
                     logicalName = logicalName.Substring(0, 64);
                 }
 
