@@ -69,9 +69,10 @@ namespace SymeLor.GeoMarketing.Interfaces
 			// If the longitudes of the input points are close to being
 			// antipodal, we still know that the north and south poles
 			// are at known locations.
-			int diff = a.X + b.X;
-			// Normalizes the longitude sum into 0..360 degrees; a result of 0 means the points are
-			// on opposite meridians (e.g. 30 and -30 degrees), so the path runs over a pole.
+			int diff = a.X - b.X + 180000000;
+			// Normalizes the longitude difference plus 180 degrees into 0..360 degrees; a result of
+			// 0 means the points are on opposite meridians (e.g. 30 and -150 degrees), so the path
+			// runs over a pole.
 			while (diff < 0)
 			{
 				diff += 360000000;
@@ -110,15 +111,15 @@ namespace SymeLor.GeoMarketing.Interfaces
 			cross = Math.Abs(cross);
 			crossBack = Math.Abs(crossBack);
 
-			// If the angle from one of the end points to the north pole is greater
-			// than pi/2, north latitude values greater than that of the end point
-			// are still within the great-circle segment.
-			if (cross > Math.PI / 2)
+			// If the course from one of the end points is less than pi/2 from the
+			// north pole, north latitude values greater than that of the end point
+			// may still be within the great-circle segment.
+			if (cross < Math.PI / 2)
 			{
-				// Both end courses must point away from the same pole for the vertex to lie
+				// Both end courses must point toward the same pole for the vertex to lie
 				// between the endpoints; otherwise the endpoint latitudes already bound the
 				// segment.
-				if (crossBack > Math.PI / 2)
+				if (crossBack < Math.PI / 2)
 				{
 					bbox.North = (int) Math.Round(maxLat * 180000000 / Math.PI);
 				}
@@ -126,7 +127,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 			// Otherwise, southern latitudes outside the range are within the segment.
 			else
 			{
-				if (crossBack < Math.PI / 2)
+				if (crossBack > Math.PI / 2)
 				{
 					bbox.South = -(int) Math.Round(maxLat * 180000000 / Math.PI);
 				}
