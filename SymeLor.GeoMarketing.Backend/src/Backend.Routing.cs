@@ -368,12 +368,12 @@ namespace SymeLor.GeoMarketing.Backend
                     {
                         #region discrete potential
 
+                        // Point potentials are written with the complement of their coupling
+                        // index as the router number, which keeps them apart from road edges,
+                        // whose router index is never negative.
+                        WriteEdge(writers[centerIdx], ~current.RciIndex, current.ExtendedObjectIndex, new Point(), distance2, distance2, current.TotalEdgePotential);
                         for (int i = 0; i < current.TotalEdgePotential.Length; i++)
                         {
-                            // Point potentials are written with the complement of their coupling
-                            // index as the router number, which keeps them apart from road edges,
-                            // whose router index is never negative.
-                            WriteEdge(writers[centerIdx], ~current.RciIndex, current.ExtendedObjectIndex, new Point(), distance2, distance2, current.TotalEdgePotential);
                             allocatedPotentials[centerIdx][i] += current.TotalEdgePotential[i];
                             zonePotentials[centerIdx, zoneIdx[centerIdx], i] += current.TotalEdgePotential[i];
                             lastOrigBound[centerIdx] = distance2;

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using SymeLor.GeoMarketing.Backend;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using TextDataSource = SymeLor.GeoMarketing.Api.Import.TextDataSource;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.BackendCore
+{
+    /// <summary>
+    /// The routed zones' point potentials, the import's error list and its near-match lookup in an
+    /// indexed column, and the isochrones of a line layer.
+    /// </summary>
+    [Collection("Backend")]
+    public class RoutingLookupAndFormulaTests : IDisposable
+    {
+        const int Km = 8993; // micro-degrees of latitude in one km
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "rl016-" + Guid.NewGuid().ToString("N"));
+        readonly IBackend _backend;
+        readonly IProject _project;
+        readonly IProjectFolder _folder;
+
+        public RoutingLookupAndFormulaTests()
+        {
+            Directory.CreateDirectory(_dir);
+            _backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(_dir, "templates"), null, false);
+            _project = _backend.CreateProject(Path.Combine(_dir, "r.rgx"));
+            _folder = _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder;
+        }
+
+        static Point At(double km) { return new Point(8000000, 50000000 + (int)(km * Km)); }
+
+        public void Dispose()
+        {
+            _project.Close();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            _backend.Dispose();
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
+        }
+
+        // A 4 km road north in 1 km segments with a speed column of 60 km/h.
+        ILayer Road()
+        {
+            ILayer roads = _project.CreateLayer("Roads", LayerType.Line, _folder);
+            IColumn speed = roads.AddColumn(roads.ColumnCount, "km/h", ColumnType.Integer, 0);
+            for (int i = 0; i < 4; i++)
+                speed[roads.InsertGeoObject(new UnboundGeoObject(new[] { new[] { At(i), At(i + 1) } }, At(i)))] = 60;
+            return roads;
+        }
+
+        // J42 with potentials: the zone of a center at km 0.5 routed over the road, a shop at km 2.5
+        // bound to it with the two potentials A 10 and B 20 (a coupling index of single points): the
+        // shop is written once into the center's result, with both potentials, and the zone holds
+        // them once (it was written once per potential, twice here).
+        [Fact]
+        public void RoutedZone_APointPotentialOfTwoDimensions_IsWrittenOnce()
+        {
+            IRoutingIndex net = _project.CreateRoutingIndex("Net", new[] { Road() }, 100);
+            ILayer shops = _project.CreateLayer("Shops", LayerType.Point, _folder);
+            IColumn a = shops.AddColumn(shops.ColumnCount, "A", ColumnType.FloatingPoint, 0);
+            IColumn b = shops.AddColumn(shops.ColumnCount, "B", ColumnType.FloatingPoint, 0);
+            int shop = shops.InsertGeoObject(new UnboundGeoObject(new[] { new[] { At(2.5) } }, At(2.5)));
+            a[shop] = 10.0;
+            b[shop] = 20.0;
+            RouteCouplingIndex coupling = (RouteCouplingIndex)_project.CreateRouteCouplingIndex("Shops", new[] { shops }, net, false);
+            IsochronBounds bounds = new IsochronBounds(1, 2);
+            bounds.SetDistanceBound(0, 10);
+            bounds.SetPotentialColumnName(0, "A");
+            bounds.SetPotentialColumnName(1, "B");
+            SymeLor.GeoMarketing.Backend.Backend backend = (SymeLor.GeoMarketing.Backend.Backend)_backend;
+            double[,,] zonePotentials = new double[1, 1, 2];
+            using (TempCacheStream result = new TempCacheStream(SymeLor.GeoMarketing.Backend.Backend.CacheManager))
+            {
+                typeof(SymeLor.GeoMarketing.Backend.Backend).GetMethod("CalcRouting_WithOverlap_Impl", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(backend, new object[]
+                {
+                    new[] { net }, new RoutingIndex.RoadSnap?[] { RoutingIndex.SnapOnRoad(new[] { net }, At(0.5), 0.02f, 10f) }, IsochronCalcMode.Kilometers,
+                    IsochronDirection.FromCenter, bounds, new SpeedProfile(), new[] { result }, new[] { new BoundingBox(At(0.5)) }, null,
+                    new Progress("Zones", 0, 100), new[] { coupling }, new float[1, 1], zonePotentials, null
+                });
+
+                List<double[]> points = new List<double[]>();
+                result.Position = 0;
+                BinaryReader br = new BinaryReader(result);
+                while (result.Position < result.Length)
+                {
+                    int router = br.ReadInt32();
+                    br.ReadInt64();
+                    br.ReadInt32();
+                    br.ReadInt32();
+                    br.ReadSingle();
+                    br.ReadSingle();
+                    double[] potentials = { br.ReadDouble(), br.ReadDouble() };
+                    if (router < 0)
+                        points.Add(potentials);
+                }
+                Assert.Single(points);
+                Assert.Equal(new[] { 10.0, 20.0 }, points[0]);
+            }
+            Assert.Equal(10.0, zonePotentials[0, 0, 0]);
+            Assert.Equal(20.0, zonePotentials[0, 0, 1]);
+        }
+    }
+}
