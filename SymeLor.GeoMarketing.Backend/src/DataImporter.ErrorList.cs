@@ -293,6 +293,10 @@ namespace SymeLor.GeoMarketing.Backend
 			public void RemoveLinesIfEmpty(int[] rowIndices, bool keepAsCorrected)
 			{
 				ThreadSync.Enter(this);
+				// The data set is built first when it is missing (before the first error, or after
+				// RebuildDataSet), because its store is the second lock.
+				if (_metaStore == null)
+					CreateDataSet();
 				// The locks are taken as this list first, then the data set store, and released in
 				// the reverse order. RefreshMetaLine and CreateErrorSetRow take them in the same
 				// order and are entered again while these are held.
@@ -312,11 +316,6 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 					if (emptyList.Count == 0)
 						return;
-
-					// Runs after _metaStore was already used for locking and in RefreshMetaLine,
-					// so it has no effect on a null store at this point.
-					if (_metaStore == null)
-						CreateDataSet();
 
 					int[] kills = new int[emptyList.Count]; // in Table indices
 					for (int i = 0; i < emptyList.Count; i++)

@@ -105,5 +105,58 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             Assert.Equal(10.0, zonePotentials[0, 0, 0]);
             Assert.Equal(20.0, zonePotentials[0, 0, 1]);
         }
+
+        // J8, the error page of the import wizard: a row that matched no shop is an error; after
+        // the target columns were changed (the error table is rebuilt on demand) the user ignores
+        // it: the error goes, and the importer answers afterwards from another thread (a null
+        // reference left the error list locked, and every later call waited for ever).
+        [Fact]
+        public void ImportErrors_IgnoredAfterTheTargetColumnsChanged_AreRemoved()
+        {
+            File.WriteAllLines(Path.Combine(_dir, "sales.csv"), new[] { "Shop;Revenue", "north;120", "nowhere;5" });
+            ILayer shops = _project.CreateLayer("Shops", LayerType.Point, _folder);
+            IColumn name = shops.AddColumn(shops.ColumnCount, "Name", ColumnType.String, 20);
+            name[shops.InsertGeoObject(new UnboundGeoObject(new[] { new[] { At(1) } }, At(1)))] = "north";
+            TextDataSource source = new TextDataSource();
+            string error;
+            Assert.True(source.InitDataSource(Path.Combine(_dir, "sales.csv"), out error));
+            using (IDataImporter importer = _backend.CreateDataImporter())
+            {
+                importer.Source = source;
+                importer.ImportMode = DataImportMode.AttributesData;
+                importer.TargetLayer = shops;
+                MatchColumnConfiguration key = new MatchColumnConfiguration();
+                key.LayerColumn = name;
+                key.SourceColumnIndex = 0;
+                key.CompareAsText = true;
+                key.MatchType = ImportMatchType.Exact;
+                MatchConfiguration match = new MatchConfiguration();
+                match.MatchMode = ImportPositionMode.Match;
+                match.MatchColumns = new[] { key };
+                importer.FirstPointConfiguration = match;
+                TargetColumnConfiguration revenue = new TargetColumnConfiguration();
+                revenue.SourceColumnIndex = 1;
+                revenue.TargetColumnName = "Revenue";
+                importer.TargetColumns = new[] { revenue };
+                importer.StartMatching();
+                for (int i = 0; i < 600 && importer.ImportInProgress; i++)
+                    Thread.Sleep(50);
+                Assert.False(importer.ImportInProgress);
+                Assert.NotNull(importer.ImportErrors);
+                Assert.Equal(1, importer.Counts.ActiveMatchErrors);
+
+                revenue.TargetColumnName = "Sales";
+                importer.TargetColumns = new[] { revenue };
+                importer.RemoveErrors(new[] { 1 }); // the row "nowhere"
+
+                System.Data.DataSet rebuilt = null;
+                Thread other = new Thread(() => rebuilt = importer.ImportErrors);
+                other.Start();
+                Assert.True(other.Join(10000), "the error list stayed locked");
+                Assert.NotNull(rebuilt);
+                importer.WriteResult();
+                Assert.Equal(0, importer.FullErrorCount);
+            }
+        }
     }
 }
