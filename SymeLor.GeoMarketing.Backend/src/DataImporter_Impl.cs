@@ -400,9 +400,9 @@ namespace SymeLor.GeoMarketing.Backend
 				default:
 					throw new Exception("Except_InvalidColumnTypeForOperation");
 			}
-			// When there is no exact match, currentEntry seems to be the closest entry in one
-			// direction, and Previous() gives the one in the other direction. Prev and Next take
-			// different neighbours for this reason.
+			// When there is no exact match, currentEntry is the next larger entry (invalid when there
+			// is none), and Previous() gives the next smaller one. Prev and Next take different
+			// neighbours for this reason.
 			if (exactMatch)
 			{
 				// exact match
@@ -420,6 +420,7 @@ namespace SymeLor.GeoMarketing.Backend
 					case ImportMatchType.Exact:
 						return -1;
 					case ImportMatchType.ChoosePrev:
+						currentEntry = Previous(currentEntry);
 						if (IsValid(currentEntry))
 						{
 							// return previous object
@@ -430,7 +431,6 @@ namespace SymeLor.GeoMarketing.Backend
 						else
 							return -1;
 					case ImportMatchType.ChooseNext:
-						currentEntry = Previous(currentEntry);
 						if (IsValid(currentEntry))
 						{
 							// return next object index

@@ -158,5 +158,29 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
                 Assert.Equal(0, importer.FullErrorCount);
             }
         }
+
+        // J8, matching to the next or previous value of an indexed number column (10, 20, 30): 25
+        // goes to 20 with the previous and to 30 with the next value, as in a column without index
+        // (the index swapped them); beyond the ends there is none.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void IndexedColumn_PreviousAndNextValue_AreTheSmallerAndTheLarger(bool indexed)
+        {
+            ILayer layer = _project.CreateLayer("Values", LayerType.Point, _folder);
+            IColumn value = layer.AddColumn(layer.ColumnCount, "Value", ColumnType.Integer, 0);
+            for (int i = 0; i < 3; i++)
+                value[layer.InsertGeoObject(new UnboundGeoObject(new[] { new[] { At(i) } }, At(i)))] = 10 * (i + 1);
+            value.Indexed = indexed;
+            int column = layer.ColumnCount - 1;
+
+            Assert.Equal(1, layer.FindValue(column, 25, ImportMatchType.ChoosePrev));
+            Assert.Equal(2, layer.FindValue(column, 25, ImportMatchType.ChooseNext));
+            Assert.Equal(1, layer.FindValue(column, 20, ImportMatchType.ChooseNext));
+            Assert.Equal(-1, layer.FindValue(column, 5, ImportMatchType.ChoosePrev));
+            Assert.Equal(0, layer.FindValue(column, 5, ImportMatchType.ChooseNext));
+            Assert.Equal(2, layer.FindValue(column, 35, ImportMatchType.ChoosePrev));
+            Assert.Equal(-1, layer.FindValue(column, 35, ImportMatchType.ChooseNext));
+        }
     }
 }
