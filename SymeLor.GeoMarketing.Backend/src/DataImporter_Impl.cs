@@ -415,6 +415,9 @@ namespace SymeLor.GeoMarketing.Backend
 				int resultIndex;
 				TreeEntryID lastEntry;
 				decimal decValue1, decValue2;
+				// An empty index has no entry to step back from; Previous() would read page -1.
+				if (currentEntry.PageIndex < 0)
+					return -1;
 				switch (matchType)
 				{
 					case ImportMatchType.Exact:

@@ -182,5 +182,21 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             Assert.Equal(2, layer.FindValue(column, 35, ImportMatchType.ChoosePrev));
             Assert.Equal(-1, layer.FindValue(column, 35, ImportMatchType.ChooseNext));
         }
+
+        // J8, matching to the next, previous or nearest value of an indexed number column that is
+        // still empty: there is none (the lookup stepped back from no entry and read outside the
+        // index: an access violation).
+        [Theory]
+        [InlineData(ImportMatchType.ChoosePrev)]
+        [InlineData(ImportMatchType.ChooseNext)]
+        [InlineData(ImportMatchType.ChooseNearest)]
+        public void EmptyIndexedColumn_NearValue_IsNone(ImportMatchType matchType)
+        {
+            ILayer layer = _project.CreateLayer("Values", LayerType.Point, _folder);
+            IColumn value = layer.AddColumn(layer.ColumnCount, "Value", ColumnType.Integer, 0);
+            value.Indexed = true;
+
+            Assert.Equal(-1, layer.FindValue(layer.ColumnCount - 1, 25, matchType));
+        }
     }
 }
