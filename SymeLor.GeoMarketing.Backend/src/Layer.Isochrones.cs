@@ -494,14 +494,20 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                   double distance = locationData[locationIndex].Distance;
                   // The start cost is the straight-line walk from the centroid to the snap, turned
-                  // into minutes at the default speed of the snapping layer. This divides by the
-                  // raw default, unlike the arc cost above.
+                  // into minutes at the default speed of the snapping layer, which is taken as the
+                  // arc cost above takes it: its absolute value, and 1 when it is zero.
                   if (useSpeed)
                   {
+                    double speed = Math.Abs(lineLayers[locationData[locationIndex].SnapLayer].DefaultSpeed);
+                    if (speed == 0)
+                    {
+                      speed = 1;
+                    }
+
                     distance = UnitConverter.Convert(
                         GeoLengthUnit.Kilometer,
                         lengthUnit,
-                        distance) / lineLayers[locationData[locationIndex].SnapLayer].DefaultSpeed * 60;
+                        distance) / speed * 60;
                   }
                   else
                   {

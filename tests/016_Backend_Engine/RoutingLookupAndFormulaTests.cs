@@ -198,5 +198,37 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
 
             Assert.Equal(-1, layer.FindValue(layer.ColumnCount - 1, 25, matchType));
         }
+
+        // The isochrones of the road by drive time from a shop 100 m beside km 0.5, the speeds
+        // taken from the column only (default speed 0): the road is reached, and every segment gets
+        // a finite time that grows along the road (the walk to the road divided by the zero default
+        // made every time infinite).
+        [Fact]
+        public void Isochrones_BySpeedColumnWithoutADefaultSpeed_GiveFiniteTimes()
+        {
+            ILayer roads = Road();
+            IColumn minutes = roads.AddColumn(roads.ColumnCount, "min", ColumnType.FloatingPoint, 2);
+            ILayer shops = _project.CreateLayer("Shops", LayerType.Point, _folder);
+            Point beside = new Point(At(0.5).X + 1400, At(0.5).Y);
+            shops.InsertGeoObject(new UnboundGeoObject(new[] { new[] { beside } }, beside));
+            IsochronesLayerData data = new IsochronesLayerData();
+            data.LayerKey = roads.Key;
+            data.SpeedColumnID = roads.GetColumn(roads.ColumnCount - 2).ColumnID;
+            data.DataSourceColumnID = data.ZoneTargetColumnID = data.LocationTargetColumnID = data.DataTargetColumnID = int.MinValue;
+            data.StartLevelColumnID = data.EndLevelColumnID = data.OneWayColumnID = int.MinValue;
+            data.DistanceTargetColumnID = minutes.ColumnID;
+            data.SnapLocations = true;
+            data.DefaultSpeed = 0;
+
+            shops.CalculateIsochrones(new[] { data }, true, false, GeoLengthUnit.Kilometer, new[] { 10.0 }, int.MinValue, null, -1, -1);
+
+            double[] got = new double[4];
+            for (int i = 0; i < 4; i++)
+                got[i] = Convert.ToDouble(minutes[i]);
+            for (int i = 0; i < 4; i++)
+                Assert.False(double.IsInfinity(got[i]) || double.IsNaN(got[i]) || got[i] > 1000, "segment " + i + ": " + got[i]);
+            Assert.True(got[1] < got[2] && got[2] < got[3]);
+            Assert.Equal(1.0, got[2] - got[1], 2);
+        }
     }
 }
