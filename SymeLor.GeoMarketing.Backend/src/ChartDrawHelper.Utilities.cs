@@ -76,14 +76,15 @@ namespace SymeLor.GeoMarketing.Backend
 			
 			switch (cd.LabelPosition) {
 				case ChartLabelPosition.Top: {
-					// Top and Bottom shift the stack by 10% of the chart height. Bottom also moves
-					// by the whole stack height so the stack sits on the other side of the anchor.
-					anchor.Y += 0.1f * chartSize.Height;
+					// Top and Bottom shift the stack by 10% of the chart height. Top also moves
+					// by the whole stack height so the stack ends above the anchor (pixel Y grows
+					// downward).
+					anchor.Y -= 0.1f * chartSize.Height;
+					anchor.Y -= valueCount * labelHeight;
 					break;
 				}
 				case ChartLabelPosition.Bottom: {
-					anchor.Y -= 0.1f * chartSize.Height;
-					anchor.Y -= valueCount * labelHeight;
+					anchor.Y += 0.1f * chartSize.Height;
 					break;
 				}
 				case ChartLabelPosition.Left: {
