@@ -1799,11 +1799,11 @@ namespace SymeLor.GeoMarketing.Backend {
                             break;
                         // Staggered interpolates linearly from FirstSize to LastSize, and only in
                         // value mode. Example: with 5 values, FirstSize 1 and LastSize 9, the
-                        // sizes are 1, 3, 5, 7, 9. With exactly one value the divisor is zero, so
-                        // the float division gives NaN for i = 0.
+                        // sizes are 1, 3, 5, 7, 9. A single value gets FirstSize, which also avoids
+                        // dividing by zero.
                         case SizeStaggerType.Staggered:
                             if (_data.FormatByValue)
-                                pen.Size = _data.SizeStagger.FirstSize +
+                                pen.Size = valuesCount == 1 ? _data.SizeStagger.FirstSize : _data.SizeStagger.FirstSize +
                                     (float)i / (valuesCount - 1) * (_data.SizeStagger.LastSize - _data.SizeStagger.FirstSize);
                             break;
                         case SizeStaggerType.UseIndividual:
