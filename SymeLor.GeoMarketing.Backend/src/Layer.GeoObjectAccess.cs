@@ -1013,8 +1013,6 @@ namespace SymeLor.GeoMarketing.Backend
 			ta.SaveRawUndoData(this, 0, _allocData.GeoDataOffset, blockOffset,
 				sizeof(RGX_GeoObjectHeader));
 
-			EventHub.FireEvent(ta, this, EventHub.EventType.DistrictLocksChanged, true, range);
-
 			if (newValue)
 				header.AggregationLocked = 1;
 			else
@@ -1022,6 +1020,8 @@ namespace SymeLor.GeoMarketing.Backend
 
 			_project.WriteFrom(_allocData.GeoDataOffset, blockOffset, &header,
 				sizeof(RGX_GeoObjectHeader), _key);
+
+			EventHub.FireEvent(ta, this, EventHub.EventType.DistrictLocksChanged, true, range);
 		}
 
 		public void SetObjectAggregationLocked(int sortedIndex, bool value)
