@@ -946,14 +946,13 @@ namespace SymeLor.GeoMarketing.Backend {
 
         /// <summary>
         /// layersToSkip is set to -1 as a signal that the move is done, so the outer recursion
-        /// levels stop. layerPos counts only the layers seen at this level, so mixins in between
-        /// can make it differ from the list index.
+        /// levels stop. As in AddLayerRecursive, the layer goes before the item where the count
+        /// reaches 0.
         /// </summary>
         internal void MoveLayerRecursive(MapLayer moveLayer, ref int layersToSkip) {
-            int layerPos = 0;
             for (int k = 0; k < _items.Count; k++) {
                 if (layersToSkip == 0) {
-                    moveLayer.MoveTo(this, layerPos);
+                    moveLayer.MoveTo(this, k);
                     layersToSkip = -1;
                     return;
                 }
@@ -964,7 +963,6 @@ namespace SymeLor.GeoMarketing.Backend {
                     }
                     else if (_items[k] is MapLayer) {
                         layersToSkip--;
-                        layerPos++;
                     }
                 }
             }
