@@ -664,9 +664,9 @@ namespace SymeLor.GeoMarketing.Backend
                 var pts = new Dictionary<Point, bool>();
                 for (int i = 0; i < over.Length; i++)
                 {
-                    // The object box is reset for each part. After the loop it therefore holds
-                    // only the last part's extent, and that value is what overlapperBoxes stores.
-                    // The per-part boxes and overlapperExtend still cover every part.
+                    // ResetExtend only starts a new edge for each part, so the step from one part
+                    // to the next is not taken for a meridian crossing; the box still grows over
+                    // every part, and that value is what overlapperBoxes stores.
                     box.ResetExtend();
                     boxes[i] = BoundingBox.CreateEmptyBoundingBox();
                     for (int j = 0; j < over[i].Length; j++)

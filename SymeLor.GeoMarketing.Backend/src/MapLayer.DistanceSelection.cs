@@ -75,8 +75,8 @@ namespace SymeLor.GeoMarketing.Backend
 				Dictionary<Point, bool> basePoints = new Dictionary<Point, bool>();
 				for (int i = 0; i < baseParts.Length; ++i)
 				{
-					// The box is reset for every part, so after the loop baseBox only covers the
-					// last part of the base object, not all of its parts.
+					// ResetExtend only starts a new edge for every part, so baseBox still covers
+					// all parts of the base object.
 					baseBox.ResetExtend();
 					projectedParts[i] = new PointF[baseParts[i].Length];
 					// Empty rectangle: left +inf, top -inf, right -inf, bottom +inf, so the first
