@@ -60,10 +60,10 @@ namespace SymeLor.GeoMarketing.Tests.Filters
             }
         }
 
-        // Two objects of the type, named in the ID column and with a column Sales: "North" 1000 and "South" 2500.
-        ILayer CreateLayer(LayerType type)
+        // Two objects of the type (in a layer named Shops, or as given), named in the ID column and with a column Sales: "North" 1000 and "South" 2500.
+        ILayer CreateLayer(LayerType type, string name = "Shops")
         {
-            ILayer layer = _project.CreateLayer("Shops", type, Folder);
+            ILayer layer = _project.CreateLayer(name, type, Folder);
             layer.OpenOnce();
             layer.StartTransaction("TA_Test");
             layer.AddColumn(layer.ColumnCount, "Sales", ColumnType.Integer, 0);
@@ -193,6 +193,21 @@ namespace SymeLor.GeoMarketing.Tests.Filters
             Assert.Contains("<ftname Sync=\"TRUE\">roads</ftname>", File.ReadAllText(file + ".xml"));
         }
 
+        // J10 native: with no logical name given, a layer name longer than 64 characters is written
+        // under its first 64, so the header keeps its fixed layout and the file imports back.
+        [Fact]
+        public void NativeExport_WithoutLogicalNameOfALongLayerName_KeepsTheHeaderLayout()
+        {
+            string longName = new string('S', 70);
+            ILayer layer = CreateLayer(LayerType.Point, longName);
+            string file = Path.Combine(_dir, "shops.lay");
+            using (FileStream fs = new FileStream(file, FileMode.Create))
+                Call(new NativeExportFilter(), "ExportLicensed", layer, fs, _backend, _project, null, false, null);
+
+            Assert.Equal(longName.Substring(0, 64), new NativeImportFilter().GetName(file));
+            Assert.Contains("Point North 8000000,50000000", Rows(Import(new NativeImportFilter(), file)));
+        }
+
         // J10/J12: a layer exported as native from its map (the ExportLayer tool exports the map
         // layer) imports back with its metadata, so a replaced layer keeps its LayerVersion.
         [Fact]
@@ -309,6 +324,21 @@ namespace SymeLor.GeoMarketing.Tests.Filters
                 zip.Save(file);
             }
             Assert.Contains("Point North 8000000,50000000", Rows(Import(new KMLImportFilter(), file)));
+        }
+
+        // J9 KMZ: the KML document may lie in a folder of the archive ("kmz.../doc.kml"); its placemark is imported all the same.
+        [Fact]
+        public void Kmz_WithItsKmlInAFolderOfTheArchive_ImportsItsPlacemarks()
+        {
+            string file = Path.Combine(_dir, "shops.kmz");
+            string folderName = "kmz" + Guid.NewGuid().ToString("N");
+            using (Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile())
+            {
+                zip.AddEntry(folderName + "/doc.kml", Kml.Replace("North", "Inner"));
+                zip.Save(file);
+            }
+            try { Assert.Contains("Point Inner 8000000,50000000", Rows(Import(new KMLImportFilter(), file))); }
+            finally { try { System.IO.Directory.Delete(Path.Combine(Path.GetTempPath(), folderName), true); } catch (IOException) { } }
         }
 
         // J9 RX5: a layer named with umlauts imports back under its name (the file holds it in the code page of its texts).
