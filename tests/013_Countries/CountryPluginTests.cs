@@ -75,6 +75,18 @@ namespace SymeLor.GeoMarketing.Tests.Countries
             Assert.Equal(expected, Plugin(country).NormalizeInputStreetName(street));
         }
 
+        // A Swedish street named with the written-out saint ("Sankt", "Sankta") normalises as the
+        // same street written with its usual abbreviation ("S:t", "S:ta"), so the two forms match.
+        [Theory]
+        [InlineData("Sankt Eriksgatan 5", "S:t Eriksgatan 5")]
+        [InlineData("Sankta Gertruds väg 3", "S:ta Gertruds väg 3")]
+        public void Sweden_SaintWrittenOut_NormalisesAsItsAbbreviation(string writtenOut, string abbreviated)
+        {
+            ICountryPlugin plugin = Plugin("SE");
+            Assert.Equal(plugin.NormalizeInputStreetName(abbreviated), plugin.NormalizeInputStreetName(writtenOut));
+            Assert.Equal(plugin.NormalizeStreetName(abbreviated), plugin.NormalizeStreetName(writtenOut));
+        }
+
         [Fact]
         public void DutchPostcode_HasThePostcodeFormat()
         {
