@@ -165,10 +165,10 @@ namespace SymeLor.GeoMarketing.Api
             // Any failure while rebuilding is caught and leaves the root null. In that case
             // AvailableBackgroundProjects may still hold the previous array, whose projects have
             // already been closed.
-            _Root = null;
 			try
 			{
 				Clear();
+				_Root = null;
                 // The reference projects must be initialised before the nodes are built, because
                 // FindBackendProject matches files against them.
                 _RegioApplication.InternalApplication.InitReferenceProjects(rootDirectory);

@@ -39,6 +39,20 @@ namespace SymeLor.GeoMarketing.Tests.Api
             }
         }
 
+        // A second refresh of the background tree closes the background projects of the first
+        // (the root was cleared before Clear ran, so they stayed open with their layers).
+        [Fact]
+        public void SecondBackgroundTreeRefresh_ClosesTheProjectsOfTheFirst()
+        {
+            using (new BackgroundTown(_started))
+            {
+                LayerCollection layers = _started.App.BackgroundProjectTree.AvailableBackgroundProjects[0].Layers;
+                Assert.Equal(1, layers.Count);
+                _started.App.BackgroundProjectTree.Refresh();
+                Assert.Equal(0, layers.Count);
+            }
+        }
+
         // A report map that took the background maps (as the QuickStart reports' maps do), closed
         // with its project, lets the background tree be refreshed whole: its background items go
         // with the map (they answered the tree's refresh on a disposed project, and the tree stayed
