@@ -551,9 +551,9 @@ namespace SymeLor.GeoMarketing.Compatibility
             {
                 case "windows-1252":        // symbol
                     return (0);
-                case "shift-jis":   // shift-jis
+                case "shift_jis":   // shift-jis
                     return (128);
-                case "ks_c_5601":   // hangeul
+                case "ks_c_5601-1987":   // hangeul
                     return (129);
                 case "gb2312":   // GB2312
                     return (134);

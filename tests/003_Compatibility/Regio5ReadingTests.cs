@@ -209,6 +209,15 @@ namespace SymeLor.GeoMarketing.Tests.Compatibility
             }
         }
 
+        // The charset byte the RX5 export writes for each encoding it offers reads back as that
+        // encoding (Japanese and Korean were written as the default charset 1).
+        [Fact]
+        public void SupportedEncodings_ReadBackFromTheirCharSet()
+        {
+            foreach (Encoding encoding in Regio5AttributeTable.SupportedEncodings)
+                Assert.Equal(encoding, Regio5AttributeTable.CharSetToEncoding(Regio5AttributeTable.EncodingToCharSet(encoding)));
+        }
+
         [Fact]
         public unsafe void StyleRecords_KeepTheirFileSizeAndReadBack()
         {
