@@ -1107,7 +1107,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                         double dtanhx = Math.Tanh(pCSGeoPoint.x / dEffRadius);
                         double dtany = Math.Tan(pCSGeoPoint.y / dEffRadius);
 
-                        pRadGeoPoint.phi = Math.Sqrt((1 + dtanhx * dtanhx * dtany * dtany) / (1 + dtany * dtany));
+                        pRadGeoPoint.phi = Math.Atan(dtany * Math.Sqrt((1 - dtanhx * dtanhx) / (1 + dtanhx * dtanhx * dtany * dtany)));
                         double dcosphi = Math.Cos(pRadGeoPoint.phi);
                         // At the pole the cosine is 0, and longitude is set to the central
                         // meridian instead of dividing by zero.

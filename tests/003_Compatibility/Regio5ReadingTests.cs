@@ -209,6 +209,25 @@ namespace SymeLor.GeoMarketing.Tests.Compatibility
             }
         }
 
+        // A point projected transverse cylindrical (code 192, the spherical transverse Mercator,
+        // central meridian 9 degrees) unprojects back to itself (the latitude was its cosine).
+        [Fact]
+        public void TransverseCylindricalProjection_UnprojectsAProjectedPointBack()
+        {
+            byte[] code = new byte[14];
+            code[0] = 192;
+            System.BitConverter.GetBytes(9000000).CopyTo(code, 2);
+            Regio5Projection projection = new Regio5Projection(code);
+            Assert.Equal(new Point(9000000, 0), projection.Unproject(new Point(0, 0)));
+            // the central meridian keeps its length: the radius in logical units from its point at y = 2e8
+            double r = 2e8 / (projection.Unproject(new Point(0, 200000000)).Y * 1e-6 * Math.PI / 180);
+            double lambda = 3 * Math.PI / 180, phi = 50 * Math.PI / 180;   // 12 E 50 N
+            double b = Math.Cos(phi) * Math.Sin(lambda);
+            Point back = projection.Unproject(new Point((int)Math.Round(r * 0.5 * Math.Log((1 + b) / (1 - b))), (int)Math.Round(r * Math.Atan(Math.Tan(phi) / Math.Cos(lambda)))));
+            Assert.InRange(back.X, 12000000 - 3, 12000000 + 3);
+            Assert.InRange(back.Y, 50000000 - 3, 50000000 + 3);
+        }
+
         // The charset byte the RX5 export writes for each encoding it offers reads back as that
         // encoding (Japanese and Korean were written as the default charset 1).
         [Fact]
