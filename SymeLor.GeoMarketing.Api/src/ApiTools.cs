@@ -992,9 +992,9 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			SymeLor.GeoMarketing.Interfaces.MapGridDescription md = new SymeLor.GeoMarketing.Interfaces.MapGridDescription();
 			md.Active = apiMd.Visible;
-			// apiPen refers to the pen held by apiMd, so scaling its Size also changes the pen
-			// seen through the API object.
-			RgPen apiPen = apiMd.Pen;
+			// apiPen is a copy of the pen held by apiMd, so scaling its Size leaves the caller's
+			// pen as it is.
+			RgPen apiPen = new RgPen(apiMd.Pen);
 			// The API pen size is multiplied by 100 for the internal pen. For example, 0.5 becomes
 			// 50. ToApi divides by 100 to reverse this.
 			apiPen.Size = apiPen.Size * 100f;

@@ -2269,9 +2269,8 @@ namespace SymeLor.GeoMarketing.Api
             }
             set
             {
-                RgFont f = value.LabelFont;
-                // This writes the converted font back into the caller's description object, if
-                // MapGridDescription is a reference type.
+                RgFont f = new RgFont(value.LabelFont);
+                // The size is converted in a copy, so the caller's label font keeps its points.
                 f.Size = (float)UnitConverter.PointToLayoutUnits(f.Size);
                 value.LabelFont = f;
                 BackendMap.Grid = ApiTools.ToInterfaces(value);

@@ -163,6 +163,25 @@ namespace SymeLor.GeoMarketing.Tests.Api
             Assert.Equal(20, mapLayer.Presentations.Individual.GetFont(text.Key).Size, 2);
         }
 
+        // A grid description set twice gives the map the same grid both times (its pen and label
+        // font were converted in the caller's objects, so the second setting scaled them again).
+        [Fact]
+        public void MapGridSetTwice_KeepsItsPenAndLabelSize()
+        {
+            Layout layout = _project.NewLayout("Map", null, new Size(21000, 29700), false);
+            _project.LoadResource(layout);
+            layout.StartTransaction("TA_Map_AddLayer");
+            Map map = layout.GetFirstPage().AddMap(new RECTANGLE(500, 29200, 20500, 500), null);
+            layout.CommitTransaction();
+            MapGridDescription grid = map.MapGrid;
+            grid.Pen.Size = 0.5f;
+            grid.LabelFont.Size = 8;
+            map.MapGrid = grid;
+            map.MapGrid = grid;
+            Assert.Equal(0.5, map.MapGrid.Pen.Size, 3);
+            Assert.Equal(8, map.MapGrid.LabelFont.Size, 2);
+        }
+
         [Fact]
         public void Wrappers_RefuseBadColumnsPositionsAndUnloadedLayouts()
         {
