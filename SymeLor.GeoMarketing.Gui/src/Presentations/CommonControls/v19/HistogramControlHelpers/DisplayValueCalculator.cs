@@ -63,7 +63,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.v19.HistogramCon
             // The step is rounded at its leading digit, and both bounds are snapped to that same
             // power of ten, each moved one step inward. Example: step 1.6 gives _rndStep 2,
             // _rndLowerBound 12 and _rndUpperBound 88. When both bounds are equal, _rndStep is 0
-            // and GetDisplayValue divides by zero.
+            // and GetDisplayValue returns values unrounded.
             _rndStep = Math.Round(step / (Convert.ToDecimal(Math.Pow(10, steprounding - 1)))) * Convert.ToDecimal(Math.Pow(10, steprounding - 1));
             _rndLowerBound = Math.Floor(_lowerBound / (Convert.ToDecimal(Math.Pow(10, steprounding - 1)))) * Convert.ToDecimal(Math.Pow(10, steprounding - 1))
                              + _rndStep;
@@ -92,9 +92,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.v19.HistogramCon
         /// <returns>rounded value</returns>
         public Decimal GetDisplayValue(Decimal value)
         {
-            // Init must run first, or _rndStep is 0 and this throws. Math.Round on decimal rounds
-            // halves to even. Example: with _rndStep 2, 13 gives 6.5, which rounds to 6, so 12 is
-            // displayed.
+            // Math.Round on decimal rounds halves to even. Example: with _rndStep 2, 13 gives 6.5,
+            // which rounds to 6, so 12 is displayed. A step of 0 (equal bounds, as when all values
+            // of the column are the same, or no Init yet) leaves the value as it is.
+            if (_rndStep == Decimal.Zero)
+            {
+                return value;
+            }
             return Math.Round(value / _rndStep) * _rndStep;
         }
 
