@@ -160,6 +160,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(visible.Values, mapLayer.Presentations.Characteristics.GetDescription().Values);
         }
 
+        // A value gone from the layer's list leaves with its pen: the values after it keep their
+        // own pens (they took the pens of the values before them).
+        [Fact]
+        public void StarCharacteristics_AValueGoneFromTheLayer_LeavesWithItsPen()
+        {
+            MapLayer mapLayer = ShopsLayer(15);
+            // the star renderer of the characteristics (by value)
+            SymeLor.GeoMarketing.Interfaces.ILayerRenderer renderer = mapLayer.BackendMapLayer.Renderers.Last();
+            SymeLor.GeoMarketing.Interfaces.StarRubiniRendererData data = (SymeLor.GeoMarketing.Interfaces.StarRubiniRendererData)renderer.GetParameter("DATA");
+            data.FormatByValue = true;
+            renderer.SetParameter("DATA", data);
+            object control = Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.Presentations.StarCharPresentationControl", true), true);
+            control.GetType().GetField("_mapLayer", Any).SetValue(control, mapLayer);
+            StarCharacteristicsPresentationDescription star = StarCharacteristicsPresentationDescription.CreateDefault();
+            star.LocationLayerKey = mapLayer.Layer.Key;
+            star.LocationGroupColumnKey = star.GroupColumnKey = mapLayer.Layer.Columns.GetFirstColumnWithName("Kind").Key;
+            star.Values = new object[] { "Kiosk", "Closed", "Market" };
+            star.Pens = new[] { new RgPen { Color = Color.Red }, new RgPen { Color = Color.Green }, new RgPen { Color = Color.Blue } };
+
+            star = (StarCharacteristicsPresentationDescription)Call(control, "updateValuesAndAttributes", star);
+            Assert.Equal(new object[] { "Kiosk", "Market" }, star.Values);
+            Assert.Equal(new[] { Color.Red.ToArgb(), Color.Blue.ToArgb() }, Array.ConvertAll(star.Pens, p => p.Color.ToArgb()));
+        }
+
         static object NewGuiControl(string typeName) { return Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.Properties." + typeName, true), true); }
 
         // The fill page loaded with another brush leaves the one it showed before as it was (that

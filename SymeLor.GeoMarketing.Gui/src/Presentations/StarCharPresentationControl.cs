@@ -643,12 +643,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				sd.Pens = newPens;
 				changed = true;
 			}
-			else if(sd.Values.Length > oldValues.Count)
+			else if(changed)
 			{
+				// Each remaining value keeps its own pen; a value new to the list takes the pen of
+				// a dropped one, so no two values share a pen.
 				RgPen[] newPens = new RgPen[oldValues.Count];
 				for (int i = 0; i < oldValues.Count; i++)
 				{
-					newPens[i] =(RgPen)sd.Pens[i]; 
+					int index = Array.IndexOf(sd.Values, oldValues[i]);
+					newPens[i] =(RgPen)sd.Pens[index >= 0 ? index : Array.IndexOf(sd.Values, valuesToRemove[newFoundValues.IndexOf(oldValues[i])])]; 
 				} 
 
 				sd.Pens = newPens; 	
