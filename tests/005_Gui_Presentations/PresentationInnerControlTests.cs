@@ -184,6 +184,32 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new[] { Color.Red.ToArgb(), Color.Blue.ToArgb() }, Array.ConvertAll(star.Pens, p => p.Color.ToArgb()));
         }
 
+        // The portfolio dialog's histogram, built for two columns, then given two other columns:
+        // it counts the objects by the new ones (it kept the counts and bounds of the first).
+        [Fact]
+        public void PortfolioHistogram_OfOtherColumns_CountsByThem()
+        {
+            MapLayer mapLayer = ShopsLayer(4);
+            Column sales = mapLayer.Layer.Columns.GetFirstColumnWithName("Sales");
+            Column staff = mapLayer.Layer.InsertColumn("Staff", LayerColumnType.Integer, -1, 0);
+            mapLayer.Layer.BeginSetValues(new[] { staff });
+            for (int i = 0; i < 4; i++)
+                mapLayer.Layer.SetValue(i, staff.Index, 1000 + i);
+            mapLayer.Layer.EndSetValues();
+            using (Form form = (Form)Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.Presentations.frmPortfolioPresentation", true), true))
+            {
+                Call(form, "init", mapLayer);
+                Control portfolio = Field<Control>(form, "portfolioPresentationControl1");
+                ArrayList keys = Field<ArrayList>(portfolio, "_columnKeys");
+                Field<ComboBox>(portfolio, "cbXColumn").SelectedIndex = keys.IndexOf(sales.Key);
+                Field<ComboBox>(portfolio, "cbYColumn").SelectedIndex = keys.IndexOf(sales.Key);
+                Field<ComboBox>(portfolio, "cbYColumn").SelectedIndex = keys.IndexOf(staff.Key);
+
+                object histogram = Field<object>(form, "histogram2DControl1");
+                Assert.Equal(1000m, (decimal)histogram.GetType().GetProperty("YMinimum").GetValue(histogram));
+            }
+        }
+
         static object NewGuiControl(string typeName) { return Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.Properties." + typeName, true), true); }
 
         // The fill page loaded with another brush leaves the one it showed before as it was (that

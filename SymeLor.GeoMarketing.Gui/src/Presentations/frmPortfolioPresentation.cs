@@ -451,9 +451,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // If not yet created, create the histogram data
             if (this.histogram2DControl1.HistogramPixels == null)
             {
-                // The counts are built only once, the first time this runs; later description
-                // changes keep the same heights and ranges and only pass on the new classes and
-                // colours.
+                // The counts are built the first time this runs and again after new axis columns
+                // were chosen; other description changes keep the same heights and ranges and
+                // only pass on the new classes and colours.
                 uint[,] heights;
                 decimal xMin;
                 decimal xMax;
@@ -497,6 +497,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 // the legend page.
                 portfolioLegendControl1.XAxisText = xaxis;
                 portfolioLegendControl1.YAxisText = yaxis;
+                // The counts of the former columns are dropped, so the description change that
+                // follows counts the new ones.
+                this.histogram2DControl1.HistogramPixels = null;
             }
             catch (Exception ex)
             {

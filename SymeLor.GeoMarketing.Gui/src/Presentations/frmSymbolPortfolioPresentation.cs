@@ -89,8 +89,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 			histogram2DControl1.Symbols = portfolioPresentationControl1.PortfolioPresentationDescription.Symbols;
 
-			// Histogram heights are counted only once per dialog. Later description changes reuse
-			// the counts and only update symbols, pens, brushes and range bounds.
+			// Histogram heights are counted once per pair of axis columns. Other description
+			// changes reuse the counts and only update symbols, pens, brushes and range bounds.
 			if (histogram2DControl1.HistogramPixels == null)
 			{
 				// Each histogram cell covers 2x2 pixels, so a 200x100 display gives a 100x50 count
@@ -513,6 +513,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
 				portfolioLegendControl1.XAxisText = xaxis;
 				portfolioLegendControl1.YAxisText = yaxis;
+				// The counts of the former columns are dropped, so the description change that
+				// follows counts the new ones.
+				histogram2DControl1.HistogramPixels = null;
 			}
 			catch (Exception ex)
 			{
