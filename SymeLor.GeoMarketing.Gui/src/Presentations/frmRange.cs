@@ -598,10 +598,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 							else
 							{
 								ranges[jj + diff] = this.rangeGridControl1.Ranges[jj];
-								// The first class after the cut takes over the lower bound from
-								// the upper bound of the last dropped class, which keeps the
-								// values without a gap.
-								ranges[jj + diff].LowValue = this.rangeGridControl1.Ranges[jj - 1].HighValue;
+								// The first class after the cut starts at the upper bound of the
+								// last class kept before it, so it takes over the dropped classes'
+								// values and no gap is left.
+								ranges[jj + diff].LowValue = ranges[jj + diff - 1].HighValue;
 							}
 
 							jj++;
