@@ -252,6 +252,26 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
             });
         }
 
+        /// <summary>
+        /// Issue 184, find 52: a layout selection on the active map ends the selection, so the
+        /// cleared selection is reported and later changes are too (they stayed silenced).
+        /// </summary>
+        [Fact]
+        public void LayoutSelectionOnTheActiveMap_ReportsTheClearedSelection()
+        {
+            OnNewLayout((project, layout, lc) =>
+            {
+                Map map = (Map)Drag(lc, LayoutClickType.InsertMap, new Point(100, 100), new Point(400, 300));
+                lc.ActiveMap = map;
+                int changes = 0;
+                lc.LayoutSelectionChanged += delegate { changes++; };
+                typeof(LayoutControl).GetMethod("DoLayoutSelection", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(lc, new object[] { lc.DisplayContext.ToLayout(new Point(250, 200)), false });
+                Assert.Empty(lc.SelectedObjectKeys);
+                Assert.Equal(1, changes);
+            });
+        }
+
         /// <summary>The gray pixels shown in the drag square of the handles around r (layout).</summary>
         private static int GrayOnScreen(LayoutControl lc, RECTANGLE layoutRect)
         {

@@ -115,9 +115,10 @@ using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 			else {
 				LayoutElement? ele = WorkingPage.GetElementAt(ClickPointL);
 				if(ele != null) {
-					// Clicking the active map does not reselect it, and the early return skips
-					// EndLayoutSelection.
+					// Clicking the active map does not reselect it; the early return still ends
+					// the selection.
 					if(ele.Type == RgLayoutElementType.Map && ele.Equals(_ActiveMap)) {
+						EndLayoutSelection();
 						return;
 					}
 					SelectElement(ele.Key, true);
