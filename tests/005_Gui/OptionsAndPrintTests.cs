@@ -94,5 +94,35 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.False(disposed);
             Assert.Same(document, print.Control.GetType().GetField("_LayoutPrintDocument", Any).GetValue(print.Control));
         }
+
+        // Issue 184, find 60: a page picked in the spin with all sheets shown leaves the print
+        // popup laying out its controls (its layout stayed suspended).
+        [Fact]
+        public void PrintPopup_PageSpinWithAllSheetsShown_KeepsTheLayout()
+        {
+            _started.NewProject();
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object toolbar = gm.GetType().GetProperty("Toolbar", Any).GetValue(gm);
+            UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
+            PopupControlContainerTool print = (PopupControlContainerTool)manager.Tools["FilePrint"];
+            typeof(UltraToolbarsManager).GetMethod("OnBeforeToolDropdown", Any).Invoke(manager, new object[] { print });
+            Control control = print.Control;
+            // two groups of sheets, as a layout document without a printer here has none
+            control.GetType().GetField("_RowsPerPage", Any).SetValue(control, new[] { 1, 1 });
+            control.GetType().GetField("_ColumnsPerPage", Any).SetValue(control, new[] { 2, 1 });
+            CheckBox all = (CheckBox)control.Controls.Find("ckbShowAllPages", true)[0];
+            NumericUpDown spin = (NumericUpDown)control.Controls.Find("numUpDownPages", true)[0];
+            all.Checked = true;
+            try
+            {
+                spin.Value = 2;
+                bool laidOut = false;
+                control.Layout += delegate { laidOut = true; };
+                control.PerformLayout();
+                Assert.True(laidOut);
+            }
+            // back to single sheets, whose page box takes no page 1 without a printer here
+            finally { try { all.Checked = false; } catch (ArgumentException) { } }
+        }
     }
 }

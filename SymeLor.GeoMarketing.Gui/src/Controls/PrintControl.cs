@@ -579,6 +579,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                     printPreviewControl1.StartPage = startPage;
                     printPreviewControl1.Rows = rows;
                     printPreviewControl1.Columns = columns;
+                    this.ResumeLayout();
                 }
                 else
                     printPreviewControl1.StartPage = Math.Max((int)numUpDownPages.Value - 1, 0);
