@@ -152,7 +152,8 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				ProjectResourceClipboardObject ClipboardObject =
 					(ProjectResourceClipboardObject)Clipboard.GetDataObject().GetData(typeof(ProjectResourceClipboardObject));
-				// Both paste paths look up the target folder under the layer folder root.
+				// Each paste path looks up the target folder under the folder root of its own
+				// resource type.
 				ProjectFolder ProjectFolder = _Application.Project.ProjectFolderRoot(ProjectResourceType.Layer).Search(FolderKey);
 
 				MemoryStream MemoryStream = new MemoryStream(ClipboardObject.Data);
@@ -173,7 +174,7 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				ProjectResourceClipboardObject ClipboardObject =
 					(ProjectResourceClipboardObject)Clipboard.GetDataObject().GetData(typeof(ProjectResourceClipboardObject));
-				ProjectFolder ProjectFolder = _Application.Project.ProjectFolderRoot(ProjectResourceType.Layer).Search(FolderKey);
+				ProjectFolder ProjectFolder = _Application.Project.ProjectFolderRoot(ProjectResourceType.Layout).Search(FolderKey);
 
 				MemoryStream MemoryStream = new MemoryStream(ClipboardObject.Data);
 				try
