@@ -176,6 +176,22 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // Issue 184, find 69: a transparency typed into the fill page's box reports the changed
+        // brush, as the slider does (its listeners kept the brush from before).
+        [Fact]
+        public void FillTransparencyTyped_ReportsTheChangedBrush()
+        {
+            using (Control fill = (Control)NewGuiControl("SimpleFillControl"))
+            {
+                Call(fill, "Init", new RgBrush(Color.Red));
+                int changes = 0;
+                fill.GetType().GetEvent("BrushChanged").AddEventHandler(fill, (EventHandler)delegate { changes++; });
+                Field<TextBox>(fill, "tbTransparency").Text = "40";
+                Assert.Equal(1, changes);
+                Assert.Equal(153, ((RgBrush)fill.GetType().GetProperty("SelectedBrush").GetValue(fill)).ForeColor.A);
+            }
+        }
+
         // A size typed with a dot where the dot groups thousands (German) is not read ten times
         // larger ("1.5" gave 15).
         [Fact]

@@ -529,6 +529,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
                             _SelectedBrush.BackColor = Color.FromArgb(255 - scTransparence.Value, _SelectedBrush.BackColor);
                         
                         pnlBrushPreview.Refresh();
+                        fireBrushChanged();
                     }
                    
                 }
