@@ -88,6 +88,24 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             return wizard.GetType().BaseType.GetProperty("CurrentStep").GetValue(wizard).GetType().Name;
         }
 
+        // Issue 184, find 71: the import errors saved as text over a file chosen again (the save
+        // dialog asked to overwrite it) replace its content (they were appended to it).
+        [Fact]
+        public void ImportErrorsSavedOverATextFile_ReplaceItsContent()
+        {
+            System.Data.DataSet errors = new System.Data.DataSet();
+            errors.Tables.Add().Columns.Add("Row");
+            errors.Tables[0].Columns.Add("Name");
+            PairOf<object[]>[] rows = { new PairOf<object[]>(new object[] { 1, "Alpha" }, new object[] { "", "" }) };
+            string file = Path.Combine(_started.Dir, "errors.txt");
+            MethodInfo export = Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.ErrorWriter", true).GetMethod("Export");
+
+            export.Invoke(null, new object[] { file, errors, 1, rows });
+            export.Invoke(null, new object[] { file, errors, 1, rows });
+
+            Assert.Equal(new[] { "Name", "Alpha" }, File.ReadAllLines(file));
+        }
+
         // J8: the import wizard as FileImport opens it (no background project installed) imports a CSV
         // file with longitude and latitude columns as a new point layer with all its columns.
         [Fact]

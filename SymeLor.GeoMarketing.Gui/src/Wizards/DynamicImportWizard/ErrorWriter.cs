@@ -111,9 +111,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 
         private static void ExportToText(string fileName, DataSet errorDataSet, int fullRowCount, IEnumerable<PairOf<object[]>> fullData)
         {
-            // The file is opened in append mode, so an existing file is extended rather than
-            // replaced. The output is UTF-8.
-            using (StreamWriter sWriter = new StreamWriter(fileName, true, System.Text.Encoding.UTF8))
+            // An existing file is replaced, as the save dialog's overwrite prompt has confirmed.
+            // The output is UTF-8.
+            using (StreamWriter sWriter = new StreamWriter(fileName, false, System.Text.Encoding.UTF8))
             {
                 StringBuilder buf = new StringBuilder();
                 for (int i = 1; i < errorDataSet.Tables[0].Columns.Count; i++)
