@@ -69,7 +69,21 @@ namespace SymeLor.GeoMarketing.Backend
         public Int32 GetOriginalIndex(Int32 resortedObjectIndex)
         {
             Int32 unsorted = _indices[resortedObjectIndex];
-            return _layer.UnsortedIndexToSortedIndex_Impl(unsorted);
+            // The layer is read under a transaction of its own, as the layer's own getters do.
+            _layer.StartAndGetTransaction(null);
+            try
+            {
+                return _layer.UnsortedIndexToSortedIndex_Impl(unsorted);
+            }
+            catch
+            {
+                _layer.RollbackTransaction();
+                throw;
+            }
+            finally
+            {
+                _layer.CommitTransaction();
+            }
         }
 
         /// <summary>
@@ -90,7 +104,21 @@ namespace SymeLor.GeoMarketing.Backend
         /// <returns>resorted index</returns>
         public Int32 GetResortedIndex(Int32 originalSortedIndex)
         {
-            Int32 unsorted = _layer.SortedIndexToUnsortedIndex_Impl(originalSortedIndex);
+            Int32 unsorted;
+            _layer.StartAndGetTransaction(null);
+            try
+            {
+                unsorted = _layer.SortedIndexToUnsortedIndex_Impl(originalSortedIndex);
+            }
+            catch
+            {
+                _layer.RollbackTransaction();
+                throw;
+            }
+            finally
+            {
+                _layer.CommitTransaction();
+            }
             // A linear search; returns -1 when the object is not part of this view.
             return Array.IndexOf(_indices, unsorted);
         }

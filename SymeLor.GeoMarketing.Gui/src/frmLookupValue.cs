@@ -201,10 +201,10 @@ namespace SymeLor.GeoMarketing.Gui
 			try 
 			{
 				// ActiveRow indexes the sorted view, so the value is read from it; RowIndex then
-				// keeps that row as the search start for button4_Click.
+				// keeps that row's layer row as the search start for button4_Click.
 				returnvalue = layerDataViewer1.SortedLayerView.GetValue(ActiveRow, ActiveCol).ToString();
 				textBox1.Text = returnvalue;
-				RowIndex = ActiveRow;
+				RowIndex = layerDataViewer1.SortedLayerView.GetOriginalIndex(ActiveRow);
 			} 
 			catch (Exception ex) 
 			{

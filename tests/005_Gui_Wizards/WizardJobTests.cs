@@ -636,6 +636,38 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J11's lookup of a value for a row of the error list, its table sorted by a double click on
+        // the name's header: searching on from the cell the user picked goes on after that cell's
+        // object, not after the object whose layer row has the picked row's number
+        [Fact]
+        public void LookupValue_InTheSortedTable_SearchesOnAfterThePickedCell()
+        {
+            Layer shops = Shops("Looked up shops");
+            Column name = shops.InsertColumn("Name", LayerColumnType.String, -1, 10);
+            shops.BeginSetValues(new[] { name });
+            string[] names = { "Bx", "Ax", "Cx" };
+            for (int i = 0; i < 3; i++)
+                shops.SetValue(i, name.Index, names[i]);
+            shops.EndSetValues();
+            Type type = Gui.GetType("SymeLor.GeoMarketing.Gui.frmLookupValue", true);
+            using (Form form = (Form)Activator.CreateInstance(type, Any, null, new object[] { shops.CreateImportAdapter(), name.Key, null }, null))
+            {
+                type.GetProperty("DisplayLayer", Any).SetValue(form, shops);
+                form.Show();
+                object viewer = Field(form, "layerDataViewer1");
+                Call(viewer, "Handle_MyFpSpread_ColumnDoubleClicked", name.Index, null);
+                // the user picks "Ax", the first row, as the grid reports it
+                Call(viewer, "ActivateCell", 0, name.Index);
+                Call(form, "layerDataViewer1_ActiveCellChanged", 0, name.Index);
+                Assert.Equal("Ax", ((TextBox)Field(form, "textBox1")).Text);
+                ((TextBox)Field(form, "tbSearch")).Text = "x";
+                Call(form, "button4_Click", null, EventArgs.Empty);
+                object[] active = { 0, 0 };
+                viewer.GetType().GetMethod("GetActiveCell").Invoke(viewer, active);
+                Assert.Equal("Cx", shops.GetValue(Convert.ToInt32(Call(Field(viewer, "_SortedLayerView"), "GetOriginalIndex", active[0])), name.Index));
+            }
+        }
+
         static System.Collections.Generic.IEnumerable<Control> All(Control root)
         {
             foreach (Control c in root.Controls) { yield return c; foreach (Control d in All(c)) yield return d; }
