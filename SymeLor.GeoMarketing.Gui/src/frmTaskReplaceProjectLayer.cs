@@ -250,8 +250,33 @@ namespace SymeLor.GeoMarketing.Gui
 
       try
       {
-        // ... Backup deaktivieren
-        _panelManager.UpdateProjectLayerProgressControl.DisableBackup();        
+        if (rbBackup.Checked)
+        {
+          // Backup anlegen; TryCreateFile fragt vor dem Überschreiben und meldet, wenn die Datei nicht angelegt werden kann.
+          _panelManager.UpdateProjectLayerProgressControl.StartBackup();
+          string backupFile = txtBackupFile.Text;
+          string projectFile = GuiComponentAccessor.Instance.RegioApplication.Project.FileName;
+          StringTable strings = GuiComponentAccessor.Instance.StringTable;
+          if (Tools.TryCreateFile(backupFile, strings.Get("Msg_OverwriteFile", backupFile), strings.Get("MsgTitle_Warning"), strings.Get("Msg_CannotCreateFile", backupFile), strings.Get("MsgTitle_Error")))
+          {
+            try
+            {
+              new FileInfo(projectFile).CopyTo(backupFile, true);
+              sbackupFileNameWithPath = backupFile;
+            }
+            catch
+            {
+              GuiMessages.ShowError(strings.Get("Msg_ErrorCreatingBackupProject", projectFile, backupFile));
+              success = false;
+            }
+          }
+          else
+            success = false;
+          _panelManager.UpdateProjectLayerProgressControl.FinishBackup();
+        }
+        else
+          // ... Backup deaktivieren
+          _panelManager.UpdateProjectLayerProgressControl.DisableBackup();        
       }
       catch (Exception ex)
       {
