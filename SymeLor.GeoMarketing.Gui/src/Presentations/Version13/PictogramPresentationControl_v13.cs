@@ -153,11 +153,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 
 			bool showLegend = false;
 
-			// The layer's current legend visibility is kept, also when the pictogram presentation
-			// is already active, so a legend the user hid stays hidden.
+			// If the pictogram presentation is already active, the legend is shown. Otherwise the
+			// layer's current legend visibility is kept.
 			if( pictogramPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Pictogram )
 			{
-				showLegend = pictogramPresentationControl1.MapLayer.IsLegendVisible;
+				showLegend = true;
 			}
 			else
 			{
