@@ -153,11 +153,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 
 			bool showLegend = false;
 
-			// If the pictogram presentation is already active, the legend is shown. Otherwise the
-			// layer's current legend visibility is kept.
+			// The layer's current legend visibility is kept, also when the pictogram presentation
+			// is already active, so a legend the user hid stays hidden.
 			if( pictogramPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Pictogram )
 			{
-				showLegend = true;
+				showLegend = pictogramPresentationControl1.MapLayer.IsLegendVisible;
 			}
 			else
 			{
