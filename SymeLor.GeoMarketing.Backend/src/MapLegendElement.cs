@@ -1315,9 +1315,11 @@ namespace SymeLor.GeoMarketing.Backend
             try
             {
                 _owner.ReadLock(ta);
-                // The probe entry has Visible set, so hidden entries never match.
+                // Map items compare by key alone, so the entry found tells by its Visible flag
+                // whether it is shown.
                 MapLegendItem mli = new MapLegendItem { Type = MapLegendItemType.MapItem, MapItemKey = mapItem.Key, Visible = true };
-                return _items.Contains(mli);
+                int idx = _items.IndexOf(mli);
+                return idx >= 0 && _items[idx].Visible;
             }
             catch
             {

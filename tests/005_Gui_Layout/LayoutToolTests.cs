@@ -472,6 +472,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
             MapLegendElement legend = (MapLegendElement)lc.ActivePage.GetElementAt(new Point(5000, 10000));
             Assert.True(legend.IsMapItemShown(map.MapLayers[0]));
+            // A layer the user hides stays listed, and is no longer shown.
+            legend.SetMapItemShown(map.MapLayers[0], false, false);
+            Assert.False(legend.IsMapItemShown(map.MapLayers[0]));
         }
 
         // J31 a chart dragged right beside the table just inserted (still selected): the drag
