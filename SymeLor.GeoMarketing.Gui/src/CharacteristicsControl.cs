@@ -200,10 +200,9 @@ namespace SymeLor.GeoMarketing.Gui {
             for (int i = 0; i < values.Length; i++) {
                 for (int j = 0; j < this._Characteristics.Count; j++) {
                     CharacteristicWrapper wrapper = this._Characteristics[j];
-                    // String.CompareTo(object) needs wrapper.Value to be a string or null. Any
-                    // other type throws ArgumentException, and a null values[i] throws before the
-                    // comparison.
-                    if (values[i].ToString().CompareTo(wrapper.Value) == 0) {
+                    // Both sides are compared as text, so numeric category values match too. A
+                    // null values[i] throws before the comparison.
+                    if (values[i].ToString().CompareTo(wrapper.Value.ToString()) == 0) {
                         if (attributes[i] is RgBrush) {
                             wrapper.Brush = (RgBrush)attributes[i];
                             setRowBrush(j, (RgBrush)attributes[i]);

@@ -43,6 +43,18 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.False((bool)Call(grid, "isRowEnabled", 1));
         }
 
+        // Issue 184, find 59: new styles for numeric categories reach their rows (String.CompareTo
+        // threw for a number).
+        [Fact]
+        public void CategoriesGrid_NewStylesForNumericCategories_ReachTheirRows()
+        {
+            Control grid = (Control)Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.CharacteristicsControl", true));
+            Call(grid, "InitContent", new object[] { 1, 2 }, new object[] { new RgBrush(), new RgBrush() }, new[] { 3, 4 }, new[] { true, true }, 0);
+            RgBrush brush = new RgBrush();
+            Call(grid, "UpdateAttributes", new object[] { 2 }, new object[] { brush });
+            Assert.Same(brush, ((RgBrush[])grid.GetType().GetProperty("Brushes").GetValue(grid))[1]);
+        }
+
         // J66: a decimal distance whose next key does not parse comes back as typed (2.1 came back
         // as 2.09999990463257).
         [Fact]
