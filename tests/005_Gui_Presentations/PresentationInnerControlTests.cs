@@ -160,6 +160,24 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(visible.Values, mapLayer.Presentations.Characteristics.GetDescription().Values);
         }
 
+        // Issue 184, find 67: a histogram that cannot be built for the matching leaves the Rubini
+        // dialog usable (it stayed disabled behind a wait cursor).
+        [Fact]
+        public void RubiniDialog_HistogramFailingForTheMatching_LeavesTheDialogEnabled()
+        {
+            MapLayer mapLayer = ShopsLayer(16);
+            using (Form form = (Form)Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.Presentations.frmRubiniDistPresentation", true), true))
+            {
+                object control = Field<object>(form, "rubiniDistControl1");
+                RubiniDistancesPresentationDescription desc = RubiniDistancesPresentationDescription.CreateDefault();
+                desc.GroupColumnKey = Column.InvalidColumnKey;
+                control.GetType().GetField("_mapLayer", Any).SetValue(control, mapLayer);
+                control.GetType().GetField("_presentationDescription", Any).SetValue(control, desc);
+                Assert.Throws<TargetInvocationException>(() => Call(form, "initHistogram"));
+                Assert.True(form.Enabled);
+            }
+        }
+
         static object NewGuiControl(string typeName) { return Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.Properties." + typeName, true), true); }
 
         // The fill page loaded with another brush leaves the one it showed before as it was (that

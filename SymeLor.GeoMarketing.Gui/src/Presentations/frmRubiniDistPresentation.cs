@@ -165,16 +165,20 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 // the description while the histogram is being built.
                 this.Enabled = false;
                 this.Cursor = Cursors.WaitCursor;
-
-                rubiniDistControl1.MapLayer.Presentations.RubiniDistances.CreateHistogram(
-                    rubiniDistControl1.PresentationDescription.LocationLayerKey,
-                    rubiniDistControl1.PresentationDescription.GroupColumnKey,
-                    rubiniDistControl1.PresentationDescription.LocationGroupColumnKey,
-                    rubiniDistControl1.PresentationDescription.LengthUnits, heights,
-                    out minimum, out maximum);
- 
-                this.Enabled = true;
-                this.Cursor = Cursors.Default;
+                try
+                {
+                    rubiniDistControl1.MapLayer.Presentations.RubiniDistances.CreateHistogram(
+                        rubiniDistControl1.PresentationDescription.LocationLayerKey,
+                        rubiniDistControl1.PresentationDescription.GroupColumnKey,
+                        rubiniDistControl1.PresentationDescription.LocationGroupColumnKey,
+                        rubiniDistControl1.PresentationDescription.LengthUnits, heights,
+                        out minimum, out maximum);
+                }
+                finally
+                {
+                    this.Enabled = true;
+                    this.Cursor = Cursors.Default;
+                }
 
                 histogramControl1.Heights = heights;
                 histogramControl1.Minimum = minimum;
