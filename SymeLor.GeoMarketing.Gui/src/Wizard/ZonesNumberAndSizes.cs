@@ -503,8 +503,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         _ZoneHandler.ZoneBoundsColumnKeys = cols;
       }
 
-      // Bounds are always read from the grid, even in column mode. Time values stay in minutes;
-      // distances are converted from the display unit to kilometers.
+      // Bounds are always read from the grid, even in column mode. Time values stay in minutes
+      // and data column values in the column's unit; distances are converted from the display
+      // unit to kilometers.
       GeoLengthUnit displayUnits = GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits;
       GeoLengthUnit inputUnits = GeoLengthUnit.Kilometer;
       double[] bounds = new double[fpSpread1_Sheet1.RowCount];
@@ -514,7 +515,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         double val = 0;
         // A cell that does not parse gives a bound of 0.
         Double.TryParse(fpSpread1_Sheet1.Cells[i, 1].Text, out val);
-        if (_ZoneHandler.CreateTimeZones || displayUnits == inputUnits)
+        if (_ZoneHandler.CreateTimeZones || _ZoneHandler.DataColumnName != null || displayUnits == inputUnits)
         {
           bounds[i] = val;
         }
