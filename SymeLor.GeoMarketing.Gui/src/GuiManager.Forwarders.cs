@@ -414,6 +414,7 @@ namespace SymeLor.GeoMarketing.Gui
 				size = new System.Drawing.Size(table.ColumnCount, table.GetRowCount());
 			using (frmCellFormat dlg = new frmCellFormat(table.GetFormatFromTableArea(areas[0]), size))
 			{
+				dlg.init();
 				if (dlg.ShowDialog(_mainForm) != DialogResult.OK)
 					return;
 				layoutControl.ApiLayout.StartTransaction("TA_Table_FormatCells");

@@ -477,6 +477,32 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.False(legend.IsMapItemShown(map.MapLayers[0]));
         }
 
+        // J31 the table's cell format, confirmed without a change, keeps the cells' fill (the dialog
+        // was shown unloaded, and its empty fill turned every cell transparent).
+        [Fact]
+        public void FormatTableCells_ConfirmedUnchanged_KeepsTheCellsFill()
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            lc.ActiveMap = null;
+            lc.SelectAllElements(false);
+            Clipboard.SetText("a\tb\r\nc\td");
+            lc.ClipboardPaste();
+            Application.DoEvents();
+            TableElement table = Enumerable.Range(0, lc.ActivePage.ElementCount).Select(i => lc.ActivePage.Element(i)).OfType<TableElement>().Single();
+            RgCellFormat blue = table.GetSingeCellFormat(0, 0);
+            blue.Background = new RgBrush(Color.Blue);
+            table.ApplyCellFormat(blue, new TableArea(0, 1, 0, 1));
+            lc.SelectAllElements(false);
+            lc.SelectElement(table.Key, true);
+
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            ModalDialogs.Answer(() => gm.GetType().GetMethod("FormatTableCells", Any).Invoke(gm, null),
+                new System.Collections.Generic.Dictionary<string, Action<Form>> { { "frmCellFormat", form => ((Button)form.Controls.Find("btnOK", true)[0]).PerformClick() } });
+            Assert.Equal(Color.Blue.ToArgb(), table.GetSingeCellFormat(1, 1).Background.ForeColor.ToArgb());
+        }
+
         // J31 a chart dragged right beside the table just inserted (still selected): the drag
         // starts where a dirty table's update button would stand, which this table does not show.
         [Fact]
