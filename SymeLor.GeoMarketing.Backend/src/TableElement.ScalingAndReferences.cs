@@ -539,7 +539,7 @@ namespace SymeLor.GeoMarketing.Backend
 							for (int j = 0; j < _layerColumnIDs.Length; j++)
 							{
 							    IColumn co = _layer.GetColumnByID(_layerColumnIDs[j]);
-							    if (co.Type == ColumnType.FeatureId && !co.IsOwnerColumn && !co.IsAlternativeOwnerColumn)
+							    if (co != null && co.Type == ColumnType.FeatureId && !co.IsOwnerColumn && !co.IsAlternativeOwnerColumn)
 								 {
 								    idKeyColumnIndex = j;
 								    break;

@@ -68,6 +68,32 @@ namespace SymeLor.GeoMarketing.Tests.Api
             Assert.Equal(new[] { "Shop 0", "Shop 2" }, Names(table));
         }
 
+        // A table switched to its own texts (SetStaticMode, the table pane's "Text") after one of its layer columns was
+        // deleted from the layer keeps the texts of the other column (the switch threw a NullReferenceException)
+        [Fact]
+        public void SwitchingToTextsAfterALayerColumnWasDeleted_KeepsTheOtherColumn()
+        {
+            Project project = _app.NewProject(_file);
+            Layer layer = project.NewLayer("Shops", LayerType.Point, null);
+            project.LoadResource(layer);
+            Column sales = layer.InsertColumn("Sales", LayerColumnType.FloatingPoint, -1, 0);
+            Column name = layer.InsertColumn("Name", LayerColumnType.String, -1, 20);
+            layer.BeginSetValues(new[] { name });
+            for (int i = 0; i < 2; i++)
+                layer.SetValue(layer.AddGeoObject(new[] { new Point(8000000 + 1000 * i, 50000000) }), name.Index, "Shop " + i);
+            layer.EndSetValues();
+            Layout layout = project.NewLayout("Table", null, new Size(21000, 29700), false);
+            project.LoadResource(layout);
+            layout.StartTransaction("TA_AddTable");
+            TableElement table = layout.GetFirstPage().AddTable(layer, new[] { sales.Key, name.Key }, new[] { layer.GetObjectKey(0), layer.GetObjectKey(1) },
+                new RECTANGLE(1000, 20000, 15000, 15000), new[] { 0.5f, 0.5f }, null, new[] { "Average", "Sum", "Maximum", "Minimum" }, true, false, false);
+            layout.CommitTransaction();
+
+            layer.DeleteColumns(sales);
+            table.SetStaticMode();
+            Assert.Equal(new[] { "Shop 0", "Shop 1" }, new[] { table.GetText(1, 1), table.GetText(2, 1) });
+        }
+
         [Fact]
         public void SortColumns_OrderTheRows_AndStayAfterSaveAndReopen()
         {
