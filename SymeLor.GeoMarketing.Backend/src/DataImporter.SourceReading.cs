@@ -177,6 +177,7 @@ namespace SymeLor.GeoMarketing.Backend
 					this._sourceDataPositions = new CachedBTree<int, long>(this._cacheManager, false);
 					this._sourceWritePosition = 0L;
 					this._sourceComplete = false;
+					this._sourceError = null;
 					this._sourceCancelled = false;
 					this._sourceReadTask = PrioritizableThreadPool.QueueUserWorkItem(new WaitCallback(dummy => this.ReadSource()), null);
 				}
@@ -188,8 +189,8 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 		/// <summary>
 		/// This runs on a pool thread. Each cached record wakes the waiters in GetRecord, and all
-		/// exceptions are swallowed so that _sourceComplete is always set. Without that, readers
-		/// would wait forever.
+		/// exceptions are caught so that _sourceComplete is always set. Without that, readers
+		/// would wait forever. The exception is kept in _sourceError for WriteResult to report.
 		/// </summary>
 		private void ReadSource()
 		{
@@ -236,8 +237,9 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
+				this._sourceError = ex;
 			}
 			ThreadSync.Enter(this._sourceMatchSync);
 			try

@@ -95,6 +95,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 		private bool _sourceCancelled, _sourceComplete;
 		private ulong _sourceReadTask;
+		private Exception _sourceError; // what ended the source read early, reported by WriteResult
 		private int _newColumnCount, _newObjectCount;
 
 		private IMatcher _firstMatcher, _secondMatcher, _updateGcMatcher;
@@ -470,6 +471,9 @@ namespace SymeLor.GeoMarketing.Backend
 			// The handler is detached after the wait so later ResultReady events do not keep
 			// pulsing for a finished write.
 			ResultReady -= pulseTarget;
+			// A source that failed while being read leaves only part of its rows; nothing is written.
+			if (_sourceError != null)
+				throw new Exception(_sourceError.Message, _sourceError);
 
 			DisposeMatchers();
 

@@ -126,5 +126,62 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
                 try { Directory.Delete(dir, true); } catch (IOException) { }
             }
         }
+
+        // A text source that loses its file after the first row, as a dropped network share does.
+        class FailingTextDataSource : TextDataSource
+        {
+            public override System.Collections.Generic.IEnumerable<object[]> GetData()
+            {
+                foreach (object[] row in base.GetData())
+                {
+                    yield return row;
+                    throw new IOException("The network path was not found.");
+                }
+            }
+        }
+
+        // A source that fails partway through reading: WriteResult reports the failure and writes no
+        // part of the rows (the failure was dropped and the first row was imported alone as success).
+        [Fact]
+        public void ASourceFailingWhileReadIsReportedAndNothingIsWritten()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tc016-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllLines(Path.Combine(dir, "shops.csv"), new[] { "Name;Lon;Lat", "North;8.5;50.1", "South;8.6;49.9" });
+            IBackend backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(dir, "templates"), null, false);
+            IProject project = null;
+            try
+            {
+                project = backend.CreateProject(Path.Combine(dir, "p.rgx"));
+                ILayer layer = project.CreateLayer("Imported", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+                TextDataSource source = new FailingTextDataSource();
+                string error;
+                Assert.True(source.InitDataSource(Path.Combine(dir, "shops.csv"), out error));
+                using (IDataImporter importer = backend.CreateDataImporter())
+                {
+                    importer.Source = source;
+                    importer.ImportMode = DataImportMode.PointPosition;
+                    importer.TargetLayer = layer;
+                    MatchConfiguration position = new MatchConfiguration();
+                    position.MatchMode = ImportPositionMode.LatLon;
+                    position.SourceLongitudeColumnIndex = 1;
+                    position.SourceLatitudeColumnIndex = 2;
+                    position.SourceIPColumnIndex = position.SourceStreetColumnIndex = position.SourcePostcodeColumnIndex = position.SourceCityColumnIndex = -1;
+                    importer.FirstPointConfiguration = position;
+                    Exception thrown = Assert.ThrowsAny<Exception>(() => importer.WriteResult());
+                    Assert.IsType<IOException>(thrown.InnerException);
+                }
+                Assert.Equal(0, layer.ObjectCount);
+            }
+            finally
+            {
+                if (project != null)
+                    project.Close();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                backend.Dispose();
+                try { Directory.Delete(dir, true); } catch (IOException) { }
+            }
+        }
     }
 }
