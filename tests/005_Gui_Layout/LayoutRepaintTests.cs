@@ -114,9 +114,16 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
             lc.ActivePage.Element(0).Rectangle = new RECTANGLE(500, 29200, 20500, 16000);
             lc.ActivePage.AddImage(new RECTANGLE(4000, 12000, 8000, 8000), RgSymbol.CreateDefault().RawImage);
-            Bitmap image = (Bitmap)typeof(LayoutControl).GetField("_cachedImage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lc);
             Point centre = lc.DisplayContext.FromLayoutToClipBoxPixel(new Point(6000, 10000));
-            Assert.NotEqual(Color.White.ToArgb(), image.GetPixel(centre.X, centre.Y).ToArgb());
+            // A page drawn longer than the draw feedback time (a busy machine) finishes its cached
+            // image later, on the window's events.
+            Func<int> drawn = () => ((Bitmap)typeof(LayoutControl).GetField("_cachedImage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lc)).GetPixel(centre.X, centre.Y).ToArgb();
+            for (int i = 0; i < 100 && drawn() == Color.White.ToArgb(); i++)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
+            }
+            Assert.NotEqual(Color.White.ToArgb(), drawn());
         }
     }
 }
