@@ -1237,8 +1237,8 @@ namespace SymeLor.GeoMarketing.Backend
         }
 
         /// <summary>
-        /// Text layers never appear in the legend. Otherwise the check is whether the items contain
-        /// an entry equal to a visible MapItem entry for this layer's key.
+        /// Text layers never appear in the legend. Otherwise the check is whether the items hold a
+        /// visible MapItem entry for this layer's key.
         /// </summary>
         internal bool Shows(MapLayer ml)
         {
@@ -1246,10 +1246,11 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 return false;
             }
-            // The entry built here must match the list entry's equality exactly.
+            // Map items compare by key alone, so the entry found tells by its Visible flag whether
+            // it is shown; a hidden entry for this key does not count.
             MapLegendItem ktmp = new MapLegendItem { Type = MapLegendItemType.MapItem, MapItemKey = ml.Key, Visible = true };
-            // A hidden entry for this key does not count as shown.
-            return _items.Contains(ktmp);
+            int idx = _items.IndexOf(ktmp);
+            return idx >= 0 && _items[idx].Visible;
         }
 
         /// <summary>

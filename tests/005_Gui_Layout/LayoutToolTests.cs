@@ -475,6 +475,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             // A layer the user hides stays listed, and is no longer shown.
             legend.SetMapItemShown(map.MapLayers[0], false, false);
             Assert.False(legend.IsMapItemShown(map.MapLayers[0]));
+            object inner = typeof(LayoutElement).GetProperty("InternalLayoutElement", Any).GetValue(legend);
+            Assert.False((bool)inner.GetType().GetMethod("Shows", Any).Invoke(inner, new[] { map.MapLayers[0].BackendMapLayer }));
         }
 
         // J31 the table's cell format, confirmed without a change, keeps the cells' fill (the dialog
