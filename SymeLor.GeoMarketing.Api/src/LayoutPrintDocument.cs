@@ -526,11 +526,17 @@ namespace SymeLor.GeoMarketing.Api
         protected override void OnBeginPrint( PrintEventArgs e )
         {
             // With a page range, only those sheets are printed. FromPage and ToPage are 1-based
-            // sheet numbers, so they must lie within 1 to PageCount.
+            // sheet numbers, so they must lie within 1 to PageCount. Otherwise every print starts
+            // again at the first sheet.
             if ( this.PrinterSettings.PrintRange == PrintRange.SomePages )
             {
                 _CurrentPrintPage = this.PrinterSettings.FromPage;
                 _LastPrintPage = this.PrinterSettings.ToPage;
+            }
+            else
+            {
+                _CurrentPrintPage = 1;
+                _LastPrintPage = _Pages.Count;
             }
             // The current sheet or a typed selection is printed sheet by sheet from a list.
             _PrintSheets = null;

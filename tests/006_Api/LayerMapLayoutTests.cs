@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Printing;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
@@ -180,6 +183,55 @@ namespace SymeLor.GeoMarketing.Tests.Api
             map.MapGrid = grid;
             Assert.Equal(0.5, map.MapGrid.Pen.Size, 3);
             Assert.Equal(8, map.MapGrid.LabelFont.Size, 2);
+        }
+
+        // Issue 186, find 76: a layout document printed a second time with all pages (as after
+        // its preview) prints all its sheets again (it printed none: the sheet counter stayed past
+        // the last sheet). Without a printer here the two sheets are put in as Initialize does.
+        [Fact]
+        public void LayoutDocumentPrintedTwice_PrintsAllSheetsBothTimes()
+        {
+            Layout layout = _project.NewLayout("Map", null, new Size(21000, 29700), false);
+            _project.LoadResource(layout);
+            Page second = layout.GetFirstPage().Section.InsertPage(1);
+            LayoutPrintDocument document = layout.CreatePrintDocument(false);
+            const BindingFlags any = BindingFlags.Instance | BindingFlags.NonPublic;
+            Func<string, object> field = name => typeof(LayoutPrintDocument).GetField(name, any).GetValue(document);
+            foreach (Page page in new[] { layout.GetFirstPage(), second })
+            {
+                ((List<Page>)field("_Pages")).Add(page);
+                ((List<RECTANGLE>)field("_SourceRects")).Add(new RECTANGLE(0, 29700, 21000, 0));
+                ((List<RECTANGLE>)field("_DestinationRects")).Add(new RECTANGLE(0, 0, 210, 297));
+            }
+            typeof(LayoutPrintDocument).GetField("_CurrentPrintPage", any).SetValue(document, 1);
+            typeof(LayoutPrintDocument).GetField("_LastPrintPage", any).SetValue(document, 2);
+
+            // the sheets a print asks for, as PrintDocument.Print does while HasMorePages is true
+            Func<int> print = () =>
+            {
+                Call(document, "OnBeginPrint", new PrintEventArgs());
+                int sheets = 0;
+                using (Bitmap bitmap = new Bitmap(210, 297))
+                using (Graphics g = Graphics.FromImage(bitmap))
+                {
+                    PrintPageEventArgs e;
+                    do
+                    {
+                        e = new PrintPageEventArgs(g, new Rectangle(0, 0, 210, 297), new Rectangle(0, 0, 210, 297), null);
+                        Call(document, "OnPrintPage", e);
+                        sheets++;
+                    } while (e.HasMorePages && sheets < 5);
+                }
+                Call(document, "OnEndPrint", new PrintEventArgs());
+                return sheets;
+            };
+            Assert.Equal(2, print());
+            Assert.Equal(2, print());
+        }
+
+        static void Call(object o, string name, object arg)
+        {
+            o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { arg.GetType() }, null).Invoke(o, new[] { arg });
         }
 
         [Fact]
