@@ -750,12 +750,12 @@ namespace SymeLor.GeoMarketing.Backend {
                 rec.AdjustLegendAutomatically = (byte)(_data.AdjustLegendAutomatically ? 1 : 0);
                 rec.BoundInclusionMode = (byte)_data.BoundInclusionMode;
                 rec.CategoryOrValueCount = _data.FormatByValue ? _data.Values.Length : _data.Categories.Length;
-                // A missing local column writes zero entries. Values and categories are then lost
-                // from the binary file, even if _data still holds them.
+                // A missing local column writes zero values, as values are encoded by its type,
+                // and GetDataSize counts none then. Categories need no column and are written.
                 IColumn col = _layer.GetColumnByID(_data.LocalGroupColumnID);
                 if (col == null) {
-                    rec.CategoryOrValueCount = 0;
-                    rec.ColumnType = (byte)ColumnType.Text; // this only matters if CategoryOrValueCount > 0
+                    if (_data.FormatByValue) rec.CategoryOrValueCount = 0;
+                    rec.ColumnType = (byte)ColumnType.Text; // this only matters for values
                 } else {
                     rec.ColumnType = (byte)col.Type;
                 }
