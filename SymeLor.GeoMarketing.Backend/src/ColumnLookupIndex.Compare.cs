@@ -7,13 +7,16 @@ namespace SymeLor.GeoMarketing.Backend
     {
         /// <summary>
         /// Compares a value of the column's type (externalKey) with the value of the row the tree
-        /// record holds, in the order of CompareKeys: a null row sorts before every value.
+        /// record holds, in the order of CompareKeys: a null row sorts before every value. A null
+        /// externalKey stands for no value and equals the null rows.
         /// </summary>
         private unsafe int CompareExternal(void* externalKey, void* intIndexPtr)
         {
             int internalIndex = *(int*)intIndexPtr;
             if (_column.IsNullable_Impl && _column.IsNull(internalIndex))
-                return 1;
+                return externalKey == null ? 0 : 1;
+            if (externalKey == null)
+                return -1;
             switch (_column.Type)
             {
                 case ColumnType.Integer:

@@ -364,7 +364,9 @@ namespace SymeLor.GeoMarketing.Backend
 
 			object columnValue = _column.ConvertToColumnType(value);
 			// A null or DBNull value can only be matched exactly, so near-matches are turned off.
-			if (columnValue == null || Convert.IsDBNull(columnValue))
+			// It is looked up as no key, which the comparers take as equal to the null rows.
+			bool isNull = columnValue == null || Convert.IsDBNull(columnValue);
+			if (isNull)
 			{
 				matchType = ImportMatchType.Exact;
 			}
@@ -375,27 +377,27 @@ namespace SymeLor.GeoMarketing.Backend
 			switch (_column.Type)
 			{
 				case ColumnType.STRING:
-					currentEntry = FindMatch((string)columnValue, CompareExternal_String, out exactMatch);
+					currentEntry = FindMatch(columnValue as string, CompareExternal_String, out exactMatch);
 					break;
 				case ColumnType.INTEGER:
-					int intValue = (int)columnValue;
-					currentEntry = FindMatch(&intValue, CompareExternal, out exactMatch);
+					int intValue = isNull ? 0 : (int)columnValue;
+					currentEntry = FindMatch(isNull ? null : &intValue, CompareExternal, out exactMatch);
 					break;
 				case ColumnType.FLOATINGPOINT:
-					double doubleValue = (double)columnValue;
-					currentEntry = FindMatch(&doubleValue, CompareExternal, out exactMatch);
+					double doubleValue = isNull ? 0 : (double)columnValue;
+					currentEntry = FindMatch(isNull ? null : &doubleValue, CompareExternal, out exactMatch);
 					break;
 				case ColumnType.LONGINTEGER:
-					long int64Value = (long)columnValue;
-					currentEntry = FindMatch(&int64Value, CompareExternal, out exactMatch);
+					long int64Value = isNull ? 0 : (long)columnValue;
+					currentEntry = FindMatch(isNull ? null : &int64Value, CompareExternal, out exactMatch);
 					break;
 				case ColumnType.DECIMAL:
-					decimal decimalValue = (decimal)columnValue;
-					currentEntry = FindMatch(&decimalValue, CompareExternal, out exactMatch);
+					decimal decimalValue = isNull ? 0 : (decimal)columnValue;
+					currentEntry = FindMatch(isNull ? null : &decimalValue, CompareExternal, out exactMatch);
 					break;
 				case ColumnType.DATETIME:
-					DateTime dateTimeValue = (DateTime)columnValue;
-					currentEntry = FindMatch(&dateTimeValue, CompareExternal, out exactMatch);
+					DateTime dateTimeValue = isNull ? DateTime.MinValue : (DateTime)columnValue;
+					currentEntry = FindMatch(isNull ? null : &dateTimeValue, CompareExternal, out exactMatch);
 					break;
 				default:
 					throw new Exception("Except_InvalidColumnTypeForOperation");
@@ -503,31 +505,34 @@ namespace SymeLor.GeoMarketing.Backend
         public unsafe int[] FindMatchingIndices(object value)
 		{
 			List<TreeEntryID> matches = new List<TreeEntryID>();
+			// A null or DBNull value is looked up as no key and collects the null rows.
+			object columnValue = _column.ConvertToColumnType(value);
+			bool isNull = columnValue == null || Convert.IsDBNull(columnValue);
 
 			switch (_column.Type)
 			{
 				case ColumnType.STRING:
-					CollectMatches((string)_column.ConvertToColumnType(value), matches, CompareExternal_String);
+					CollectMatches(columnValue as string, matches, CompareExternal_String);
 					break;
 				case ColumnType.INTEGER:
-					int intKey = (int)_column.ConvertToColumnType(value);
-					CollectMatches(&intKey, matches, CompareExternal);
+					int intKey = isNull ? 0 : (int)columnValue;
+					CollectMatches(isNull ? null : &intKey, matches, CompareExternal);
 					break;
 				case ColumnType.FLOATINGPOINT:
-					double doubleKey = (double)_column.ConvertToColumnType(value);
-					CollectMatches(&doubleKey, matches, CompareExternal);
+					double doubleKey = isNull ? 0 : (double)columnValue;
+					CollectMatches(isNull ? null : &doubleKey, matches, CompareExternal);
 					break;
 				case ColumnType.LONGINTEGER:
-					long longKey = (long)_column.ConvertToColumnType(value);
-					CollectMatches(&longKey, matches, CompareExternal);
+					long longKey = isNull ? 0 : (long)columnValue;
+					CollectMatches(isNull ? null : &longKey, matches, CompareExternal);
 					break;
 				case ColumnType.DECIMAL:
-					decimal decimalKey = (decimal)_column.ConvertToColumnType(value);
-					CollectMatches(&decimalKey, matches, CompareExternal);
+					decimal decimalKey = isNull ? 0 : (decimal)columnValue;
+					CollectMatches(isNull ? null : &decimalKey, matches, CompareExternal);
 					break;
 				case ColumnType.DATETIME:
-					DateTime dateTimeKey = (DateTime)_column.ConvertToColumnType(value);
-					CollectMatches(&dateTimeKey, matches, CompareExternal);
+					DateTime dateTimeKey = isNull ? DateTime.MinValue : (DateTime)columnValue;
+					CollectMatches(isNull ? null : &dateTimeKey, matches, CompareExternal);
 					break;
 				default:
 					throw new Exception("Except_InvalidColumnTypeForOperation");

@@ -199,6 +199,29 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             Assert.Equal(-1, layer.FindValue(layer.ColumnCount - 1, 25, matchType));
         }
 
+        // J8, matching an empty source value to an indexed number column (10, no value, 30): the
+        // empty value is no value and matches the object without one exactly, whatever the match
+        // type, also when the search starts at that object (the lookup unboxed it as a number and
+        // threw).
+        [Fact]
+        public void IndexedColumn_EmptyValue_MatchesTheObjectWithoutAValue()
+        {
+            ILayer layer = _project.CreateLayer("Values", LayerType.Point, _folder);
+            IColumn value = layer.AddColumn(layer.ColumnCount, "Value", ColumnType.Integer, 0);
+            for (int i = 0; i < 3; i++)
+            {
+                int index = layer.InsertGeoObject(new UnboundGeoObject(new[] { new[] { At(i) } }, At(i)));
+                if (i != 1)
+                    value[index] = 10 * (i + 1);
+            }
+            value.Indexed = true;
+            int column = layer.ColumnCount - 1;
+
+            Assert.Equal(1, layer.FindValue(column, "", ImportMatchType.Exact));
+            Assert.Equal(1, layer.FindValue(column, "", ImportMatchType.ChooseNext));
+            Assert.Equal(1, ((Column)value).FindValue("", ImportMatchType.Exact, 1));
+        }
+
         // The isochrones of the road by drive time from a shop 100 m beside km 0.5, the speeds
         // taken from the column only (default speed 0): the road is reached, and every segment gets
         // a finite time that grows along the road (the walk to the road divided by the zero default
