@@ -347,7 +347,7 @@ namespace SymeLor.GeoMarketing.Backend
                                             ta.SaveRawUndoData(this, 5, _allocData.GeoPointerListOffset, sizeof(RGX_BlockHeader) + sizeof(long) * PhysicalObjectCount_Impl, sizeof(long) * GEO_DATA_ElemCount);
                                             ta.SaveRawUndoData(this, 8, _allocData.MapAnchorsOffset, sizeof(RGX_BlockHeader) + sizeof(long) * PhysicalObjectCount_Impl, sizeof(long) * GEO_DATA_ElemCount);
                                             ta.SaveRawUndoData(this, 4, _allocData.SortIndexOffset, sizeof(RGX_BlockHeader) + sizeof(int) * PhysicalObjectCount_Impl, sizeof(int) * GEO_DATA_ElemCount);
-                                            ta.SaveRawUndoData(this, 6, _allocData.SortIndexOffset, sizeof(RGX_BlockHeader) + sizeof(int) * PhysicalObjectCount_Impl, sizeof(int) * GEO_DATA_ElemCount);
+                                            ta.SaveRawUndoData(this, 6, _allocData.ObjectKeyOffset, sizeof(RGX_BlockHeader) + sizeof(int) * PhysicalObjectCount_Impl, sizeof(int) * GEO_DATA_ElemCount);
                                             ta.SaveRawUndoData(this, 7, _allocData.ObjectKeyIndexOffset, sizeof(RGX_BlockHeader) + sizeof(int) * PhysicalObjectCount_Impl, sizeof(int) * GEO_DATA_ElemCount);
 
                                         }
@@ -357,7 +357,7 @@ namespace SymeLor.GeoMarketing.Backend
                                             ta.SaveRawUndoData(this, 5, _allocData.GeoPointerListOffset, sizeof(RGX_BlockHeader), sizeof(long) * (PhysicalObjectCount_Impl + GEO_DATA_ElemCount));
                                             ta.SaveRawUndoData(this, 8, _allocData.MapAnchorsOffset, sizeof(RGX_BlockHeader), sizeof(long) * (PhysicalObjectCount_Impl + GEO_DATA_ElemCount));
                                             ta.SaveRawUndoData(this, 4, _allocData.SortIndexOffset, sizeof(RGX_BlockHeader), sizeof(int) * (PhysicalObjectCount_Impl + GEO_DATA_ElemCount));
-                                            ta.SaveRawUndoData(this, 6, _allocData.SortIndexOffset, sizeof(RGX_BlockHeader), sizeof(int) * (PhysicalObjectCount_Impl + GEO_DATA_ElemCount));
+                                            ta.SaveRawUndoData(this, 6, _allocData.ObjectKeyOffset, sizeof(RGX_BlockHeader), sizeof(int) * (PhysicalObjectCount_Impl + GEO_DATA_ElemCount));
                                             ta.SaveRawUndoData(this, 7, _allocData.ObjectKeyIndexOffset, sizeof(RGX_BlockHeader), sizeof(int) * (PhysicalObjectCount_Impl + GEO_DATA_ElemCount));
 
                                         }

@@ -111,6 +111,30 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             project.Close();
         }
 
+        // More than 1000 objects copied into a layer with a deleted object, undone: the objects
+        // left keep their keys (the undo put the old sort index over the keys, so the shop of
+        // key 1 got key 0, its sorted position).
+        [Fact]
+        public void CopyOfManyObjectsIsUndoneWithTheKeysKept()
+        {
+            IProject project = _backend.CreateProject(PathOf("k.rgx"));
+            ILayer shops = CreateShops(project);
+            shops.DeleteObject(0);
+            ILayer many = project.CreateLayer("Many", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            many.StartTransaction("TA_Test");
+            for (int i = 0; i < 1001; i++)
+                many.InsertGeoObject(new UnboundGeoObject(new[] { new[] { new Point(i, 60) } }, new Point(i, 60)));
+            many.CommitTransaction();
+
+            many.CopyObjectsTo(shops, null, many.GetAllObjectKeys());
+            Assert.Equal(1002, shops.ObjectCount);
+            shops.Undo();
+
+            Assert.Equal(new[] { 1 }, shops.GetAllObjectKeys());
+            Assert.Equal(2500, Convert.ToInt32(shops[shops.ColumnCount - 1, 0]));
+            project.Close();
+        }
+
         [Fact]
         public void RolledBackTransactionLeavesValuesAndObjects()
         {
