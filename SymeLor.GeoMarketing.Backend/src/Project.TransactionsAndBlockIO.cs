@@ -860,7 +860,7 @@ namespace SymeLor.GeoMarketing.Backend
 			return SymeLor.GeoMarketing.Backend.Backend.CacheManager.ReadUShort(this._projectID, blockAddress + offset);
 		}
 
-		public void WriteUShort(long blockAddress, long offset, byte value, string ownerKey)
+		public void WriteUShort(long blockAddress, long offset, ushort value, string ownerKey)
 		{
 			this.TestAccess(blockAddress, offset, 2, ownerKey, true);
 			SymeLor.GeoMarketing.Backend.Backend.CacheManager.WriteUShort(this._projectID, blockAddress + offset, value);

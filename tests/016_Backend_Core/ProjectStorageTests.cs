@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 using Xunit;
@@ -132,6 +133,21 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
 
             Assert.Equal(new[] { 1 }, shops.GetAllObjectKeys());
             Assert.Equal(2500, Convert.ToInt32(shops[shops.ColumnCount - 1, 0]));
+            project.Close();
+        }
+
+        // A value above 255 written as an unsigned short into a block of the project reads back
+        // whole (the value was taken as a byte).
+        [Fact]
+        public void UnsignedShortAbove255IsWrittenWhole()
+        {
+            IProject project = _backend.CreateProject(PathOf("w.rgx"));
+            ILayer layer = CreateShops(project);
+            Type type = typeof(SymeLor.GeoMarketing.Backend.Project);
+            long block = (long)type.GetMethod("AllocateBlock", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(int), typeof(long) }, null)
+                .Invoke(project, new object[] { Tools.GetIntKey(layer.Key), 64L });
+            type.GetMethod("WriteUShort").Invoke(project, new object[] { block, 16L, (ushort)1000, layer.Key });
+            Assert.Equal(1000, ((SymeLor.GeoMarketing.Backend.Project)project).ReadUShort(block, 16L, layer.Key));
             project.Close();
         }
 
