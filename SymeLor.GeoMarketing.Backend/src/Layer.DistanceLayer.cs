@@ -768,13 +768,13 @@ namespace SymeLor.GeoMarketing.Backend
 					try
 					{
 						dependentDistanceColumn = resultLayer.GetColumnByID(settings.DependentDistanceColumnId);
-						if(dependentDistanceColumn == null || dependentDistanceColumn.Type != ColumnType.Double)
-						{
-							throw new ArgumentException("Err_WrongDependentDistanceColumNType");
-						}
 					}
 					catch
 					{
+					}
+					if(dependentDistanceColumn == null || dependentDistanceColumn.Type != ColumnType.Double)
+					{
+						throw new ArgumentException("Err_WrongDependentDistanceColumNType");
 					}
 				}
 			}
