@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 using Xunit;
@@ -108,6 +109,45 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             Assert.True(layer.CanRedo());
             layer.Redo();
             Assert.Equal(7, Convert.ToInt32(layer[sales, 0]));
+            project.Close();
+        }
+
+        // More than 1000 objects copied into a layer with a deleted object, undone: the objects
+        // left keep their keys (the undo put the old sort index over the keys, so the shop of
+        // key 1 got key 0, its sorted position).
+        [Fact]
+        public void CopyOfManyObjectsIsUndoneWithTheKeysKept()
+        {
+            IProject project = _backend.CreateProject(PathOf("k.rgx"));
+            ILayer shops = CreateShops(project);
+            shops.DeleteObject(0);
+            ILayer many = project.CreateLayer("Many", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            many.StartTransaction("TA_Test");
+            for (int i = 0; i < 1001; i++)
+                many.InsertGeoObject(new UnboundGeoObject(new[] { new[] { new Point(i, 60) } }, new Point(i, 60)));
+            many.CommitTransaction();
+
+            many.CopyObjectsTo(shops, null, many.GetAllObjectKeys());
+            Assert.Equal(1002, shops.ObjectCount);
+            shops.Undo();
+
+            Assert.Equal(new[] { 1 }, shops.GetAllObjectKeys());
+            Assert.Equal(2500, Convert.ToInt32(shops[shops.ColumnCount - 1, 0]));
+            project.Close();
+        }
+
+        // A value above 255 written as an unsigned short into a block of the project reads back
+        // whole (the value was taken as a byte).
+        [Fact]
+        public void UnsignedShortAbove255IsWrittenWhole()
+        {
+            IProject project = _backend.CreateProject(PathOf("w.rgx"));
+            ILayer layer = CreateShops(project);
+            Type type = typeof(SymeLor.GeoMarketing.Backend.Project);
+            long block = (long)type.GetMethod("AllocateBlock", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(int), typeof(long) }, null)
+                .Invoke(project, new object[] { Tools.GetIntKey(layer.Key), 64L });
+            type.GetMethod("WriteUShort").Invoke(project, new object[] { block, 16L, (ushort)1000, layer.Key });
+            Assert.Equal(1000, ((SymeLor.GeoMarketing.Backend.Project)project).ReadUShort(block, 16L, layer.Key));
             project.Close();
         }
 
