@@ -250,9 +250,9 @@ namespace SymeLor.GeoMarketing.District {
 				}
 				double totalWeight = 0;
 				for (int i = 0; i < ownerCount; i++) {
-					// Only unlocked owners that have members share the weight, so empty existing
-					// owners do not dilute the targets of the others.
-					if (!this.OwnerLocked[i] && this.MemberLists[i].Count != 0) { // make sure all other districts get a good value
+					// Only unlocked owners that have members, or are new, share the weight, so empty
+					// existing owners do not dilute the targets of the others.
+					if (!this.OwnerLocked[i] && (i >= this.NewOwnersStartAt || this.MemberLists[i].Count != 0)) { // make sure all other districts get a good value
 						int key = this.OwnerKeys[i];
 						totalWeight += this._districtLayer.GetOwnerWeight(key);
 					}
