@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using SymeLor.GeoMarketing.Backend.Geocoder;
 using SymeLor.GeoMarketing.Interfaces;
 using Xunit;
@@ -34,6 +35,16 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
                     project.Close();
                 }
             });
+        }
+
+        // A street name that shares only its first word with the one searched is no perfect match
+        // (every name's first word combination held its first word twice, so "Karl Liebknecht"
+        // matched "Karl Marx" as "Karl Karl" with 100).
+        [Fact]
+        public void StreetScore_OfANameSharingOnlyItsFirstWord_IsBelowAPerfectMatch()
+        {
+            MethodInfo score = typeof(SymeLor.GeoMarketing.Backend.Geocoder.Geocoder).GetMethod("GetStreetScore", BindingFlags.Static | BindingFlags.NonPublic);
+            Assert.InRange((int)score.Invoke(null, new object[] { "karl marx", "karl liebknecht", 0, DateTime.UtcNow.AddMinutes(1) }), 0, 99);
         }
 
         // the test, given a started Backend and a scratch folder, both gone afterwards

@@ -918,6 +918,10 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
         {
             int n = parts.Length;
             int[] holder = new int[count];
+            for (int a = 0; a < count; ++a)
+            {
+                holder[a] = a;
+            }
             while (true)
             {
                 string[] combi = new string[count];
