@@ -293,8 +293,9 @@ namespace SymeLor.GeoMarketing.Backend
                         continue;
                       }
 
-                      // Both directions are always true in the code shown; only "N" removes an arc
-                      // entirely.
+                      // The one-way value opens the arc in one direction as the routing tree reads
+                      // it: "F"/"FT" from start to end, "B"/"TF" from end to start; "N" removes the
+                      // arc entirely, and any other value opens both directions.
                       bool oneDirection = true;
                       bool otherDirection = true;
                       if (oneWayColumn != null)
@@ -305,6 +306,8 @@ namespace SymeLor.GeoMarketing.Backend
                         {
                           continue;
                         }
+                        otherDirection = !(oneWayValue.Equals("F") || oneWayValue.Equals("FT"));
+                        oneDirection = !(oneWayValue.Equals("B") || oneWayValue.Equals("TF"));
                       }
 
                       // Level values separate crossing lines that share a coordinate, so arcs

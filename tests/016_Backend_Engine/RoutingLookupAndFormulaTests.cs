@@ -230,5 +230,34 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             Assert.True(got[1] < got[2] && got[2] < got[3]);
             Assert.Equal(1.0, got[2] - got[1], 2);
         }
+
+        // The isochrones of the road by length from a shop beside km 0.2, the segment from km 1 to
+        // km 2 open only southwards ("TF"): the road from km 1 on is out of reach, distance -1 (the
+        // one-way value was read for "N" only, and every segment was driven both ways).
+        [Fact]
+        public void Isochrones_PastASegmentOpenOnlyTowardsTheShop_AreNotReached()
+        {
+            ILayer roads = Road();
+            IColumn oneWay = roads.AddColumn(roads.ColumnCount, "oneway", ColumnType.String, 2);
+            oneWay[1] = "TF";
+            IColumn km = roads.AddColumn(roads.ColumnCount, "km", ColumnType.FloatingPoint, 2);
+            ILayer shops = _project.CreateLayer("Shops", LayerType.Point, _folder);
+            Point beside = new Point(At(0.2).X + 1400, At(0.2).Y);
+            shops.InsertGeoObject(new UnboundGeoObject(new[] { new[] { beside } }, beside));
+            IsochronesLayerData data = new IsochronesLayerData();
+            data.LayerKey = roads.Key;
+            data.SpeedColumnID = data.DataSourceColumnID = data.ZoneTargetColumnID = data.LocationTargetColumnID = data.DataTargetColumnID = int.MinValue;
+            data.StartLevelColumnID = data.EndLevelColumnID = int.MinValue;
+            data.OneWayColumnID = oneWay.ColumnID;
+            data.DistanceTargetColumnID = km.ColumnID;
+            data.SnapLocations = true;
+
+            shops.CalculateIsochrones(new[] { data }, false, false, GeoLengthUnit.Kilometer, new[] { 10.0 }, int.MinValue, null, -1, -1);
+
+            bool[] unreached = new bool[4];
+            for (int i = 0; i < 4; i++)
+                unreached[i] = Convert.ToDouble(km[i]) == -1;
+            Assert.Equal(new[] { false, true, true, true }, unreached);
+        }
     }
 }
