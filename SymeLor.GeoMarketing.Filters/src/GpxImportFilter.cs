@@ -1223,7 +1223,6 @@ namespace SymeLor.GeoMarketing.Filters
 							}
 							break;
 					}
-					reader.Read();
 				}
 			}
 			catch (Exception)
