@@ -397,8 +397,8 @@ namespace SymeLor.GeoMarketing.Filters
 					{
 						currentObjectNumber++;
 						// Progress is reported and cancellation checked once per element, before
-						// it is parsed. A cancel throws and is caught below, so objects already
-						// read are still imported.
+						// it is parsed. A cancel throws and is caught below, and nothing is
+						// imported.
 						pp.FireStep(currentObjectNumber);
 						if(pp.Cancelled)
 							throw new TransactionCancelledException();
@@ -1070,6 +1070,13 @@ namespace SymeLor.GeoMarketing.Filters
 						}
 					}
 				}
+			}
+			catch (TransactionCancelledException)
+			{
+				// A cancel imports nothing, as one while the layers are created does.
+				wptFilePositions.Clear();
+				rteFilePositions.Clear();
+				trkFilePositions.Clear();
 			}
 			catch (Exception)
 			{

@@ -1604,6 +1604,11 @@ namespace SymeLor.GeoMarketing.Filters {
                             #endregion
                         #endregion
                     }
+                } catch (TransactionCancelledException) {
+                    // A cancel imports nothing, as one while the layers are created does
+                    pointHilbertCodes.Clear();
+                    lineHilbertCodes.Clear();
+                    polygonHilbertCodes.Clear();
                 } catch {
                     // Import what has been read so far
                 } finally {

@@ -341,6 +341,22 @@ namespace SymeLor.GeoMarketing.Tests.Filters
             finally { try { System.IO.Directory.Delete(Path.Combine(Path.GetTempPath(), folderName), true); } catch (IOException) { } }
         }
 
+        // J9: an import cancelled while the file is read (here at its second object, a wizard's
+        // progress cancels so) imports nothing, not the objects read before the cancel.
+        [Theory]
+        [InlineData(typeof(KMLImportFilter), "shops.kml", Kml)]
+        [InlineData(typeof(GPXImportFilter), "shops.gpx", Gpx)]
+        public void Import_CancelledWhileTheFileIsRead_ImportsNothing(Type filter, string name, string content)
+        {
+            string file = Path.Combine(_dir, name);
+            File.WriteAllText(file, content);
+            int steps = 0;
+            ProgressHandler cancel = p => { if (p.ID == "Progress_AnalyzeTemplate" && ++steps == 2) p.CancelAll(); };
+            _backend.ProgressStep += cancel;
+            try { Assert.Empty(Import(Activator.CreateInstance(filter), file)); }
+            finally { _backend.ProgressStep -= cancel; }
+        }
+
         // J9 RX5: a layer named with umlauts imports back under its name (the file holds it in the code page of its texts).
         [Fact]
         public void Rx5_LayerNameWithUmlautsImportsBack()
