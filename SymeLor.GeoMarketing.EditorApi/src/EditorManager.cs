@@ -1416,14 +1416,19 @@ namespace SymeLor.GeoMarketing.EditorApi
                             restoreAfterCopy = true;
                         }
 
-                        this.Map.WorkLayer.CopySelectedObjectsTo(
-                            destinationLayer);
-
-                        if (restoreAfterCopy)
+                        try
                         {
-                            this.Map.WorkLayer.Layer.SelectAll(false);
+                            this.Map.WorkLayer.CopySelectedObjectsTo(
+                                destinationLayer);
                         }
-                        this.Map.WorkLayer.Layer.EndSelection();
+                        finally
+                        {
+                            if (restoreAfterCopy)
+                            {
+                                this.Map.WorkLayer.Layer.SelectAll(false);
+                            }
+                            this.Map.WorkLayer.Layer.EndSelection();
+                        }
                     }
                     else
                     {
@@ -1437,14 +1442,19 @@ namespace SymeLor.GeoMarketing.EditorApi
                             restoreAfterCopy = true;
                         }
 
-                        this.Map.WorkLayer.CopySelectedObjectsTo(
-                            destinationLayer);
-
-                        if (restoreAfterCopy)
+                        try
                         {
-                            this.Map.WorkLayer.Layer.SelectAll(false);
+                            this.Map.WorkLayer.CopySelectedObjectsTo(
+                                destinationLayer);
                         }
-                        this.Map.WorkLayer.Layer.EndSelection();
+                        finally
+                        {
+                            if (restoreAfterCopy)
+                            {
+                                this.Map.WorkLayer.Layer.SelectAll(false);
+                            }
+                            this.Map.WorkLayer.Layer.EndSelection();
+                        }
                     }
                 }
 			}

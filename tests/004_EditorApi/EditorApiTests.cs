@@ -300,6 +300,40 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             Assert.Equal(offered.Distinct().Count(), offered.Length);
         }
 
+        // "Copy objects to" a polygon layer with nothing selected selects all for the copy; the
+        // copy cancelled at its progress (as its window's Cancel does) leaves nothing selected,
+        // from the line work layer (its own branch) as from a polygon one.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void CopyObjectsToTool_CancelledAtItsProgress_LeavesNothingSelected(bool lines)
+        {
+            Layer layer = NewAreas(new[] { new Point(0, 0) }, new[] { new Point(2, 0) });
+            if (lines)
+            {
+                layer = _project.NewLayer("Lines", LayerType.Line, null);
+                _project.LoadResource(layer);
+                layer.AddGeoObject(new[] { new[] { new Point(8000000, 50000000), new Point(8010000, 50000000), new Point(8010000, 50010000) } });
+            }
+            Edit(layer);
+            Layer target = _project.NewLayer("Target", LayerType.Polygon, null);
+            _project.LoadResource(target);
+            SymeLor.GeoMarketing.Interfaces.IProgress progress = (SymeLor.GeoMarketing.Interfaces.IProgress)_app.InternalApplication;
+            SymeLor.GeoMarketing.Interfaces.ProgressHandler cancel = p => { if (p.ID == "Progress_PasteGeoObjects") p.CancelAll(); };
+            progress.ProgressStart += cancel;
+            try
+            {
+                ClickTool("CopyObjectsTo" + target.Key);
+            }
+            finally
+            {
+                progress.ProgressStart -= cancel;
+            }
+
+            Assert.Equal(0, target.ObjectCount);
+            Assert.False(layer.IsAnySelected());
+        }
+
         [Fact]
         public void SegmentationTool_SegmentsTheAreasOfTheWorkLayer()
         {
