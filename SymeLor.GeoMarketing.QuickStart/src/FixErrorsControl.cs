@@ -322,6 +322,10 @@ namespace SymeLor.GeoMarketing.QuickStart
 
 
 			fpSpreadImportFailures_Sheet1.DataSource = ds;
+			// Each grid row keeps its failure record, so sorting or removing rows in the grid does
+			// not part them.
+			for (int j = 0; j < fpSpreadImportFailures_Sheet1.Rows.Count; j++)
+				fpSpreadImportFailures_Sheet1.Rows[j].Tag = _importSettings.DataHandler.ImportFailures.Tables[0].Rows[j];
 
 			if (_importSettings.DataHandler.TransferMode == DataTransferMode.Import)
 			{
@@ -1115,9 +1119,9 @@ namespace SymeLor.GeoMarketing.QuickStart
 		// Deletes the error record at position errInx
 		private void removeError(int errInx)
 		{
-			// Delete the row from the spread and datatable
+			// Delete the row from the spread and its record from the datatable
+			((DataRow)fpSpreadImportFailures_Sheet1.Rows[errInx].Tag).Delete();
 			fpSpreadImportFailures_Sheet1.Rows[errInx].Remove();
-			_importSettings.DataHandler.ImportFailures.Tables[0].Rows[errInx].Delete();
 
 			// When the list is empty, every action and the correction control are disabled,
 			// because each of them needs a row.

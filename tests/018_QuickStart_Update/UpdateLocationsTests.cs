@@ -248,5 +248,25 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.Equal("Second", names["2"]);
             Assert.Equal(new Point(9500000, 50500000), ById(shops, -1)["2"]);
         }
+
+        // The error list sorted by its Id column (a double click on the header), the row then
+        // deleted is the one taken from the run's failures; the other one stays there.
+        [Fact]
+        public void UpdateLocations_RowDeletedFromTheSortedErrorList_LeavesTheOtherFailure()
+        {
+            Column name;
+            Layer shops = Shops(out name);
+            UpdateLocations(shops, "Id;Name;Long;Lat\r\n3;Third;east;50.75\r\n1;First;west;50.25\r\n", fixing =>
+            {
+                FarPoint.Win.Spread.SheetView view = (FarPoint.Win.Spread.SheetView)Field(fixing, "fpSpreadImportFailures_Sheet1");
+                Call(fixing, "Handle_fpSpreadImportFailures_CellDoubleClick", view, new FarPoint.Win.Spread.CellClickEventArgs(null, 0, 2, 0, 0, MouseButtons.Left, true, false));
+                Assert.Equal("1", view.Cells[0, 2].Text);
+                Call(Field(fixing, "btnDelete"), "PerformClick");
+                Assert.Equal("3", view.Cells[0, 2].Text);
+                System.Data.DataTable failures = ((System.Data.DataSet)Field(Field(Field(fixing, "_importSettings"), "DataHandler"), "ImportFailures")).Tables[0];
+                // the failures start with the coordinates, then the source's columns
+                Assert.Equal(new[] { "3" }, failures.Rows.Cast<System.Data.DataRow>().Select(r => r[2].ToString()));
+            });
+        }
     }
 }
