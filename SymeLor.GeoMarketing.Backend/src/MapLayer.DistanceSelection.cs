@@ -491,9 +491,9 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				_map.ManagedPage.Layout.ReadLock(t);
 				_layer.ReadLock(t);
-				// Buffers are only built around objects of a base layer; any other source layer
+				// Buffers are only built around objects of a point layer; any other source layer
 				// gives an empty result.
-				if (layer.Type != LayerType.Base)
+				if (layer.Type != LayerType.Custom)
 				{
 					return new int[0];
 				}

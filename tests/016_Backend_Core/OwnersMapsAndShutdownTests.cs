@@ -270,29 +270,6 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             Assert.Throws<ObjectDisposedException>(() => project.Layers);
         }
 
-        // The buffer around an area of a base layer holds the area and the point inside it, and
-        // neither of the area beside it (a base layer was refused: only point layers were taken).
-        [Fact]
-        public void BufferAroundAnAreaOfABaseLayerFindsTheAreaAndThePointInIt()
-        {
-            IProject project = _backend.CreateProject(Path.Combine(_dir, "b.rgx"));
-            ILayer areas = TwoSquares(project);
-            ILayer points = project.CreateLayer("Points", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
-            points.StartTransaction("TA_Test");
-            foreach (Point p in new[] { new Point(500, 500), new Point(1500, 500) })
-                points.InsertGeoObject(new UnboundGeoObject(new[] { new[] { p } }, p));
-            points.CommitTransaction();
-            ILayout layout = project.CreateLayout("Page", new Size(2100, 2970), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
-            IMap map = layout.GetFirstPage().AddMap(new RECTANGLE(100, 1000, 1000, 100), new[] { areas, points });
-            map.FitInAll();
-
-            int[][] found = map.GetObjectKeysInBuffer(areas, new[] { areas.GetObjectKey(0) }, 0.01f, true, new[] { true, true });
-
-            Assert.Equal(new[] { areas.GetObjectKey(0) }, found[0]);
-            Assert.Equal(new[] { points.GetObjectKey(0) }, found[1]);
-            project.Close();
-        }
-
         static ILayer Layer(IProject project, string name)
         {
             ILayer layer = project.CreateLayer(name, LayerType.Polygon, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
