@@ -1045,10 +1045,15 @@ namespace SymeLor.GeoMarketing.Gui {
         }
 
         private void handle_fpSpread1_Sheet1_CellChanged(object sender, SheetViewEventArgs e) {
-            // Only size edits are written back. float.Parse reads the cell text under the current
-            // culture and throws on empty or non-numeric text. No handler catches that here.
-            if (e.Column == 0 && _Mode == 3)
-                _Characteristics[e.Row].Size = float.Parse(fpSpread1_Sheet1.Cells[e.Row, 0].Text);
+            // Only size edits are written back, read under the current culture. A cell cleared or
+            // left without a number gets the category's size back.
+            float size;
+            if (e.Column == 0 && _Mode == 3) {
+                if (float.TryParse(fpSpread1_Sheet1.Cells[e.Row, 0].Text, out size))
+                    _Characteristics[e.Row].Size = size;
+                else
+                    fpSpread1_Sheet1.Cells[e.Row, 0].Value = _Characteristics[e.Row].Size;
+            }
         }
 
         #endregion events

@@ -55,6 +55,22 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Same(brush, ((RgBrush[])grid.GetType().GetProperty("Brushes").GetValue(grid))[1]);
         }
 
+        // Issue 186, find 94: a size cell cleared in size mode gets the category's size back (the
+        // parse of the empty text threw out of the grid's event).
+        [Fact]
+        public void CategoriesGrid_SizeCellCleared_GetsTheSizeBack()
+        {
+            Control grid = (Control)Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.CharacteristicsControl", true));
+            Call(grid, "InitContent", new object[] { "A", "B" }, new object[] { new RgBrush(), new RgBrush() }, new[] { 3, 4 }, new[] { true, true }, 0);
+            grid.GetType().GetProperty("ControlMode").SetValue(grid, 3);
+            grid.GetType().GetProperty("Sizes").SetValue(grid, new[] { 2f, 5f });
+            FarPoint.Win.Spread.SheetView sheet = (FarPoint.Win.Spread.SheetView)grid.GetType().GetField("fpSpread1_Sheet1", Any).GetValue(grid);
+
+            sheet.Cells[1, 0].Text = "";
+            Assert.Equal(new[] { 2f, 5f }, (float[])grid.GetType().GetProperty("Sizes").GetValue(grid));
+            Assert.Equal(5.0, Convert.ToDouble(sheet.Cells[1, 0].Value));
+        }
+
         // J66: a decimal distance whose next key does not parse comes back as typed (2.1 came back
         // as 2.09999990463257).
         [Fact]
