@@ -123,6 +123,38 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Same(document, print.Control.GetType().GetField("_LayoutPrintDocument", Any).GetValue(print.Control));
         }
 
+        // Issue 186, find 95: the print popup's page box, repainted in its right half only, draws
+        // there what a whole repaint draws (the entry's picture and text were drawn from the
+        // repainted part's corner).
+        [Fact]
+        public void PrintPopupPageBox_RepaintedInPart_DrawsWhatAWholeRepaintDrawsThere()
+        {
+            _started.NewProject();
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object toolbar = gm.GetType().GetProperty("Toolbar", Any).GetValue(gm);
+            UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
+            PopupControlContainerTool print = (PopupControlContainerTool)manager.Tools["FilePrint"];
+            typeof(UltraToolbarsManager).GetMethod("OnBeforeToolDropdown", Any).Invoke(manager, new object[] { print });
+            Control box = print.Control.Controls.Find("cbPrintPages", true)[0];
+            Rectangle part = new Rectangle(box.Width / 2, 0, box.Width - box.Width / 2, box.Height);
+            using (Bitmap whole = Painted(box, new Rectangle(Point.Empty, box.Size)))
+            using (Bitmap half = Painted(box, part))
+                for (int x = part.Left; x < part.Right; x++)
+                    for (int y = part.Top; y < part.Bottom; y++)
+                        Assert.True(whole.GetPixel(x, y) == half.GetPixel(x, y), "pixel " + x + "," + y);
+        }
+
+        private static Bitmap Painted(Control box, Rectangle clip)
+        {
+            Bitmap bitmap = new Bitmap(box.Width, box.Height);
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                g.SetClip(clip);
+                box.GetType().GetMethod("OnPaint", Any).Invoke(box, new object[] { new PaintEventArgs(g, clip) });
+            }
+            return bitmap;
+        }
+
         // Issue 184, find 60: a page picked in the spin with all sheets shown leaves the print
         // popup laying out its controls (its layout stayed suspended).
         [Fact]

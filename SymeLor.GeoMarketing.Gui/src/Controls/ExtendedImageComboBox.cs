@@ -68,8 +68,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                         try
                         {
                             VisualStyleRenderer rndPressed = new VisualStyleRenderer(VisualStyleElement.Button.PushButton.Pressed);
-                            // The pressed state always paints the whole control, not just the clip
-                            // rectangle.
+                            // The pressed state paints the whole control, as the others do.
                             rcBounds = new Rectangle(0, 0, Width, Height);
                             rndPressed.DrawBackground(e.Graphics, new Rectangle(0, 0, Width, Height));
                         }
@@ -80,7 +79,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                         try
                         {
                             VisualStyleRenderer rndHot = new VisualStyleRenderer(VisualStyleElement.Button.PushButton.Hot);
-                            rndHot.DrawBackground(e.Graphics, e.ClipRectangle);
+                            rndHot.DrawBackground(e.Graphics, ClientRectangle);
                         }
                         catch { base.OnPaint(e); }
                     }
@@ -95,7 +94,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                 try
                 {
                     VisualStyleRenderer rndNormal = new VisualStyleRenderer(VisualStyleElement.Button.PushButton.Normal);
-                    rndNormal.DrawBackground(e.Graphics, e.ClipRectangle);
+                    rndNormal.DrawBackground(e.Graphics, ClientRectangle);
                 }
                 catch { base.OnPaint(e); }
             }
@@ -113,30 +112,30 @@ namespace SymeLor.GeoMarketing.Gui.Controls
             if (SelectedIndex >= 0)
             {
                 ExtendedImageComboBoxItem Item = (ExtendedImageComboBoxItem)Items[SelectedIndex];
-                // Image and text positions are measured from the clip rectangle, so a partial
-                // repaint shifts them along with that rectangle.
-                e.Graphics.DrawImage(Item.Image, e.ClipRectangle.Left + 6, e.ClipRectangle.Top + (Height - Item.Image.Height) / 2);
+                // Image and text positions are measured from the control, so a partial repaint
+                // draws them where a full one does.
+                e.Graphics.DrawImage(Item.Image, ClientRectangle.Left + 6, ClientRectangle.Top + (Height - Item.Image.Height) / 2);
 
                 // Draw the main name for the item.
                 if (Item.SubText.Trim() == "")
                 {
                     // 6 + image width + 20 is kept free for the icon margin and the drop-down
-                    // arrow. With a 24-pixel icon on a 200-pixel clip, the text gets 150 pixels.
-                    e.Graphics.DrawString(GetDrawString(Item.Text, e.ClipRectangle.Width - 6 - Item.Image.Width - 20, e.Graphics,
+                    // arrow. With a 24-pixel icon on a 200-pixel control, the text gets 150 pixels.
+                    e.Graphics.DrawString(GetDrawString(Item.Text, ClientRectangle.Width - 6 - Item.Image.Width - 20, e.Graphics,
                         new Font("Microsoft Sans Serif", 8.25f, FontStyle.Regular)), new Font("Microsoft Sans Serif", 8.25f, FontStyle.Regular),
-                        new SolidBrush(SystemColors.ControlText), new PointF(e.ClipRectangle.Left + 10 + Item.Image.Width, e.ClipRectangle.Top + 10));
+                        new SolidBrush(SystemColors.ControlText), new PointF(ClientRectangle.Left + 10 + Item.Image.Width, ClientRectangle.Top + 10));
                 }
                 else
                 {
                     // Draw the main name for the item.
-                    e.Graphics.DrawString(GetDrawString(Item.Text, e.ClipRectangle.Width - 6 - Item.Image.Width - 20, e.Graphics,
+                    e.Graphics.DrawString(GetDrawString(Item.Text, ClientRectangle.Width - 6 - Item.Image.Width - 20, e.Graphics,
                         new Font("Microsoft Sans Serif", 8.25f, FontStyle.Regular)), new Font("Microsoft Sans Serif", 8.25f, FontStyle.Regular),
-                        new SolidBrush(SystemColors.ControlText), new PointF(e.ClipRectangle.Left + 10 + Item.Image.Width, e.ClipRectangle.Top + 6));
+                        new SolidBrush(SystemColors.ControlText), new PointF(ClientRectangle.Left + 10 + Item.Image.Width, ClientRectangle.Top + 6));
 
                     // Draw the additional title for the item.
-                    e.Graphics.DrawString(GetDrawString(Item.SubText, e.ClipRectangle.Width - 6 - Item.Image.Width - 20, e.Graphics,
+                    e.Graphics.DrawString(GetDrawString(Item.SubText, ClientRectangle.Width - 6 - Item.Image.Width - 20, e.Graphics,
                         new Font("Microsoft Sans Serif", 8.25f, FontStyle.Regular)), new Font("Microsoft Sans Serif", 8.25f, FontStyle.Regular),
-                        new SolidBrush(SystemColors.GrayText), new PointF(e.ClipRectangle.Left + 10 + Item.Image.Width, e.ClipRectangle.Top + 20));
+                        new SolidBrush(SystemColors.GrayText), new PointF(ClientRectangle.Left + 10 + Item.Image.Width, ClientRectangle.Top + 20));
                 }
             }
         }
