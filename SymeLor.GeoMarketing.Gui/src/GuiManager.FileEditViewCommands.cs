@@ -108,9 +108,8 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 					if (_Application.Project.ExportLayerAsTemplate((Layer)Resource, MemoryStream, ExportFormat, true, Resource.Name))
 					{
-						// GetBuffer returns the whole internal buffer, which can be longer than
-						// the written data.
-						ClipboardObject.Data = MemoryStream.GetBuffer();
+						// ToArray copies only the written data, not the rest of the internal buffer.
+						ClipboardObject.Data = MemoryStream.ToArray();
 						Clipboard.SetDataObject(ClipboardObject);
 					}
 				}
@@ -131,7 +130,7 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 					if (_Application.Project.ExportLayout((Layout)Resource, MemoryStream, false, false, Resource.Name))
 					{
-						ClipboardObject.Data = MemoryStream.GetBuffer();
+						ClipboardObject.Data = MemoryStream.ToArray();
 						Clipboard.SetDataObject(ClipboardObject);
 					}
 				}

@@ -184,6 +184,25 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(1, copy.Maps.Cast<Map>().Single().MapLayers.Count);
         }
 
+        // Issue 186, find 96: the layout copied in the project explorer goes to the clipboard as
+        // written (the unused rest of the stream's buffer came after it), and imports as a copy.
+        // Mono keeps an object of a type it has no clipboard format for in its X11 clipboard only.
+        [Fact]
+        public void LayoutCopiedToTheClipboard_IsThereAsWritten_AndImportsAsACopy()
+        {
+            Layout layout = _app.Project.Layouts.Cast<Layout>().Single();
+            MemoryStream written = new MemoryStream();
+            _app.Project.ExportLayout(layout, written, false, false, layout.Name);
+            _gm.GetType().GetMethod("mcFileCopyResourceToClipboard", Any).Invoke(_gm, new object[] { layout.Key });
+            object clipboard = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11", true).GetField("Clipboard", Any).GetValue(null);
+            object copy = clipboard.GetType().GetMethod("GetSource", Any).Invoke(clipboard, new object[] { -1 });
+            byte[] data = (byte[])copy.GetType().GetProperty("Data").GetValue(copy);
+
+            Assert.Equal(written.ToArray(), data);
+            Assert.NotNull(_app.Project.ImportLayout(new MemoryStream(data), null));
+            Assert.Equal(2, _app.Project.Layouts.Count);
+        }
+
         // J5, J3 and J7: the closed project is in the recent list; opened from there it shows the
         // windows it was closed with.
         [Fact]
