@@ -184,6 +184,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new[] { Color.Red.ToArgb(), Color.Blue.ToArgb() }, Array.ConvertAll(star.Pens, p => p.Color.ToArgb()));
         }
 
+        // Issue 186, find 97: "equal attributes" with the layer's object filter on keeps each
+        // value's own pen size in the description, as in the grid (the description's pens took
+        // pen 0's size).
+        [Fact]
+        public void StarCharacteristicsEqualAttributes_WithTheFilterOn_KeepEachPensSize()
+        {
+            MapLayer mapLayer = ShopsLayer(15);
+            mapLayer.ObjectFilterActive = true;
+            object control = Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.Presentations.StarCharPresentationControl", true), true);
+            control.GetType().GetField("_mapLayer", Any).SetValue(control, mapLayer);
+            StarCharacteristicsPresentationDescription star = StarCharacteristicsPresentationDescription.CreateDefault();
+            star.LocationLayerKey = mapLayer.Layer.Key;
+            star.LocationGroupColumnKey = star.GroupColumnKey = mapLayer.Layer.Columns.GetFirstColumnWithName("Kind").Key;
+            star.Values = new object[] { "Kiosk", "Market" };
+            star.Pens = new[] { new RgPen { Color = Color.Red, Size = 1 }, new RgPen { Color = Color.Blue, Size = 3 } };
+            control.GetType().GetField("_presentationDescription", Any).SetValue(control, star);
+            Call(control, "initCharacteristics");
+
+            Assert.Equal(0, ModalDialogs.Close("frmUnexpectedException", () =>
+                control.GetType().GetMethod("handle_toolbar_EqualAttributesClicked", Any).Invoke(control, new object[] { null, EventArgs.Empty })));
+            star = (StarCharacteristicsPresentationDescription)control.GetType().GetField("_presentationDescription", Any).GetValue(control);
+            Assert.Equal(new[] { 1f, 3f }, Array.ConvertAll(star.Pens, p => p.Size));
+        }
+
         // The portfolio dialog's histogram, built for two columns, then given two other columns:
         // it counts the objects by the new ones (it kept the counts and bounds of the first).
         [Fact]

@@ -871,7 +871,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 						int p = findValue(filterValues[i], allValues);
 
 						if(p != -1)
-							_presentationDescription.Pens[p] = (RgPen)characteristicsControl1.Pens[0].DeepClone();
+							_presentationDescription.Pens[p] = (RgPen)characteristicsControl1.Pens[i].DeepClone();
 					}
 				}
 				else
