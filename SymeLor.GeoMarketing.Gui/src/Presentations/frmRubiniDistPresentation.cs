@@ -268,12 +268,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 rd.GroupColumnKey = this.matchLocationControl1.TargetColumnKey;
                 rubiniDistControl1.PresentationDescription = rd;
                 rubiniDistControl1.RereadDescription();
-                this.Enabled = true;
-                this.Cursor = Cursors.Default;
             }
             catch (Exception ex)
             {
                 GuiTools.HandleUnexpectedException(this, ex);
+            }
+            finally
+            {
+                this.Enabled = true;
+                this.Cursor = Cursors.Default;
             }
         }
         private void rubiniDistControl1_AskForMatching(object sender, EventArgs e)
