@@ -55,6 +55,22 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Same(brush, ((RgBrush[])grid.GetType().GetProperty("Brushes").GetValue(grid))[1]);
         }
 
+        // Issue 186, find 94: a size cell cleared in size mode gets the category's size back (the
+        // parse of the empty text threw out of the grid's event).
+        [Fact]
+        public void CategoriesGrid_SizeCellCleared_GetsTheSizeBack()
+        {
+            Control grid = (Control)Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.CharacteristicsControl", true));
+            Call(grid, "InitContent", new object[] { "A", "B" }, new object[] { new RgBrush(), new RgBrush() }, new[] { 3, 4 }, new[] { true, true }, 0);
+            grid.GetType().GetProperty("ControlMode").SetValue(grid, 3);
+            grid.GetType().GetProperty("Sizes").SetValue(grid, new[] { 2f, 5f });
+            FarPoint.Win.Spread.SheetView sheet = (FarPoint.Win.Spread.SheetView)grid.GetType().GetField("fpSpread1_Sheet1", Any).GetValue(grid);
+
+            sheet.Cells[1, 0].Text = "";
+            Assert.Equal(new[] { 2f, 5f }, (float[])grid.GetType().GetProperty("Sizes").GetValue(grid));
+            Assert.Equal(5.0, Convert.ToDouble(sheet.Cells[1, 0].Value));
+        }
+
         // J66: a decimal distance whose next key does not parse comes back as typed (2.1 came back
         // as 2.09999990463257).
         [Fact]
@@ -105,6 +121,38 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             catch (TargetInvocationException) { }
             Assert.False(disposed);
             Assert.Same(document, print.Control.GetType().GetField("_LayoutPrintDocument", Any).GetValue(print.Control));
+        }
+
+        // Issue 186, find 95: the print popup's page box, repainted in its right half only, draws
+        // there what a whole repaint draws (the entry's picture and text were drawn from the
+        // repainted part's corner).
+        [Fact]
+        public void PrintPopupPageBox_RepaintedInPart_DrawsWhatAWholeRepaintDrawsThere()
+        {
+            _started.NewProject();
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object toolbar = gm.GetType().GetProperty("Toolbar", Any).GetValue(gm);
+            UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
+            PopupControlContainerTool print = (PopupControlContainerTool)manager.Tools["FilePrint"];
+            typeof(UltraToolbarsManager).GetMethod("OnBeforeToolDropdown", Any).Invoke(manager, new object[] { print });
+            Control box = print.Control.Controls.Find("cbPrintPages", true)[0];
+            Rectangle part = new Rectangle(box.Width / 2, 0, box.Width - box.Width / 2, box.Height);
+            using (Bitmap whole = Painted(box, new Rectangle(Point.Empty, box.Size)))
+            using (Bitmap half = Painted(box, part))
+                for (int x = part.Left; x < part.Right; x++)
+                    for (int y = part.Top; y < part.Bottom; y++)
+                        Assert.True(whole.GetPixel(x, y) == half.GetPixel(x, y), "pixel " + x + "," + y);
+        }
+
+        private static Bitmap Painted(Control box, Rectangle clip)
+        {
+            Bitmap bitmap = new Bitmap(box.Width, box.Height);
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                g.SetClip(clip);
+                box.GetType().GetMethod("OnPaint", Any).Invoke(box, new object[] { new PaintEventArgs(g, clip) });
+            }
+            return bitmap;
         }
 
         // Issue 184, find 60: a page picked in the spin with all sheets shown leaves the print
