@@ -105,22 +105,17 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void PrintPopup_ItsLayoutDocumentSetAgain_IsNotDisposed()
         {
-            _started.NewProject();
-            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
-            object toolbar = gm.GetType().GetProperty("Toolbar", Any).GetValue(gm);
-            UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
-            PopupControlContainerTool print = (PopupControlContainerTool)manager.Tools["FilePrint"];
-            typeof(UltraToolbarsManager).GetMethod("OnBeforeToolDropdown", Any).Invoke(manager, new object[] { print });
-            LayoutPrintDocument document = (LayoutPrintDocument)print.Control.GetType().GetField("_LayoutPrintDocument", Any).GetValue(print.Control);
+            Control popup = DroppedPrintPopup();
+            LayoutPrintDocument document = (LayoutPrintDocument)popup.GetType().GetField("_LayoutPrintDocument", Any).GetValue(popup);
             bool disposed = false;
             document.Disposed += delegate { disposed = true; };
 
             // without a printer here the document has no sheets, and the page box after it takes
             // no page 1; the old document is disposed or kept before that
-            try { Call(print.Control, "SetPrintDocument", document); }
+            try { Call(popup, "SetPrintDocument", document); }
             catch (TargetInvocationException) { }
             Assert.False(disposed);
-            Assert.Same(document, print.Control.GetType().GetField("_LayoutPrintDocument", Any).GetValue(print.Control));
+            Assert.Same(document, popup.GetType().GetField("_LayoutPrintDocument", Any).GetValue(popup));
         }
 
         // Issue 186, find 95: the print popup's page box, repainted in its right half only, draws
@@ -129,19 +124,25 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void PrintPopupPageBox_RepaintedInPart_DrawsWhatAWholeRepaintDrawsThere()
         {
-            _started.NewProject();
-            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
-            object toolbar = gm.GetType().GetProperty("Toolbar", Any).GetValue(gm);
-            UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
-            PopupControlContainerTool print = (PopupControlContainerTool)manager.Tools["FilePrint"];
-            typeof(UltraToolbarsManager).GetMethod("OnBeforeToolDropdown", Any).Invoke(manager, new object[] { print });
-            Control box = print.Control.Controls.Find("cbPrintPages", true)[0];
+            Control box = DroppedPrintPopup().Controls.Find("cbPrintPages", true)[0];
             Rectangle part = new Rectangle(box.Width / 2, 0, box.Width - box.Width / 2, box.Height);
             using (Bitmap whole = Painted(box, new Rectangle(Point.Empty, box.Size)))
             using (Bitmap half = Painted(box, part))
                 for (int x = part.Left; x < part.Right; x++)
                     for (int y = part.Top; y < part.Bottom; y++)
                         Assert.True(whole.GetPixel(x, y) == half.GetPixel(x, y), "pixel " + x + "," + y);
+        }
+
+        // The print popup of a new project, as the ribbon's print tool drops it down.
+        Control DroppedPrintPopup()
+        {
+            _started.NewProject();
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object toolbar = gm.GetType().GetProperty("Toolbar", Any).GetValue(gm);
+            UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
+            PopupControlContainerTool print = (PopupControlContainerTool)manager.Tools["FilePrint"];
+            typeof(UltraToolbarsManager).GetMethod("OnBeforeToolDropdown", Any).Invoke(manager, new object[] { print });
+            return print.Control;
         }
 
         private static Bitmap Painted(Control box, Rectangle clip)
@@ -160,13 +161,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void PrintPopup_PageSpinWithAllSheetsShown_KeepsTheLayout()
         {
-            _started.NewProject();
-            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
-            object toolbar = gm.GetType().GetProperty("Toolbar", Any).GetValue(gm);
-            UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
-            PopupControlContainerTool print = (PopupControlContainerTool)manager.Tools["FilePrint"];
-            typeof(UltraToolbarsManager).GetMethod("OnBeforeToolDropdown", Any).Invoke(manager, new object[] { print });
-            Control control = print.Control;
+            Control control = DroppedPrintPopup();
             // two groups of sheets, as a layout document without a printer here has none
             control.GetType().GetField("_RowsPerPage", Any).SetValue(control, new[] { 1, 1 });
             control.GetType().GetField("_ColumnsPerPage", Any).SetValue(control, new[] { 2, 1 });
